@@ -1,0 +1,10 @@
+namespace Evmeto.AutomationPortal.Api.Domain.ImportExport
+{
+	/// <summary>
+	/// Represents a root integration trigger import operation.
+	/// </summary>
+	public class RootIntegrationTriggerImport : IntegrationTriggerImport
+	{
+
+	}
+}

@@ -1,0 +1,25 @@
+using Microsoft.EntityFrameworkCore;
+using System.Text.Json.Serialization;
+
+namespace Evmeto.AutomationPortal.Api.Domain.Model
+{
+    /// <summary>
+    /// ListId has no ColumnAttribute, so it maps to a column named "ListId", unlike the "ListID"
+    /// column on Field.
+    /// </summary>
+    public class ListValue : ObjectBase
+    {
+        [CanSort]
+        public string Value { get; set; }
+        public bool Deleted { get; set; }
+
+        [CanSort]
+        public int ListId { get; set; }
+
+        [JsonIgnore]
+        public static IList<string> SortableFields
+        {
+            get { return CanSortAttribute.GetSortableFields<ListValue>(); }
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Microsoft.EntityFrameworkCore;
+
+namespace Evmeto.AutomationPortal.Api.Domain.Model
+{
+    /// <summary>
+    /// Keyless, so EF can read these rows but never track or update them.
+    /// </summary>
+    [Keyless]
+    public class OfferingLink
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using AutoMapper;
+using Evmeto.AutomationPortal.Api.Helpers;
+using Evmeto.AutomationPortal.Common.Domain.Model;
+
+namespace Evmeto.AutomationPortal.Api.Resource
+{
+    public class FolderIntegrationTriggerResource : IntegrationTriggerBase
+    {
+        /// <summary>
+        /// Owning folder id, the value the folderId filter matches.
+        /// </summary>
+        public int FolderId { get; set; }
+    }
+}

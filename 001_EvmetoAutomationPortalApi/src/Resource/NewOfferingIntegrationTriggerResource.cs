@@ -1,0 +1,14 @@
+using System.ComponentModel.DataAnnotations;
+using Evmeto.AutomationPortal.Api.Helpers;
+using Evmeto.AutomationPortal.Common.Domain.Model;
+
+namespace Evmeto.AutomationPortal.Api.Resource
+{
+    public class NewOfferingIntegrationTriggerResource : NewIntegrationTriggerResourceBase
+    {
+        /// <summary>
+        /// Plain int, so a missing value binds as zero.
+        /// </summary>
+        public int OfferingId { get; set; }
+    }
+}

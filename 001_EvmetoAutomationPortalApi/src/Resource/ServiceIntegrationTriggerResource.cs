@@ -1,0 +1,14 @@
+using AutoMapper;
+using Evmeto.AutomationPortal.Api.Helpers;
+using Evmeto.AutomationPortal.Common.Domain.Model;
+
+namespace Evmeto.AutomationPortal.Api.Resource
+{
+    public class ServiceIntegrationTriggerResource : IntegrationTriggerBase
+    {
+        /// <summary>
+        /// Owning service id, the value the serviceId filter matches.
+        /// </summary>
+        public int ServiceId { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+namespace Evmeto.AutomationPortal.Db.Cmd;
+
+/// <summary>
+/// Class to support logging.
+/// </summary>
+public class DbConfigLogger : IDbConfigLogger
+{
+    /// <inheritdoc />
+    public void LogInfo(string message)
+        => Console.WriteLine(message);
+
+    /// <inheritdoc />
+    public void LogWarning(string message)
+        => ConsoleEx.WriteLineWarning(message);
+}

@@ -1,0 +1,40 @@
+using Evmeto.AutomationPortal.Db.Cmd.Db.RoleGroups.OnPrem;
+using PowerArgs;
+
+namespace Evmeto.AutomationPortal.Db.Cmd;
+
+/// <summary>
+/// Arguments for <see cref="GetRoleGroupsOnPremCmd"/>.
+/// </summary>
+public class GetRoleGroupsOnPremArgs : IGetRoleGroupsOnPremParams
+{
+    /// <inheritdoc/>
+    [ArgRequired]
+    [ArgPosition(1)]
+    [ArgDescription("Name of the database to be configured.")]
+    public required string DbName { get; set; }
+
+    /// <inheritdoc/>
+    [ArgRequired]
+    [ArgPosition(2)]
+    [ArgDescription("SQL Server host name or IP address.")]
+    public required string Host { get; set; }
+
+    /// <inheritdoc/>
+    [ArgPosition(3)]
+    [ArgDescription("SQL Server port.")]
+    [ArgDefaultValue(1433)]
+    public int Port { get; set; }
+
+    /// <inheritdoc/>
+    [ArgPosition(4)]
+    [ArgDescription("Specifies if communication with the database is encrypted.")]
+    [ArgDefaultValue(true)]
+    public bool Encrypt { get; set; }
+
+    /// <inheritdoc/>
+    [ArgPosition(5)]
+    [ArgDescription("Specifies whether the SQL server certificate is trusted.")]
+    [ArgDefaultValue(false)]
+    public bool TrustServerCert { get; set; }
+}

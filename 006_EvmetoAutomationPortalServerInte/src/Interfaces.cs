@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using Evmeto.AutomationPortal.Server.Model;
+using Evmeto.AutomationPortal.Common.Domain.Model;
 
 namespace Evmeto.AutomationPortal.Server.Interface
 {

@@ -22,6 +22,10 @@ namespace Evmeto.AutomationPortal.Common.Domain.Model
         Hidden = 11,
         FileAttachment = 12,
         TableDisplayOnly = 13,
-        SecureTextBox = 14
+        SecureTextBox = 14,
+        // Display-only text and heading, which hold no answer; a field filled by a custom query.
+        Paragraph = 15,
+        Header = 16,
+        CustomField = 17
     }
 }

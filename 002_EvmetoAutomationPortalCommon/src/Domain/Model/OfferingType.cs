@@ -6,6 +6,13 @@ namespace Evmeto.AutomationPortal.Common.Domain.Model
     public enum OfferingType
     {
         Offering,
-        Folder
+        Folder,
+
+        // Other names for an offering that is not a folder.
+        Item = Offering,
+        Standard = Offering,
+        Request = Offering,
+        ServiceRequest = Offering,
+        Unknown = Offering
     }
 }

@@ -9,6 +9,11 @@ namespace Evmeto.AutomationPortal.Common.Domain.Model
         Offering,
         OfferingFolder,
         WikiDoc,
-        WikiFolder
+        WikiFolder,
+
+        // Other names: an offering, a folder of offerings, a wiki page.
+        StaticOffering = Offering,
+        DynamicOffering = OfferingFolder,
+        WikiPage = WikiDoc
     }
 }

@@ -6,6 +6,10 @@ namespace Evmeto.AutomationPortal.Common.Domain.Model
     public enum WikiItemType
     {
         Document = 0,
-        Folder = 1
+        Folder = 1,
+
+        // Other names for the same two kinds.
+        Item = Document,
+        WikiFolder = Folder
     }
 }

@@ -30,6 +30,7 @@ namespace Evmeto.AutomationPortal.Common.Persistence.Context
         public DbSet<Request> Requests { get; set; }
         public DbSet<RequestAttachment> RequestAttachments { get; set; }
         public DbSet<RequestHistory> RequestHistories { get; set; }
+        public DbSet<RequestSlaReport> RequestSlaReports { get; set; }
         public DbSet<RequestState> RequestStates { get; set; }
         public DbSet<RootIntegrationTrigger> RootIntegrationTriggers { get; set; }
         public DbSet<Query> Queries { get; set; }
@@ -76,6 +77,7 @@ namespace Evmeto.AutomationPortal.Common.Persistence.Context
             builder.Model.FindEntityType(typeof(Request)).SetTableName(nameof(Request));
             builder.Model.FindEntityType(typeof(RequestAttachment)).SetTableName(nameof(RequestAttachment));
             builder.Model.FindEntityType(typeof(RequestHistory)).SetTableName(nameof(RequestHistory));
+            builder.Model.FindEntityType(typeof(RequestSlaReport)).SetTableName(nameof(RequestSlaReport));
             builder.Model.FindEntityType(typeof(RequestState)).SetTableName(nameof(RequestState));
             builder.Model.FindEntityType(typeof(RootIntegrationTrigger)).SetTableName(nameof(RootIntegrationTrigger));
             builder.Model.FindEntityType(typeof(Service)).SetTableName(nameof(Service));

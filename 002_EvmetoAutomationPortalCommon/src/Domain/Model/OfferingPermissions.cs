@@ -1,4 +1,4 @@
-namespace Evmeto.AutomationPortal.Api.Domain.Model;
+namespace Evmeto.AutomationPortal.Common.Domain.Model;
 
 /// <summary>
 /// One operation and the groups allowed to perform it.

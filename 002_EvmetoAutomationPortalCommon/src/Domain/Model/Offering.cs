@@ -1,9 +1,8 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Text.Json.Serialization;
-using Microsoft.IdentityModel.Tokens;
 
-namespace Evmeto.AutomationPortal.Api.Domain.Model;
+namespace Evmeto.AutomationPortal.Common.Domain.Model;
 
 /// <summary>
 /// Catalogue entry a user can request; entries nest into a tree through ItemParentId, and each
@@ -34,7 +33,7 @@ public class Offering : ObjectBase
     /// Approval is implied by having an approval group, not stored; an empty or null group means no
     /// approval step.
     /// </summary>
-    [JsonIgnore] public bool RequiresApproval => !AdApprovalGroup.IsNullOrEmpty();
+    [JsonIgnore] public bool RequiresApproval => !string.IsNullOrEmpty(AdApprovalGroup);
 
     [CanSort] public bool RequiresExternalId { get; set; }
     /// <summary>
@@ -49,6 +48,9 @@ public class Offering : ObjectBase
     [CanSort] public string? Tag { get; set; }
     [CanSort] public int TimeSaved { get; set; }
     public List<Field>? Fields { get; set; }
+
+    [ForeignKey("OfferingId")]
+    public List<OfferingIntegrationTrigger>? IntegrationTriggers { get; set; }
 
     [ForeignKey("ItemParentId")]
     [JsonIgnore]

@@ -1,12 +1,12 @@
 using Microsoft.EntityFrameworkCore;
 
-namespace Evmeto.AutomationPortal.Api.Domain.Model
+namespace Evmeto.AutomationPortal.Common.Domain.Model
 {
     /// <summary>
     /// Keyless, so EF can read these rows but never track or update them.
     /// </summary>
     [Keyless]
-    public class OfferingLink
+    public class ServiceLink
     {
         public int Id { get; set; }
         public string Name { get; set; }

@@ -1,7 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace Evmeto.AutomationPortal.Api.Domain.Model;
+namespace Evmeto.AutomationPortal.Common.Domain.Model;
 
 /// <summary>
 /// File uploaded for one field of one request.

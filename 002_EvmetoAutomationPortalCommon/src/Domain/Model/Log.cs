@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace Evmeto.AutomationPortal.Api.Domain.Model
+namespace Evmeto.AutomationPortal.Common.Domain.Model
 {
     /// <summary>
     /// The app's log entries stored as table rows.

@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace Evmeto.AutomationPortal.Api.Domain.Model
+namespace Evmeto.AutomationPortal.Common.Domain.Model
 {
     /// <summary>
     /// This entity does not derive from ObjectBase, so it has no Created or Updated stamps.

@@ -1,7 +1,7 @@
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Text.Json.Serialization;
 
-namespace Evmeto.AutomationPortal.Api.Domain.Model;
+namespace Evmeto.AutomationPortal.Common.Domain.Model;
 
 /// <summary>
 /// Input of a query whose value comes from another query's output column.

@@ -1,7 +1,7 @@
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Text.Json.Serialization;
 
-namespace Evmeto.AutomationPortal.Api.Domain.Model;
+namespace Evmeto.AutomationPortal.Common.Domain.Model;
 
 /// <summary>
 /// One named result column of a query, which other queries' parameters can take values from.

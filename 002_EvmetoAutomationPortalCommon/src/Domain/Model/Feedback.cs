@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations.Schema;
 
-namespace Evmeto.AutomationPortal.Api.Domain.Model
+namespace Evmeto.AutomationPortal.Common.Domain.Model
 {
     /// <summary>
     /// Keeps its own Id, Created and UniqueId rather than deriving from ObjectBase, so it has no

@@ -1,6 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 
-namespace Evmeto.AutomationPortal.Api.Domain.Model
+namespace Evmeto.AutomationPortal.Common.Domain.Model
 {
     /// <summary>
     /// Keyless, so EF can read these rows but never track or update them.

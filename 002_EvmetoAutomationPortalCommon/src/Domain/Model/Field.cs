@@ -2,7 +2,7 @@ using Microsoft.EntityFrameworkCore;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Text.Json.Serialization;
 
-namespace Evmeto.AutomationPortal.Api.Domain.Model
+namespace Evmeto.AutomationPortal.Common.Domain.Model
 {
     /// <summary>
     /// One form field on an offering. ListId and QueryId are both nullable, so a field may use a

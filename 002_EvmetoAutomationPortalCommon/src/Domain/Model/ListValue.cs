@@ -1,7 +1,7 @@
 using Microsoft.EntityFrameworkCore;
 using System.Text.Json.Serialization;
 
-namespace Evmeto.AutomationPortal.Api.Domain.Model
+namespace Evmeto.AutomationPortal.Common.Domain.Model
 {
     /// <summary>
     /// ListId has no ColumnAttribute, so it maps to a column named "ListId", unlike the "ListID"
@@ -15,6 +15,9 @@ namespace Evmeto.AutomationPortal.Api.Domain.Model
 
         [CanSort]
         public int ListId { get; set; }
+
+        [CanSort]
+        public int Order { get; set; }
 
         [JsonIgnore]
         public static IList<string> SortableFields

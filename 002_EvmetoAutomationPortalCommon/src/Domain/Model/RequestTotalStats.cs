@@ -1,4 +1,4 @@
-namespace Evmeto.AutomationPortal.Api.Domain.Model;
+namespace Evmeto.AutomationPortal.Common.Domain.Model;
 
 /// <summary>
 /// Totals across all requests, returned as one summary object.
@@ -10,4 +10,5 @@ public class RequestTotalStats
     public int ClosedRequestCount { get; set; }
     public decimal TotalCostSaved { get; set; }
     public int TotalTimeSaved { get; set; }
+    public decimal LeadTime { get; set; }
 }

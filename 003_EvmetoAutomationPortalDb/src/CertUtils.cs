@@ -37,7 +37,7 @@ public class CertUtils
 		EnsureArg.IsNotNullOrWhiteSpace(name, nameof(name));
 		EnsureArg.IsNotNullOrWhiteSpace(user, nameof(user));
 		EnsureArg.IsNotNullOrWhiteSpace(scriptFolder, nameof(scriptFolder));
-		EnsureArg.IsNotNullOrWhiteSpace(scriptFolder, nameof(scriptFile));
+		EnsureArg.IsNotNullOrWhiteSpace(scriptFile, nameof(scriptFile));
 		string scriptPath = Path.Combine(scriptFolder, scriptFile);
 		EnsureFile.Exists(scriptPath);
 		// The script's trimmed standard output is taken as the certificate thumbprint.

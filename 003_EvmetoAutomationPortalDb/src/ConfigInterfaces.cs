@@ -54,6 +54,13 @@ namespace Evmeto.AutomationPortal.Db
         string ManagedIdentityClientId { get; set; }
     }
 
+    /// <summary>
+    /// On-prem connections sign in as the logged-in domain user, so nothing beyond the base is needed.
+    /// </summary>
+    public interface IDbConfigOnPremBaseParams : IDbConfigBaseParams
+    {
+    }
+
     public interface IDbConnectionStr
     {
         void SetConnectionStr();
@@ -72,9 +79,38 @@ namespace Evmeto.AutomationPortal.Db
         string AppSettingsMonitorPath { get; set; }
     }
 
+    public interface IDbConnectionStrAzParams : IDbConnectionStrParams, IDbConfigAzBaseParams
+    {
+    }
+
+    public interface IDbConnectionStrOnPremParams : IDbConnectionStrParams, IDbConfigOnPremBaseParams
+    {
+    }
+
     public interface IDbCreate
     {
         void CreateDb();
+    }
+
+    // Database creation parameters interface: the connection strings go into the three settings
+    // files, and User and CertName configure the certificate and the database user.
+    public interface IDbCreateParams : IDbConnectionStrParams, IDbUserParams
+    {
+        bool Replace { get; set; }
+
+        bool CertCreate { get; set; }
+
+        string ColumnMasterKey { get; set; }
+
+        string ColumnEncryptKey { get; set; }
+    }
+
+    public interface IDbCreateAzParams : IDbCreateParams, IDbConfigAzBaseParams
+    {
+    }
+
+    public interface IDbCreateOnPremParams : IDbCreateParams, IDbConfigOnPremBaseParams
+    {
     }
 
     // Role groups interfaces
@@ -88,6 +124,22 @@ namespace Evmeto.AutomationPortal.Db
         void UpdateDb();
     }
 
+    public interface IDbUpdateParams : IDbConfigBaseParams
+    {
+        /// <summary>
+        /// Replaces @CEK in the update scripts.
+        /// </summary>
+        string ColumnEncryptKey { get; set; }
+    }
+
+    public interface IDbUpdateAzParams : IDbUpdateParams, IDbConfigAzBaseParams
+    {
+    }
+
+    public interface IDbUpdateOnPremParams : IDbUpdateParams, IDbConfigOnPremBaseParams
+    {
+    }
+
     public interface IDbUser
     {
         void ConfigureUser();
@@ -99,6 +151,14 @@ namespace Evmeto.AutomationPortal.Db
         string User { get; set; }
 
         string CertName { get; set; }
+    }
+
+    public interface IDbUserAzParams : IDbUserParams, IDbConfigAzBaseParams
+    {
+    }
+
+    public interface IDbUserOnPremParams : IDbUserParams, IDbConfigOnPremBaseParams
+    {
     }
 
     // Database utility functions interface
@@ -169,6 +229,11 @@ namespace Evmeto.AutomationPortal.Db
         void DropDbIfExistsAz(string dbName);
 
         string GetDbVersion();
+
+        /// <summary>
+        /// Writes the text of the licence file into ConfigSettings.License.
+        /// </summary>
+        void SetLicense(string licensePath);
     }
 
     public interface IGetProxy
@@ -176,9 +241,31 @@ namespace Evmeto.AutomationPortal.Db
         ProxySettings GetProxy();
     }
 
+    public interface IGetProxyParams : IDbConfigBaseParams
+    {
+    }
+
+    public interface IGetProxyAzParams : IGetProxyParams, IDbConfigAzBaseParams
+    {
+    }
+
+    public interface IGetProxyOnPremParams : IGetProxyParams, IDbConfigOnPremBaseParams
+    {
+    }
+
     public interface IGetRoleGroups
     {
         RoleGroups GetRoleGroups();
+    }
+
+    public interface IGetRoleGroupsOnPremParams : IDbConfigOnPremBaseParams
+    {
+    }
+
+    // Licence installation parameters interface (on-prem only)
+    public interface ISetDbLicenseParams : IDbConfigOnPremBaseParams
+    {
+        string LicensePath { get; set; }
     }
 
     // Proxy configuration interface
@@ -214,6 +301,18 @@ namespace Evmeto.AutomationPortal.Db
         /// When true, every other value is ignored by both set operations.
         /// </summary>
         bool Reset { get; set; }
+    }
+
+    public interface ISetProxyAzParams : ISetProxyParams, IDbConfigAzBaseParams
+    {
+    }
+
+    public interface ISetProxyOnPremParams : ISetProxyParams, IDbConfigOnPremBaseParams
+    {
+    }
+
+    public interface ISetRoleGroupsParams : IDbConfigBaseParams
+    {
     }
 
     public interface ISetRoleGroupsOnPremParams : ISetRoleGroupsParams, IDbConfigOnPremBaseParams, IDbConfigBaseParams

@@ -85,7 +85,7 @@ public class DbUtils : IDbUtils
         string sqlScriptFolder,
         string sqlScriptFileName = "Update Schema.sql")
     {
-        EnsureArg.IsNotNullOrWhiteSpace(columnEncryptKey, nameof(newVersion));
+        EnsureArg.IsNotNullOrWhiteSpace(newVersion, nameof(newVersion));
         EnsureArg.IsNotNullOrWhiteSpace(columnEncryptKey, nameof(columnEncryptKey));
         EnsureArg.IsNotNullOrWhiteSpace(sqlScriptFolder, nameof(sqlScriptFolder));
 
@@ -113,7 +113,7 @@ public class DbUtils : IDbUtils
         string sqlScriptFolder,
         string sqlScriptFileName = "Update Data.sql")
     {
-        EnsureArg.IsNotNullOrWhiteSpace(columnEncryptKey, nameof(newVersion));
+        EnsureArg.IsNotNullOrWhiteSpace(newVersion, nameof(newVersion));
         EnsureArg.IsNotNullOrWhiteSpace(columnEncryptKey, nameof(columnEncryptKey));
         EnsureArg.IsNotNullOrWhiteSpace(sqlScriptFolder, nameof(sqlScriptFolder));
 
@@ -497,6 +497,26 @@ public class DbUtils : IDbUtils
         using var connection = new SqlConnection(ConnectionStr);
         var server = new Server(new ServerConnection(connection));
         server.ConnectionContext.ExecuteNonQuery(script);
+    }
+
+    /// <summary>
+    /// Writes the text of the licence file into ConfigSettings.License; the text is passed as a
+    /// parameter.
+    /// </summary>
+    public void SetLicense(string licensePath)
+    {
+        EnsureArg.IsNotNullOrWhiteSpace(licensePath, nameof(licensePath));
+        EnsureFile.Exists(licensePath);
+
+        var license = File.ReadAllText(licensePath);
+        var query = "UPDATE [dbo].[ConfigSettings] SET [License] = @License";
+
+        using SqlConnection sqlConnection = new SqlConnection(ConnectionStr);
+        sqlConnection.Open();
+
+        using SqlCommand sqlCommand = new SqlCommand(query, sqlConnection);
+        sqlCommand.Parameters.Add(new SqlParameter("@License", license));
+        sqlCommand.ExecuteNonQuery();
     }
 
     /// <summary>

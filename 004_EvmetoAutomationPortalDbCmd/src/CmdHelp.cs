@@ -37,6 +37,7 @@ public static class CmdHelp
     /// ResetProxyPassword is the argument described as clearing the password.
     /// </summary>
     public const string SetProxyPasswordDescription = "Configures proxy password for an existing Automation Portal database. Optionaly, omit password parameters in CLI to specify with secure prompt. This utility must be run with elevated Administrator permissions on the IIS server where the Automation Portal has been installed.";
+    public const string SetDbLicenseDescription = "Inserts an Automation Portal license file into an existing on-prem Automation Portal database. This utility must be run with elevated Administrator permissions on the IIS server where the Automation Portal has been installed.";
     public const string GetProxyDescription = "Retrieves proxy settings from an existing Automation Portal database. This utility must be run with elevated Administrator permissions on the IIS server where the Automation Portal has been installed.";
 
     // args

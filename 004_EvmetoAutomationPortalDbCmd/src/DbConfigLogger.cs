@@ -3,7 +3,7 @@ namespace Evmeto.AutomationPortal.Db.Cmd;
 /// <summary>
 /// Class to support logging.
 /// </summary>
-public class DbConfigLogger : IDbConfigLogger
+public class DbConfigLogger : IConfigLogger
 {
     /// <inheritdoc />
     public void LogInfo(string message)
@@ -12,4 +12,8 @@ public class DbConfigLogger : IDbConfigLogger
     /// <inheritdoc />
     public void LogWarning(string message)
         => ConsoleEx.WriteLineWarning(message);
+
+    /// <inheritdoc />
+    public void LogError(string message)
+        => Console.Error.WriteLine(message);
 }

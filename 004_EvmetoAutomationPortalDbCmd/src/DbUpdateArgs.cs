@@ -7,17 +7,17 @@ namespace Evmeto.AutomationPortal.Db.Cmd;
 /// Host must be given; Port defaults to 1433, Encrypt to true and TrustServerCert to false when
 /// omitted.
 /// </summary>
-public class DbUpdateArgs : IDbUpdateParams
+public class DbUpdateArgs : IDbUpdateOnPremParams
 {
     /// <inheritdoc />
     [ArgRequired]
-    [ArgPosition(positionNumber: 1)]
+    [ArgPosition(1)]
     [ArgDescription("Name of the database to be configured.")]
     public required string DbName { get; set; }
 
     /// <inheritdoc />
     [ArgRequired]
-    [ArgPosition(positionNumber: 2)]
+    [ArgPosition(2)]
     [ArgDescription("SQL Server host name or IP address.")]
     public required string Host { get; set; }
 
@@ -38,4 +38,11 @@ public class DbUpdateArgs : IDbUpdateParams
     [ArgPosition(5)]
     [ArgDescription("Specifies whether the SQL server certificate is trusted.")]
     public bool TrustServerCert { get; set; }
+
+    /// <inheritdoc />
+    [ArgDefaultValue("EvmetoCEK")]
+    [ArgPosition(6)]
+    [ArgShortcut("-CEK")]
+    [ArgDescription(CmdHelp.ColumnEncryptKey)]
+    public required string ColumnEncryptKey { get; set; }
 }

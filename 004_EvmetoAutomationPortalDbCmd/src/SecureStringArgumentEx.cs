@@ -80,12 +80,12 @@ public class SecureStringArgumentEx
         // by reflection; a missing field throws instead of silently leaving the value unset.
         init
         {
-            var field = typeof(SecureStringArgument).GetField("secureString", BindingFlags.NonPublic | BindingFlags.Instance);
-            if (field == null)
+            var @field = typeof(SecureStringArgument).GetField("secureString", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (@field == null)
             {
                 throw new InvalidOperationException("Field 'secureString' not found on SecureStringArgument.");
             }
-            field.SetValue(_secureStringArgument, value);
+            @field.SetValue(_secureStringArgument, value);
         }
     }
 }

@@ -5,7 +5,7 @@ namespace Evmeto.AutomationPortal.Db.Cmd;
 /// <summary>
 /// Command line flags for the Api Configuration app.
 /// </summary>
-public class SetDbConnectionStrArgs : ISetDbConnectionStrParams
+public class SetDbConnectionStrArgs : IDbConnectionStrOnPremParams
 {
     /// <inheritdoc />
     [ArgRequired]
@@ -51,4 +51,11 @@ public class SetDbConnectionStrArgs : ISetDbConnectionStrParams
     [ArgExistingFile]
     public required string AppSettingsPortalPath { get; set; }
 
+    /// <inheritdoc />
+    [ArgRequired]
+    [ArgPosition(8)]
+    [ArgShortcut("-AM")]
+    [ArgDescription(CmdHelp.AppSettingsMonitorPath)]
+    [ArgExistingFile]
+    public required string AppSettingsMonitorPath { get; set; }
 }

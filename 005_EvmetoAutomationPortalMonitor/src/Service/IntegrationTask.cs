@@ -4,9 +4,9 @@ using Evmeto.AutomationPortal.Monitor.Domain.Service;
 
 namespace Evmeto.AutomationPortal.Monitor.Service;
 
-public class IntegrationTask
+public class EventIntegrationTask
 {
-    public IntegrationTask(IList<EventIntegrationTrigger> eventIntegrationTriggers, Integrations integrations)
+    public EventIntegrationTask(IList<EventIntegrationTrigger> eventIntegrationTriggers, Integrations integrations)
     {
         // Only the list reference is checked; an empty list or null entries are accepted.
         EnsureArg.IsNotNull(eventIntegrationTriggers);
@@ -22,7 +22,7 @@ public class IntegrationTask
     /// The single trigger itself is not null-checked; a null becomes a one-element list holding
     /// null, which passes the list check.
     /// </summary>
-    public IntegrationTask(EventIntegrationTrigger eventIntegrationTrigger, Integrations integrations)
+    public EventIntegrationTask(EventIntegrationTrigger eventIntegrationTrigger, Integrations integrations)
         : this(new List<EventIntegrationTrigger>() { eventIntegrationTrigger }, integrations)
     {
     }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Ensure.That;
+using EnsureThat;
 using Serilog;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;
@@ -23,7 +23,7 @@ namespace Evmeto.AutomationPortal.Monitor.Service;
 /// </summary>
 public class IntegrationTaskService : IIntegrationTaskService
 {
-    private static readonly ILogger Log = Serilog.Log.ForContext<RequestEventService>();
+    private static readonly ILogger Log = Serilog.Log.ForContext<IntegrationTaskService>();
 
     private readonly IConfiguration _configuration;
 

@@ -1,4 +1,4 @@
-using Ensure.That;
+using EnsureThat;
 using System;
 using System.Globalization;
 using System.Linq;

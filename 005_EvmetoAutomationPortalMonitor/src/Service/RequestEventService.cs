@@ -1,4 +1,4 @@
-using Ensure.That;
+using EnsureThat;
 using Evmeto.AutomationPortal.Common.Domain.Model;
 using Evmeto.AutomationPortal.Monitor.Domain.Exception;
 using Evmeto.AutomationPortal.Monitor.Domain.Repository;

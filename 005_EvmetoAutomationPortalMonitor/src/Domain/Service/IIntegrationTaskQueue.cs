@@ -7,6 +7,6 @@ namespace Evmeto.AutomationPortal.Monitor.Domain.Service
         /// <summary>
         /// Each task travels with the event that produced it so the handler has the request data.
         /// </summary>
-        void QueueIntegrationTasks(IList<(IntegrationTask, RequestEvent)> integrationTasks, Integrations integrations, CancellationToken cancellationToken);
+        void QueueIntegrationTasks(IList<(IntegrationTask integrationTask, RequestEvent requestEvent)> integrationTasks, Integrations integrations, CancellationToken cancellationToken);
     }
 }

@@ -24,7 +24,7 @@ namespace Evmeto.AutomationPortal.Monitor.Persistence.Repository
             // list. Each trigger must have IntegrationTrigger loaded or this throws.
             var webhookIntegrationIds =
                 triggers
-                    .Where(t => t.IntegrationTrigger.IntegrationType == IntegrationType.WebHook)
+                    .Where(t => t.IntegrationTrigger.IntegrationType == IntegrationType.Webhook)
                     .Select(t => t.IntegrationTrigger.IntegrationId)
                     .Distinct();
 

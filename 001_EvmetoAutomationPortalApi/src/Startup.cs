@@ -71,12 +71,12 @@ namespace Evmeto.AutomationPortal.Api
 
             services.AddAutoMapper(cfg =>
             {
-                cfg.LicenseKey = "<automapper-license-key>";
             }, typeof(Startup).Assembly);
 
             services.AddPortalAuthentication(Configuration);
 
-            services.AddControllers()
+            // Resources leave a field null when it is not sent, so non-nullable reference types are not implicitly required.
+            services.AddControllers(options => options.SuppressImplicitRequiredAttributeForNonNullableReferenceTypes = true)
                 .AddJsonOptions(opt =>
                 {
                     opt.JsonSerializerOptions.Converters.Add(new JsonDateTimeConverter());
@@ -117,6 +117,8 @@ namespace Evmeto.AutomationPortal.Api
                         // With this format, version 2.0 groups as "v2" and 2.1 as "v2.1", and that
                         // group name is also substituted into route templates.
                         setup.GroupNameFormat = "'v'VVV";
+                        // The version also names the group of controllers that set their own group name.
+                        setup.FormatGroupName = (groupName, apiVersion) => apiVersion;
                         setup.SubstituteApiVersionInUrl = true;
                     });
 

@@ -1,6 +1,6 @@
 using System.Threading.Tasks;
 using Asp.Versioning;
-using Ensure.That;
+using EnsureThat;
 using Evmeto.AutomationPortal.Api.Domain.Service;
 using Evmeto.AutomationPortal.Api.Resource;
 using Microsoft.AspNetCore.Authorization;

@@ -1,4 +1,4 @@
-namespace Evmeto.AutomationPortal.Api.Database;
+namespace Evmeto.AutomationPortal.Api.Service.CustomQuery;
 
 using Microsoft.AspNetCore.Http;
 using Microsoft.Data.SqlClient;
@@ -8,17 +8,19 @@ using System.Data;
 using System.Data.Common;
 using System.Linq;
 
-using Evmeto.AutomationPortal.Api.Domain.Model;
+using Evmeto.AutomationPortal.Common.Domain.Model;
+using Query = Evmeto.AutomationPortal.Common.Domain.Model.Query;
 using Evmeto.AutomationPortal.Api.Domain.Query;
-using Evmeto.AutomationPortal.Api.Domain.Database;
+using Evmeto.AutomationPortal.Api.Domain.Service;
+using Evmeto.AutomationPortal.Api.Database;
 using Evmeto.AutomationPortal.Api.Extension;
 
 /// <summary>
 /// Turns administrator-defined commands into connections, parameterised commands and paged
 /// name/value rows for the caller.
 /// </summary>
-public class CustomQueryService(IHttpContextAccessor httpContextAccessor)
-    : ICustomQueryService
+public class CustomQuerySvc(IHttpContextAccessor httpContextAccessor)
+    : ICustomQuerySvc
 {
     private IHttpContextAccessor contextAccessor = httpContextAccessor;
     private const string TableName = "Custom";

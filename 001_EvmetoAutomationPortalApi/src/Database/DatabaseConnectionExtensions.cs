@@ -1,7 +1,7 @@
 namespace Evmeto.AutomationPortal.Api.Database;
 
 using Microsoft.Data.SqlClient;
-using Evmeto.AutomationPortal.Api.Domain.Model;
+using Evmeto.AutomationPortal.Common.Domain.Model;
 
 public static class DatabaseConnectionExtensions
 {

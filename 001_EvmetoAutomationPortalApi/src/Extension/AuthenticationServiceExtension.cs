@@ -26,8 +26,8 @@ namespace Evmeto.AutomationPortal.Api.Extension
                 // This will lookup the settings from the Authentication:EntraId section of appsettings.json
                 services.AddMicrosoftIdentityWebApiAuthentication(configuration, "Authentication:EntraId")
                         .EnableTokenAcquisitionToCallDownstreamApi()
-                        .AddMicrosoftGraph(configuration.GetSection("MicrosoftGraphAPI"))
                         .AddInMemoryTokenCaches();
+                services.AddScoped(sp => GraphTokenProvider.CreateClient(sp, configuration.GetSection("MicrosoftGraphAPI")));
 
                 // Directory lookups go to the Graph client in this mode and to LDAP in Windows
                 // mode, following the same setting.

@@ -9,6 +9,8 @@ using Evmeto.Management.Common.DotNet.Model;
 
 namespace Evmeto.AutomationPortal.Api.Mapping
 {
+    using Query = Evmeto.AutomationPortal.Common.Domain.Model.Query;
+    using Service = Evmeto.AutomationPortal.Common.Domain.Model.Service;
     /// <summary>
     /// AutoMapper profile from domain models and query results to the resource shapes the web
     /// service returns. Result and query-result wrappers map only because a map for their element
@@ -259,7 +261,7 @@ namespace Evmeto.AutomationPortal.Api.Mapping
 
             // Fully qualified so that this Permission type is not confused with the Permission
             // namespace imported above.
-            CreateMap<Evmeto.AutomationPortal.Common.Domain.Model.Permission, PermissionResource>();
+            CreateMap<Evmeto.AutomationPortal.Common.Domain.Model.OfferingPermission, PermissionResource>();
 
             CreateMap<OfferingPermissions, OfferingPermissionsResource>();
 

@@ -2,10 +2,10 @@ using System;
 using AutoMapper;
 using Evmeto.AutomationPortal.Api.Domain.Query;
 using Evmeto.AutomationPortal.Api.Resource;
-using ImportExport = Evmeto.AutomationPortal.Api.Domain.ImportExport;
 
 namespace Evmeto.AutomationPortal.Api.Mapping
 {
+    using ImportExport = Evmeto.AutomationPortal.Api.Domain.ImportExport;
     /// <summary>
     /// Translates incoming API resources into query, model and import types. Members that are not
     /// configured explicitly map by matching name.
@@ -104,9 +104,9 @@ namespace Evmeto.AutomationPortal.Api.Mapping
             // Applies Trim to the string values this map writes. The same pattern is used for the
             // remaining command maps.
             CreateMap<NewFavoriteResource, Common.Domain.Model.Favorite>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<NewFeedbackResource, Common.Domain.Model.Feedback>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<NewFieldResource, Common.Domain.Model.Field>()
                 .ForMember(dest => dest.Name, opt => opt.MapFrom(src => Trim(src.Name)))
                 .ForMember(dest => dest.HelpText, opt => opt.MapFrom(src => Trim(src.HelpText)))
@@ -115,38 +115,38 @@ namespace Evmeto.AutomationPortal.Api.Mapping
             // A folder is stored as an Offering model. No FolderId rename is configured on this
             // map.
             CreateMap<NewFolderResource, Common.Domain.Model.Offering>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<NewFolderIntegrationTriggerResource, NewOfferingIntegrationTriggerResource>()
                 .ForMember(dest => dest.OfferingId, opt => opt.MapFrom(src => src.FolderId));
             CreateMap<NewListResource, Common.Domain.Model.List>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<NewListValueResource, Common.Domain.Model.ListValue>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             // The parent folder of a new offering is stored in ItemParentId. String members
             // written by this map go through Trim.
             CreateMap<NewOfferingResource, Common.Domain.Model.Offering>()
                 .ForMember(dest => dest.ItemParentId, opt => opt.MapFrom(src => src.FolderId))
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<NewOfferingIntegrationTriggerResource, Common.Domain.Model.OfferingIntegrationTrigger>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<NewOfferingMarkdownResource, Common.Domain.Model.OfferingMarkdown>()
                 .ForMember(dest => dest.Title, opt => opt.MapFrom(src => Trim(src.Title)));
             CreateMap<NewDbQueryResource, Common.Domain.Model.Query>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<NewRequestResource, Common.Domain.Model.Request>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<NewRequestHistoryResource, Common.Domain.Model.RequestHistory>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<NewRootIntegrationTriggerResource, Common.Domain.Model.RootIntegrationTrigger>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<NewServiceResource, Common.Domain.Model.Service>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<NewServiceIntegrationTriggerResource, Common.Domain.Model.ServiceIntegrationTrigger>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<NewWebhookIntegrationResource, Common.Domain.Model.WebhookIntegration>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<NewWebhookIntegrationHeaderResource, Common.Domain.Model.WebhookIntegrationHeader>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             // Only the three named text members are trimmed. ItemParentId is copied from FolderId
             // as sent.
             CreateMap<NewWikiItemResource, Common.Domain.Model.WikiItem>()
@@ -155,73 +155,73 @@ namespace Evmeto.AutomationPortal.Api.Mapping
                 .ForMember(dest => dest.ItemParentId, opt => opt.MapFrom(src => src.FolderId))
                 .ForMember(dest => dest.Name, opt => opt.MapFrom(src => Trim(src.Name)));
             CreateMap<UpdateDbConnectionResource, Common.Domain.Model.DatabaseConnection>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<UpdateDbQueryResource, Common.Domain.Model.Query>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<UpdateConfigSettingsResource, Common.Domain.Model.ConfigSettings>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<UpdateFieldResource, Common.Domain.Model.Field>()
                 .ForMember(dest => dest.Name, opt => opt.MapFrom(src => Trim(src.Name)))
                 .ForMember(dest => dest.HelpText, opt => opt.MapFrom(src => Trim(src.HelpText)))
                 .ForMember(dest => dest.DefaultValue, opt => opt.MapFrom(src => Trim(src.DefaultValue)))
                 .ForMember(dest => dest.Value, opt => opt.MapFrom(src => Trim(src.Value)));
             CreateMap<UpdateFileContentResource, Common.Domain.Model.FileContent>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<UpdateFolderResource, Common.Domain.Model.Offering>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<UpdateFolderIntegrationTriggerResource, UpdateOfferingIntegrationTriggerResource>()
                 .ForMember(dest => dest.OfferingId, opt => opt.MapFrom(src => src.FolderId));
             CreateMap<UpdateListResource, Common.Domain.Model.List>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<UpdateListValueResource, Common.Domain.Model.ListValue>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             // As for new offerings, FolderId becomes ItemParentId on update.
             CreateMap<UpdateOfferingResource, Common.Domain.Model.Offering>()
                 .ForMember(dest => dest.ItemParentId, opt => opt.MapFrom(src => src.FolderId))
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<UpdateOfferingIntegrationTriggerResource, Common.Domain.Model.OfferingIntegrationTrigger>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<UpdateOfferingMarkdownResource, Common.Domain.Model.OfferingMarkdown>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<UpdateRequestResource, Common.Domain.Model.Request>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<UpdateRootIntegrationTriggerResource, Common.Domain.Model.RootIntegrationTrigger>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<UpdateServiceResource, Common.Domain.Model.Service>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<UpdateServiceIntegrationTriggerResource, Common.Domain.Model.ServiceIntegrationTrigger>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<UpdateWebhookIntegrationResource, Common.Domain.Model.WebhookIntegration>()
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
             CreateMap<UpdateWikiItemResource, Common.Domain.Model.WikiItem>()
                 .ForMember(dest => dest.ItemParentId, opt => opt.MapFrom(src => src.FolderId))
-                .AddTransform(s => Trim(s));
+                .AddTransform<string>(s => Trim(s));
 
             // Root
-            CreateMap<ListValueResource, Common.Domain.Model.ListValue>().AddTransform(s => Trim(s));
-            CreateMap<PermissionResource, Common.Domain.Model.Permission>().AddTransform(s => Trim(s));
-            CreateMap<OfferingPermissionsResource, Common.Domain.Model.OfferingPermissions>().AddTransform(s => Trim(s));
-            CreateMap<PermissionGroupResource, Common.Domain.Model.PermissionGroup>().AddTransform(s => Trim(s));
-            CreateMap<QueryOutputResource, Common.Domain.Model.QueryOutput>().AddTransform(s => Trim(s));
-            CreateMap<QueryParameterResource, Common.Domain.Model.QueryParameter>().AddTransform(s => Trim(s));
-            CreateMap<QueryFieldParameterResource, Common.Domain.Model.FieldParameter>().AddTransform(s => Trim(s));
-            CreateMap<WebhookIntegrationHeaderResource, Common.Domain.Model.WebhookIntegrationHeader>().AddTransform(s => Trim(s));
-            CreateMap<NewOrUpdateWebhookIntegrationHeaderResource, Common.Domain.Model.WebhookIntegrationHeader>().AddTransform(s => Trim(s));
-            CreateMap<WikiItemPermissionsResource, Common.Domain.Model.WikiItemPermissions>().AddTransform(s => Trim(s));
+            CreateMap<ListValueResource, Common.Domain.Model.ListValue>().AddTransform<string>(s => Trim(s));
+            CreateMap<PermissionResource, Common.Domain.Model.OfferingPermission>().AddTransform<string>(s => Trim(s));
+            CreateMap<OfferingPermissionsResource, Common.Domain.Model.OfferingPermissions>().AddTransform<string>(s => Trim(s));
+            CreateMap<PermissionGroupResource, Common.Domain.Model.PermissionGroup>().AddTransform<string>(s => Trim(s));
+            CreateMap<QueryOutputResource, Common.Domain.Model.QueryOutput>().AddTransform<string>(s => Trim(s));
+            CreateMap<QueryParameterResource, Common.Domain.Model.QueryParameter>().AddTransform<string>(s => Trim(s));
+            CreateMap<QueryFieldParameterResource, Common.Domain.Model.FieldParameter>().AddTransform<string>(s => Trim(s));
+            CreateMap<WebhookIntegrationHeaderResource, Common.Domain.Model.WebhookIntegrationHeader>().AddTransform<string>(s => Trim(s));
+            CreateMap<NewOrUpdateWebhookIntegrationHeaderResource, Common.Domain.Model.WebhookIntegrationHeader>().AddTransform<string>(s => Trim(s));
+            CreateMap<WikiItemPermissionsResource, Common.Domain.Model.WikiItemPermissions>().AddTransform<string>(s => Trim(s));
 
             // Import/Export
-            CreateMap<ServiceImportResource, ImportExport.ServiceImport>().AddTransform(s => Trim(s));
-            CreateMap<OfferingImportResource, ImportExport.OfferingImport>().AddTransform(s => Trim(s));
-            CreateMap<FieldImportResource, ImportExport.FieldImport>().AddTransform(s => Trim(s));
-            CreateMap<DbConnectionImportResource, ImportExport.DbConnectionImport>().AddTransform(s => Trim(s));
-            CreateMap<DbQueryImportResource, ImportExport.DbQueryImport>().AddTransform(s => Trim(s));
-            CreateMap<ListImportResource, ImportExport.ListImport>().AddTransform(s => Trim(s));
-            CreateMap<WikiItemImportResource, ImportExport.WikiItemImport>().AddTransform(s => Trim(s));
-            CreateMap<WebhookIntegrationImportResource, ImportExport.WebhookIntegrationImport>().AddTransform(s => Trim(s));
-            CreateMap<RootIntegrationTriggerImportResource, ImportExport.RootIntegrationTriggerImport>().AddTransform(s => Trim(s));
-            CreateMap<ServiceIntegrationTriggerImportResource, ImportExport.ServiceIntegrationTriggerImport>().AddTransform(s => Trim(s));
-            CreateMap<OfferingIntegrationTriggerImportResource, ImportExport.OfferingIntegrationTriggerImport>().AddTransform(s => Trim(s));
-            CreateMap<FolderIntegrationTriggerImportResource, ImportExport.FolderIntegrationTriggerImport>().AddTransform(s => Trim(s));
+            CreateMap<ServiceImportResource, ImportExport.ServiceImport>().AddTransform<string>(s => Trim(s));
+            CreateMap<OfferingImportResource, ImportExport.OfferingImport>().AddTransform<string>(s => Trim(s));
+            CreateMap<FieldImportResource, ImportExport.FieldImport>().AddTransform<string>(s => Trim(s));
+            CreateMap<DbConnectionImportResource, ImportExport.DbConnectionImport>().AddTransform<string>(s => Trim(s));
+            CreateMap<DbQueryImportResource, ImportExport.DbQueryImport>().AddTransform<string>(s => Trim(s));
+            CreateMap<ListImportResource, ImportExport.ListImport>().AddTransform<string>(s => Trim(s));
+            CreateMap<WikiItemImportResource, ImportExport.WikiItemImport>().AddTransform<string>(s => Trim(s));
+            CreateMap<WebhookIntegrationImportResource, ImportExport.WebhookIntegrationImport>().AddTransform<string>(s => Trim(s));
+            CreateMap<RootIntegrationTriggerImportResource, ImportExport.RootIntegrationTriggerImport>().AddTransform<string>(s => Trim(s));
+            CreateMap<ServiceIntegrationTriggerImportResource, ImportExport.ServiceIntegrationTriggerImport>().AddTransform<string>(s => Trim(s));
+            CreateMap<OfferingIntegrationTriggerImportResource, ImportExport.OfferingIntegrationTriggerImport>().AddTransform<string>(s => Trim(s));
+            CreateMap<FolderIntegrationTriggerImportResource, ImportExport.FolderIntegrationTriggerImport>().AddTransform<string>(s => Trim(s));
         }
 
         /// <summary>

@@ -74,7 +74,7 @@ namespace Evmeto.AutomationPortal.Api.Middleware
 
                     if ( string.IsNullOrEmpty( licenseString ) )
                     {
-                        throw new LicensingException( "No license found." );
+                        throw new Management.Common.DotNet.Exception.LicensingException( "No license found." );
                     }
 
                     // The validator checks the license against the current directory user count,

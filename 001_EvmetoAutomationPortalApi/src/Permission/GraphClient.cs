@@ -8,7 +8,9 @@ using Evmeto.AutomationPortal.Api.Domain.Permission;
 using Evmeto.AutomationPortal.Api.Domain.Query;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
 using Microsoft.Identity.Web;
+using Microsoft.Kiota.Abstractions;
 
 namespace Evmeto.AutomationPortal.Api.Permission;
 
@@ -73,7 +75,7 @@ public class GraphClient : IDirectoryClient
                 _logger.LogInformation("Attempting to retrieve transitive member groups. Attempt {CurrentTry} of {MaxTryCount}", currentTry, MaxTryCount);
                 return await TryGetAllTransitiveMemberOf();
             }
-            catch (ServiceException serviceException)
+            catch (ApiException serviceException)
             {
                 var errorMessage = string.Format(CultureInfo.InvariantCulture, Resources.GraphClientGroupError, serviceException.Message);
                 _logger.LogError(serviceException, errorMessage);
@@ -123,7 +125,7 @@ public class GraphClient : IDirectoryClient
             // turned into TokenExpiredException if the token expired, and otherwise rethrown.
             return await TryGetGroups(nextLink, search, pageSize);
         }
-        catch (ServiceException serviceException)
+        catch (ApiException serviceException)
         {
             var errorMessage = string.Format(CultureInfo.InvariantCulture, Resources.GraphClientGroupError, serviceException.Message);
             _logger.LogError(serviceException, errorMessage);
@@ -203,15 +205,13 @@ public class GraphClient : IDirectoryClient
         {
             _logger.LogInformation("Attempting to retrieve current user information.");
             var user = await _graphServiceClient.Me
-                .Request()
-                .Select("displayName,mail,userPrincipalName")
-                .GetAsync();
+                .GetAsync(r => r.QueryParameters.Select = ["displayName", "mail", "userPrincipalName"]);
             // Falls back to the user principal name when the mail attribute is empty. The
             // null-forgiving operator suppresses the compiler warning, so either value can still
             // be null at runtime.
-            return (user.DisplayName, user.Mail ?? user.UserPrincipalName)!;
+            return (user!.DisplayName, user.Mail ?? user.UserPrincipalName)!;
         }
-        catch (ServiceException serviceException)
+        catch (ApiException serviceException)
         {
             _logger.LogError(serviceException, "Failed to retrieve current user information.");
             throw;
@@ -228,24 +228,24 @@ public class GraphClient : IDirectoryClient
         List<string> names = [];
         // TransitiveMemberOf also returns non-group objects such as directory roles; the OfType
         // filter keeps only Group entries.
-        var initialRequest = await _graphServiceClient.Me.TransitiveMemberOf.Request().GetAsync();
+        var initialRequest = await _graphServiceClient.Me.TransitiveMemberOf.GetAsync();
         var allResults = initialRequest;
 
         names.AddRange(
-            allResults
+            allResults!.Value!
                 .OfType<Group>()
                 .Select(x => x.DisplayName)
                 .Where(name => !string.IsNullOrEmpty(name)));
 
         // Follows every page until Graph returns no next page, so the full membership is returned
         // rather than only the first page.
-        while (allResults.NextPageRequest != null)
+        while (allResults.OdataNextLink != null)
         {
-            var paginationResult = await allResults.NextPageRequest.GetAsync();
+            var paginationResult = await _graphServiceClient.Me.TransitiveMemberOf.WithUrl(allResults.OdataNextLink).GetAsync();
             allResults = paginationResult;
 
             names.AddRange(
-                allResults
+                allResults!.Value!
                     .OfType<Group>()
                     .Select(x => x.DisplayName)
                     .Where(name => !string.IsNullOrEmpty(name)));
@@ -268,33 +268,28 @@ public class GraphClient : IDirectoryClient
         // request, so search and pageSize are ignored here.
         if (!string.IsNullOrEmpty(nextLink))
         {
-            GraphServiceGroupsCollectionRequest groupsRequest = new(
-                nextLink,
-                _graphServiceClient,
-                null);
-            var groupsPage = await groupsRequest.GetAsync();
-            return CreateResult(groupsPage);
+            var groupsPage = await _graphServiceClient.Groups.WithUrl(nextLink).GetAsync();
+            return CreateResult(groupsPage!);
         }
 
-        List<QueryOption> queryOptions = [];
-        // $count=true asks Graph to include @odata.count, which CreateResult reads as TotalCount.
-        queryOptions.Add(new QueryOption("$count", "true"));
-        if (!string.IsNullOrEmpty(search))
+        var page = await _graphServiceClient.Groups.GetAsync(request =>
         {
-            // Doubles each backslash so it reaches Graph escaped inside the quoted $search term.
-            // The quotes (%22) and colon (%3A) are passed already percent-encoded.
-            search = search.Replace("\\", "\\\\"); // Backslashes are also invalid characters in the $search param and need to be escaped
-            queryOptions.Add(
-                new QueryOption("$search", $"%22displayName%3A{search}%22 OR %22description%3A{search}%22"));
-        }
+            // $count=true asks Graph to include @odata.count, which CreateResult reads as TotalCount.
+            request.QueryParameters.Count = true;
+            if (!string.IsNullOrEmpty(search))
+            {
+                // Doubles each backslash so it reaches Graph escaped inside the quoted $search term.
+                // The request builder percent-encodes the quotes and colon.
+                search = search.Replace("\\", "\\\\"); // Backslashes are also invalid characters in the $search param and need to be escaped
+                request.QueryParameters.Search = $"\"displayName:{search}\" OR \"description:{search}\"";
+            }
 
-        var request = _graphServiceClient.Groups.Request(queryOptions)
-            .Top(pageSize)
-            .Select("displayName,description,id");
-        // Graph accepts $search and $count on groups only together with this header.
-        request.Headers.Add(new HeaderOption("ConsistencyLevel", "eventual"));
-        var page = await request.GetAsync();
-        return CreateResult(page);
+            request.QueryParameters.Top = pageSize;
+            request.QueryParameters.Select = ["displayName", "description", "id"];
+            // Graph accepts $search and $count on groups only together with this header.
+            request.Headers.Add("ConsistencyLevel", "eventual");
+        });
+        return CreateResult(page!);
     }
 
     /// <summary>
@@ -302,21 +297,10 @@ public class GraphClient : IDirectoryClient
     /// </summary>
     /// <param name="page">Contains the query options to build the next page link.</param>
     /// <returns>The next page URL, or an empty string if there is no further page.</returns>
-    private string GetNextLink(IGraphServiceGroupsCollectionPage page)
+    private string GetNextLink(GroupCollectionResponse page)
     {
-        if (page.NextPageRequest == null)
-        {
-            return string.Empty;
-        }
-
-        // The next link is rebuilt from the Graph request's own query options so that the caller
-        // can pass it back unchanged as nextLink.
-        var query = string.Join("&", page.NextPageRequest.QueryOptions.Select(x => x.Name + "=" + x.Value));
-        UriBuilder uri = new(page.NextPageRequest.RequestUrl)
-        {
-            Query = query
-        };
-        return uri.ToString();
+        // Graph's next link is a full URL that the caller can pass back unchanged as nextLink.
+        return page.OdataNextLink ?? string.Empty;
     }
 
     /// <summary>
@@ -324,12 +308,11 @@ public class GraphClient : IDirectoryClient
     /// </summary>
     /// <param name="page">The page of data to convert.</param>
     /// <returns>An odata query result of a collection of user groups</returns>
-    private OdataQueryResult<UserGroup> CreateResult(IGraphServiceGroupsCollectionPage page)
+    private OdataQueryResult<UserGroup> CreateResult(GroupCollectionResponse page)
     {
         // The count is present only when the request asked for $count; when it is missing,
         // TotalCount comes out as null.
-        page.AdditionalData.TryGetValue("@odata.count", out var count);
-        var groups = page.Select(
+        var groups = page.Value!.Select(
                             x => new UserGroup
                             {
                                 Description = x.Description,
@@ -343,7 +326,7 @@ public class GraphClient : IDirectoryClient
             NextLink = GetNextLink(page),
             Items = groups,
             Count = groups.Count,
-            TotalCount = ((JsonElement?)count)?.GetInt32()
+            TotalCount = (int?)page.OdataCount
         };
     }
 

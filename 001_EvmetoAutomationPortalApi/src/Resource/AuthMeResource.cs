@@ -1,4 +1,3 @@
-using Evmeto.AutomationPortal.Api.Constants;
 using System.Text.Json.Serialization;
 
 namespace Evmeto.AutomationPortal.Api.Resource;

@@ -1,10 +1,9 @@
 using AutoMapper;
-using Evmeto.AutomationPortal.Api.Helpers;
 using Evmeto.AutomationPortal.Common.Domain.Model;
 
 namespace Evmeto.AutomationPortal.Api.Resource
 {
-    public class FolderIntegrationTriggerResource : IntegrationTriggerBase
+    public class FolderIntegrationTriggerResource : IntegrationTriggerResourceBase
     {
         /// <summary>
         /// Owning folder id, the value the folderId filter matches.

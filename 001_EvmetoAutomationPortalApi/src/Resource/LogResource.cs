@@ -1,4 +1,3 @@
-using Evmeto.AutomationPortal.Api.Helpers;
 using System;
 
 namespace Evmeto.AutomationPortal.Api.Resource

@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using Evmeto.AutomationPortal.Api.Helpers;
 using Evmeto.AutomationPortal.Common.Domain.Model;
 
 namespace Evmeto.AutomationPortal.Api.Resource

@@ -1,4 +1,3 @@
-using Evmeto.AutomationPortal.Api.Helpers;
 using Evmeto.AutomationPortal.Common.Domain.Model;
 
 namespace Evmeto.AutomationPortal.Api.Resource

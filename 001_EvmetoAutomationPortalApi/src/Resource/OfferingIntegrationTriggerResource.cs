@@ -1,10 +1,9 @@
 using AutoMapper;
-using Evmeto.AutomationPortal.Api.Helpers;
 using Evmeto.AutomationPortal.Common.Domain.Model;
 
 namespace Evmeto.AutomationPortal.Api.Resource
 {
-    public class OfferingIntegrationTriggerResource : IntegrationTriggerBase
+    public class OfferingIntegrationTriggerResource : IntegrationTriggerResourceBase
     {
         /// <summary>
         /// Owning offering id, the value the offeringId filter matches.

@@ -1,4 +1,3 @@
-using Evmeto.AutomationPortal.Api.Domain.Extention;
 using Evmeto.AutomationPortal.Common.Domain.Model;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 using AutoMapper;
-using Evmeto.AutomationPortal.Api.Helpers;
 using Evmeto.AutomationPortal.Common.Domain.Model;
 
 namespace Evmeto.AutomationPortal.Api.Resource
@@ -7,7 +6,7 @@ namespace Evmeto.AutomationPortal.Api.Resource
     /// <summary>
     /// Carries only what IntegrationTriggerBase defines and adds no owner id.
     /// </summary>
-    public class RootIntegrationTriggerResource : IntegrationTriggerBase
+    public class RootIntegrationTriggerResource : IntegrationTriggerResourceBase
     {
     }
 }

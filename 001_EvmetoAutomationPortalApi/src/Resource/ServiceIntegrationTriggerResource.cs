@@ -1,10 +1,9 @@
 using AutoMapper;
-using Evmeto.AutomationPortal.Api.Helpers;
 using Evmeto.AutomationPortal.Common.Domain.Model;
 
 namespace Evmeto.AutomationPortal.Api.Resource
 {
-    public class ServiceIntegrationTriggerResource : IntegrationTriggerBase
+    public class ServiceIntegrationTriggerResource : IntegrationTriggerResourceBase
     {
         /// <summary>
         /// Owning service id, the value the serviceId filter matches.

@@ -1,5 +1,3 @@
-using Evmeto.AutomationPortal.Api.Domain.Extention;
-using Evmeto.AutomationPortal.Api.Domain.Persistence;
 using Microsoft.AspNetCore.Mvc;
 using MR.AspNetCore.Pagination;
 

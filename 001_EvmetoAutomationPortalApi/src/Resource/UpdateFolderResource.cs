@@ -1,4 +1,3 @@
-using Evmeto.AutomationPortal.Api.Domain.Persistence;
 
 namespace Evmeto.AutomationPortal.Api.Resource
 {

@@ -1,4 +1,3 @@
-using Evmeto.AutomationPortal.Api.Domain.Extension;
 
 namespace Evmeto.AutomationPortal.Api.Resource
 {

@@ -1,4 +1,3 @@
-using Evmeto.AutomationPortal.Api.Domain.Extension;
 using System.Collections.Generic;
 
 namespace Evmeto.AutomationPortal.Api.Resource

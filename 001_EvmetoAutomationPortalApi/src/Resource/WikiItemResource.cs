@@ -1,4 +1,3 @@
-using Evmeto.AutomationPortal.Api.Domain.Extension;
 using Evmeto.AutomationPortal.Common.Domain.Model;
 
 namespace Evmeto.AutomationPortal.Api.Resource

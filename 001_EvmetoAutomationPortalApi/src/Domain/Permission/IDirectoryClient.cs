@@ -16,5 +16,5 @@ public interface IDirectoryClient
 	/// </summary>
 	Task<OdataQueryResult<UserGroup>> GetGroups(string nextLink, string search, int pageSize);
 	int GetUserCount();
-	Task<(string? Name, string? Email)> GetCurrentUserInfoAsync();
+	Task<(string? DisplayName, string? EmailAddress)> GetCurrentUserInfoAsync();
 }

@@ -1,6 +1,7 @@
 using Evmeto.AutomationPortal.Common.Domain.Model;
 
 namespace Evmeto.AutomationPortal.Api.Domain.Repository;
+using Service = Evmeto.AutomationPortal.Common.Domain.Model.Service;
 
 /// <summary>
 /// Bulk deletion across the store; callers should treat these as irreversible.

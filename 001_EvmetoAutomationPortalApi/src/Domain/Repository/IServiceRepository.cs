@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 
 namespace Evmeto.AutomationPortal.Api.Domain.Repository;
+using Service = Evmeto.AutomationPortal.Common.Domain.Model.Service;
 
 /// <summary>
 /// Repository for services, with queries, tracked changes, export and import.

@@ -1,13 +1,15 @@
 using EnsureThat;
 
 using Evmeto.AutomationPortal.Api.Domain.ImportExport;
-using Evmeto.AutomationPortal.Api.Domain.Model;
-using Evmeto.AutomationPortal.Api.Persistence.Context;
+using Evmeto.AutomationPortal.Common.Domain.Model;
+using Evmeto.AutomationPortal.Common.Persistence.Context;
 using Evmeto.AutomationPortal.Api.Resource;
 
 using Microsoft.EntityFrameworkCore;
 
 namespace Evmeto.AutomationPortal.Api.Persistence.Extensions;
+using Service = Evmeto.AutomationPortal.Common.Domain.Model.Service;
+using ImportExport = Evmeto.AutomationPortal.Api.Domain.ImportExport.ImportExport;
 /// <summary>
 /// Imports exported portal configuration into the database. Each record is matched to an existing
 /// one by UniqueId, never by Id. Exported integer Ids are used only as keys in the old-to-new maps
@@ -640,7 +642,7 @@ public static class AppDbContextExtensions
 	/// Imports one database connection with the same Keep and Overwrite rules as services. Only the
 	/// fields shown here are copied.
 	/// </summary>
-	private static async Task<Domain.Model.DatabaseConnection> ImportDbConnection(this AppDbContext context, Domain.Model.DatabaseConnection databaseConnection, CollisionOptions collisionOptions, string owner)
+	private static async Task<Common.Domain.Model.DatabaseConnection> ImportDbConnection(this AppDbContext context, Common.Domain.Model.DatabaseConnection databaseConnection, CollisionOptions collisionOptions, string owner)
 	{
 		Ensure.That(context).IsNotNull();
 		Ensure.That(databaseConnection).IsNotNull();
@@ -670,7 +672,7 @@ public static class AppDbContextExtensions
 			return existingItem;
 		}
 
-		var newItem = new Domain.Model.DatabaseConnection
+		var newItem = new Common.Domain.Model.DatabaseConnection
 		{
 			Name = databaseConnection.Name,
 			Description = databaseConnection.Description,
@@ -727,7 +729,7 @@ public static class AppDbContextExtensions
 	/// Imports one query. Its ConnectionId must be present in connectionMap, or the method throws,
 	/// on both the overwrite and insert paths.
 	/// </summary>
-	private static async Task<Domain.Model.Query> ImportQuery(this AppDbContext context, Domain.Model.Query query, CollisionOptions collisionOptions, string owner, Dictionary<int, int> connectionMap)
+	private static async Task<Common.Domain.Model.Query> ImportQuery(this AppDbContext context, Common.Domain.Model.Query query, CollisionOptions collisionOptions, string owner, Dictionary<int, int> connectionMap)
 	{
 		Ensure.That(context).IsNotNull();
 		Ensure.That(query).IsNotNull();
@@ -761,7 +763,7 @@ public static class AppDbContextExtensions
 			return existingItem;
 		}
 
-		var newItem = new Domain.Model.Query
+		var newItem = new Common.Domain.Model.Query
 		{
 			CommandType = query.CommandType,
 			CommandText = query.CommandText,
@@ -869,7 +871,7 @@ public static class AppDbContextExtensions
 	/// <summary>
 	/// Imports one query output. Its QueryId must be mapped, or the method throws.
 	/// </summary>
-	private static async Task<Domain.Model.QueryOutput> ImportQueryOutput(this AppDbContext context, Domain.Model.QueryOutput queryOutput, CollisionOptions collisionOptions, Dictionary<int, int> queryMap)
+	private static async Task<Common.Domain.Model.QueryOutput> ImportQueryOutput(this AppDbContext context, Common.Domain.Model.QueryOutput queryOutput, CollisionOptions collisionOptions, Dictionary<int, int> queryMap)
 	{
 		Ensure.That(context).IsNotNull();
 		Ensure.That(queryOutput).IsNotNull();
@@ -895,7 +897,7 @@ public static class AppDbContextExtensions
 			return existingItem;
 		}
 
-		var newItem = new Domain.Model.QueryOutput
+		var newItem = new Common.Domain.Model.QueryOutput
 		{
 			ColumnName = queryOutput.ColumnName,
 			Deleted = queryOutput.Deleted,
@@ -961,7 +963,7 @@ public static class AppDbContextExtensions
 			return;
 		}
 
-		var newItem = new Domain.Model.QueryParameter
+		var newItem = new Common.Domain.Model.QueryParameter
 		{
 			ParameterName = queryParameter.ParameterName,
 			Deleted = queryParameter.Deleted,

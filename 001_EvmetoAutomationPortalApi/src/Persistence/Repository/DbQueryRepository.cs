@@ -9,7 +9,7 @@ using Evmeto.AutomationPortal.Api.Domain.Exception;
 using Evmeto.AutomationPortal.Api.Domain.ImportExport;
 using Evmeto.AutomationPortal.Api.Domain.Query;
 using Evmeto.AutomationPortal.Api.Domain.Repository;
-using Evmeto.AutomationPortal.Api.Persistence.Context;
+using Evmeto.AutomationPortal.Api.Persistence.Extensions;
 using Evmeto.AutomationPortal.Common.Domain.Model;
 using Evmeto.AutomationPortal.Common.Persistence.Context;
 using Microsoft.AspNetCore.Http;

@@ -2,13 +2,12 @@ using Evmeto.AutomationPortal.Api.Domain.Exception;
 using Evmeto.AutomationPortal.Api.Domain.ImportExport;
 using Evmeto.AutomationPortal.Api.Domain.Permission;
 using Evmeto.AutomationPortal.Api.Domain.Repository;
-using Evmeto.AutomationPortal.Common.Domain.EventBus;
 using Evmeto.AutomationPortal.Common.Domain.Model;
 using Evmeto.AutomationPortal.Common.Persistence.Context;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using MR.AspNetCore.Pagination;
-using Resources = Evmeto.AutomationPortal.Api.Domain.Repository.Resources;
+using Resources = Evmeto.AutomationPortal.Api.Resources;
 
 namespace Evmeto.AutomationPortal.Api.Persistence.Repository;
 

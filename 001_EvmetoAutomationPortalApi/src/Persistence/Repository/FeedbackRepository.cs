@@ -2,14 +2,13 @@ using Evmeto.AutomationPortal.Api.Domain.Exception;
 using Evmeto.AutomationPortal.Api.Domain.ImportExport;
 using Evmeto.AutomationPortal.Api.Domain.Query;
 using Evmeto.AutomationPortal.Api.Domain.Repository;
-using Evmeto.AutomationPortal.Common.Domain.EventBus;
 using Evmeto.AutomationPortal.Common.Domain.Model;
 using Evmeto.AutomationPortal.Common.Persistence.Context;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using MR.AspNetCore.Pagination;
 using MR.EntityFrameworkCore.KeysetPagination;
-using Resources = Evmeto.AutomationPortal.Api.Domain.Repository.Resources;
+using Resources = Evmeto.AutomationPortal.Api.Resources;
 
 namespace Evmeto.AutomationPortal.Api.Persistence.Repository;
 

@@ -1,13 +1,14 @@
 using AutoFilterer.Extensions;
-using Ensure.That;
+using EnsureThat;
 using Evmeto.AutomationPortal.Api.Domain.Exception;
 using Evmeto.AutomationPortal.Api.Domain.ImportExport;
 using Evmeto.AutomationPortal.Api.Domain.Permission;
 using Evmeto.AutomationPortal.Api.Domain.Query;
 using Evmeto.AutomationPortal.Api.Domain.Repository;
 using Evmeto.AutomationPortal.Api.Domain.Service;
-using Evmeto.AutomationPortal.Api.Persistence.Context;
+using Evmeto.AutomationPortal.Api.Persistence.Extensions;
 using Evmeto.AutomationPortal.Common.Domain.Model;
+using Query = Evmeto.AutomationPortal.Common.Domain.Model.Query;
 using Evmeto.AutomationPortal.Common.Persistence.Context;
 using Microsoft.EntityFrameworkCore;
 using MR.AspNetCore.Pagination;

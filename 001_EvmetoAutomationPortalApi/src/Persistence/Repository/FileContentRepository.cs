@@ -31,7 +31,7 @@ public class FileContentRepository : RepositoryBase, FileContentRepo
                                                               FileName = fc.FileName,
                                                               ContentType = fc.ContentType
                                                           })
-                                                          .ApplySort(query.GetSortDictionary());
+                                                          .ApplySort(query.GetSortDictionary<FileContent>());
 
         // Apply limit if specified
         if (query.Limit > 0)

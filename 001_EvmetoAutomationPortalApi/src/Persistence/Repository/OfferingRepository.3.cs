@@ -3,21 +3,17 @@ using Evmeto.AutomationPortal.Api.Domain.ImportExport;
 using Evmeto.AutomationPortal.Api.Domain.Query;
 using Evmeto.AutomationPortal.Common.Domain.Model;
 using Evmeto.AutomationPortal.Api.Domain.Repository;
-using Evmeto.AutomationPortal.Api.Infrastructure.Auth;
-using Evmeto.AutomationPortal.Api.Infrastructure.Persistence.Context;
 using Evmeto.AutomationPortal.Api.Persistence.Extensions;
-using Evmeto.AutomationPortal.Common.Enum;
 using Microsoft.EntityFrameworkCore;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Web;
-using Evmeto.AutomationPortal.Api.Domain.Constant;
-using Evmeto.AutomationPortal.Api.Infrastructure.Encryption;
 
 namespace Evmeto.AutomationPortal.Api.Persistence.Repository
 {
+    using Service = Evmeto.AutomationPortal.Common.Domain.Model.Service;
     public partial class OfferingRepository : RepositoryBase, IOfferingRepository
     {
         /// <summary>

@@ -4,18 +4,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
-using Evmeto.AutomationPortal.Api.Domain.Data;
 using Evmeto.AutomationPortal.Api.Domain.Exception;
-using Evmeto.AutomationPortal.Api.Domain.Extension;
 using Evmeto.AutomationPortal.Api.Domain.ImportExport;
-using Evmeto.AutomationPortal.Api.Domain.ImportExport.Item;
-using Evmeto.AutomationPortal.Api.Domain.Infrastructure;
-using Evmeto.AutomationPortal.Api.Domain.Infrastructure.Authorisation;
 using Evmeto.AutomationPortal.Api.Domain.Repository;
-using Evmeto.AutomationPortal.Api.Domain.Repository.Filters;
 using Evmeto.AutomationPortal.Common.Domain.Model;
-using Evmeto.AutomationPortal.Common.Domain.Model.Enumeration;
-using Evmeto.AutomationPortal.Api.Persistence.Data;
 using Microsoft.EntityFrameworkCore;
 
 namespace Evmeto.AutomationPortal.Api.Persistence.Repository

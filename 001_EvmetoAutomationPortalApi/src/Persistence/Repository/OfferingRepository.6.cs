@@ -1,11 +1,6 @@
 using Evmeto.AutomationPortal.Api.Domain.Exception;
 using Evmeto.AutomationPortal.Api.Domain.Repository;
-using Evmeto.AutomationPortal.Common.Domain.Attributes;
 using Evmeto.AutomationPortal.Common.Domain.Model;
-using Evmeto.AutomationPortal.Common.Services;
-using Evmeto.AutomationPortal.Common.Services.Automation;
-using Evmeto.AutomationPortal.Common.Services.Data_Storage;
-using Evmeto.AutomationPortal.Common.Services.Http;
 using Microsoft.EntityFrameworkCore;
 
 namespace Evmeto.AutomationPortal.Api.Persistence.Repository
@@ -28,7 +23,7 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Repository
                 : offering.AdApprovalGroup.Split(";").ToList();
             // Removes run before adds, so a group both removed and added in one request ends up
             // present.
-            foreach (Permission p in permissions.Permissions.Where(p => p.Operation.Equals("remove", StringComparison.InvariantCultureIgnoreCase) && p.GroupType.Equals("approval", StringComparison.InvariantCultureIgnoreCase)).ToList())
+            foreach (OfferingPermission p in permissions.Permissions.Where(p => p.Operation.Equals("remove", StringComparison.InvariantCultureIgnoreCase) && p.GroupType.Equals("approval", StringComparison.InvariantCultureIgnoreCase)).ToList())
             {
                 List<string> AdGroupsToRem = p.Groups.Select(g => g.DisplayName).ToList();
                 // Except also drops duplicates from the remaining list, and the names are matched
@@ -36,7 +31,7 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Repository
                 AdGroups = AdGroups.Except(AdGroupsToRem).ToList();
             }
             // add groups (if any)
-            foreach (Permission p in permissions.Permissions
+            foreach (OfferingPermission p in permissions.Permissions
                 .Where(p => p.Operation.Equals("add", StringComparison.InvariantCultureIgnoreCase) && p.GroupType.Equals("approval", StringComparison.InvariantCultureIgnoreCase)).ToList())
             {
                 List<string> AdGroupsToAdd = p.Groups.Select(g => g.DisplayName).ToList();
@@ -45,7 +40,7 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Repository
             // replace groups (if any)
             if(permissions.Permissions.Any(p => p.Operation.Equals("replace", StringComparison.InvariantCultureIgnoreCase) && p.GroupType.Equals("approval", StringComparison.InvariantCultureIgnoreCase)))
             {
-                foreach (Permission p in permissions.Permissions
+                foreach (OfferingPermission p in permissions.Permissions
                 .Where(p => p.Operation.Equals("replace", StringComparison.InvariantCultureIgnoreCase) && p.GroupType.Equals("approval", StringComparison.InvariantCultureIgnoreCase)))
                 {
                     List<string> AdGroupsToReplace = p.Groups.Select(g => g.DisplayName).ToList();

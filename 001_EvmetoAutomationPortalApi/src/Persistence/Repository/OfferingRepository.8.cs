@@ -1,8 +1,6 @@
-using Evmeto.AutomationPortal.Api.Domain.HealthCheck;
 using Evmeto.AutomationPortal.Api.Domain.ImportExport;
 using Evmeto.AutomationPortal.Api.Domain.Repository;
 using Evmeto.AutomationPortal.Common.Domain.Model;
-using Evmeto.AutomationPortal.Common.Helpers;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -10,6 +8,7 @@ using MR.EntityFrameworkCore.KeysetPagination;
 using System.Data;
 
 namespace Evmeto.AutomationPortal.Api.Persistence.Repository;
+using Service = Evmeto.AutomationPortal.Common.Domain.Model.Service;
 
 public partial class OfferingRepository : RepositoryBase, IOfferingRepository
 {

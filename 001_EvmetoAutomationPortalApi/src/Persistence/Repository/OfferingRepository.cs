@@ -67,11 +67,10 @@ public partial class OfferingRepository(
             throw new ResourceNotFoundException(string.Format(Resources.ResourceNotFound, nameof(Offering), offeringId));
         }
 
-        // Offerings are checked against Run rights; allowIfNoGroup lets an offering with no group
-        // assigned be opened by anyone.
+        // Offerings are checked against Run rights.
         if (offering.OfferingType == OfferingType.Offering)
         {
-            var isAuthorized = await _permissionSvc.IsOfferingAuthorizedAsync(offering, OfferingGroupType.Run, allowIfNoGroup: true);
+            var isAuthorized = await _permissionSvc.IsOfferingAuthorizedAsync(offering, OfferingGroupType.Run);
             if (!isAuthorized)
             {
                 throw new ResourceForbiddenException(string.Format(Resources.ResourceForbidden, nameof(Offering), offeringId));

@@ -10,6 +10,7 @@ using MR.AspNetCore.Pagination;
 using MR.EntityFrameworkCore.KeysetPagination;
 
 namespace Evmeto.AutomationPortal.Api.Persistence.Repository;
+using Service = Evmeto.AutomationPortal.Common.Domain.Model.Service;
 public class RequestStatsRepository : RepositoryBase, IRequestStatsRepository
 {
 	private const string Closed = "Closed";
@@ -64,9 +65,9 @@ public class RequestStatsRepository : RepositoryBase, IRequestStatsRepository
 
 		var requestTotalStats = new RequestTotalStats()
 		{
-			RequestsTotal = totalRequests,
-			RequestsCreated = totalRequestsCompleted,
-			TotalRequestTimeSaved = completedRequestTimeSaved,
+			TotalRequestCount = totalRequests,
+			ClosedRequestCount = totalRequestsCompleted,
+			TotalTimeSaved = completedRequestTimeSaved,
 			LeadTime = velocity,
 			TotalCostSaved = totalCostSaved
 		};

@@ -1,4 +1,3 @@
-using Evmeto.AutomationPortal.Api.Application;
 using Evmeto.AutomationPortal.Api.Domain.Exception;
 using Evmeto.AutomationPortal.Api.Domain.ImportExport;
 using Evmeto.AutomationPortal.Api.Domain.Query;

@@ -4,7 +4,7 @@ using Evmeto.AutomationPortal.Api.Domain.Exception;
 using Evmeto.AutomationPortal.Api.Domain.ImportExport;
 using Evmeto.AutomationPortal.Api.Domain.Query;
 using Evmeto.AutomationPortal.Api.Domain.Repository;
-using Evmeto.AutomationPortal.Api.Persistence.Context;
+using Evmeto.AutomationPortal.Api.Persistence.Extensions;
 using Evmeto.AutomationPortal.Common.Domain.Model;
 using Evmeto.AutomationPortal.Common.Persistence.Context;
 using Microsoft.EntityFrameworkCore;
@@ -14,6 +14,7 @@ using System.Linq.Expressions;
 
 namespace Evmeto.AutomationPortal.Api.Persistence.Repository
 {
+    using Service = Evmeto.AutomationPortal.Common.Domain.Model.Service;
     public class ServiceRepository(
         AppDbContext context,
         IPaginationService paginationService,

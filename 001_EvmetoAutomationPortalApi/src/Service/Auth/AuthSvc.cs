@@ -1,5 +1,5 @@
 using System.Security.Claims;
-using Ensure.That;
+using EnsureThat;
 using Evmeto.AutomationPortal.Api.Domain.Exception;
 using Evmeto.AutomationPortal.Api.Domain.Permission;
 using Evmeto.AutomationPortal.Api.Domain.Service;

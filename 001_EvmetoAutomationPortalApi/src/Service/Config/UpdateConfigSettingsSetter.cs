@@ -1,7 +1,7 @@
 using System;
 using Evmeto.AutomationPortal.Api.Resource;
 using Evmeto.AutomationPortal.Common.Domain.Model;
-using Ensure.That;
+using EnsureThat;
 
 namespace Evmeto.AutomationPortal.Api.Service.Config;
 

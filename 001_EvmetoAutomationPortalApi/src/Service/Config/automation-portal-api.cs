@@ -124,7 +124,7 @@ namespace Evmeto.AutomationPortal.Api.Service.Config
             // reaches the setter or the database.
             if (!global::Evmeto.Management.Common.DotNet.Licensing.Validator.PortalLicenseValidator.IsValidFormat(updateLicenseResource.License))
             {
-                throw new global::Evmeto.AutomationPortal.Api.Domain.Exception.LicensingException(Resources.LicenseInvalidFormat);
+                throw new global::Evmeto.Management.Common.DotNet.Exception.LicensingException(Resources.LicenseInvalidFormat);
             }
 
             var configSettings = (await _configSettingsRepository.GetConfigSettings()).Resource;
@@ -251,7 +251,7 @@ namespace Evmeto.AutomationPortal.Api.Service.Config
 namespace Evmeto.AutomationPortal.Api.Service.Config
 {
     /// <summary>Validates config settings before persisting results to the database. </summary>
-    public class ConfigSettingsValidator : global::Evmeto.AutomationPortal.Api.Service.Validator.ValidatorBase
+    public class ConfigSettingsValidator : global::Evmeto.AutomationPortal.Api.Service.ValidatorBase
     {
         /// <summary>Validates config settings before persisting results to the database. </summary>
         public string ValidatePortalName(string value)

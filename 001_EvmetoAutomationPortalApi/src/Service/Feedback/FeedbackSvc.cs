@@ -1,5 +1,5 @@
 using AutoMapper;
-using Ensure.That;
+using EnsureThat;
 using Evmeto.AutomationPortal.Api.Domain.Exception;
 using Evmeto.AutomationPortal.Api.Domain.ImportExport;
 using Evmeto.AutomationPortal.Api.Domain.Permission;

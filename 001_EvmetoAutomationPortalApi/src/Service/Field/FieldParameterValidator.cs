@@ -1,3 +1,4 @@
+using EnsureThat;
 using Evmeto.AutomationPortal.Common.Domain.Model;
 
 namespace Evmeto.AutomationPortal.Api.Service.Field;

@@ -13,6 +13,7 @@ using Microsoft.Extensions.Logging;
 namespace Evmeto.AutomationPortal.Api.Service.Field;
 
 using Field = Evmeto.AutomationPortal.Common.Domain.Model.Field;
+using CustomQuery = Evmeto.AutomationPortal.Api.Domain.Query.CustomQuery;
 
 public class FieldSvc : IFieldSvc
 {

@@ -66,7 +66,7 @@ namespace Evmeto.AutomationPortal.Api.Service.Field
         {
             // New fields and update resources share one rule, so a change to it affects create and
             // update alike.
-            return ValidateDefaultValue(field.Name, field.DefaultValue, field.Type, field.ReadOnly);
+            return ValidateDefaultValue(field.Name, field.DefaultValue, (FieldType)field.Type, field.ReadOnly);
         }
 
         /// <summary>
@@ -77,16 +77,16 @@ namespace Evmeto.AutomationPortal.Api.Service.Field
         /// <exception cref="FieldValueException">Thrown if the <paramref name="field"/> Default Value is required, but missing.</exception>
         public string ValidateDefaultValue(UpdateFieldResource field)
         {
-            return ValidateDefaultValue(field.Name, field.DefaultValue, field.Type, field.ReadOnly);
+            return ValidateDefaultValue(field.Name, field.DefaultValue, (FieldType)field.Type, field.ReadOnly);
         }
 
         /// <summary>
-        /// The rule only applies to String and StaticList fields. A read-only field of those types
+        /// The rule only applies to TextBox and ListSingleSelection fields. A read-only field of those types
         /// has no other way to get a value, so a blank default is rejected there.
         /// </summary>
         private static string ValidateDefaultValue(string fieldName, string defaultValue, FieldType fieldType, bool readOnly)
         {
-            if (fieldType == FieldType.String || fieldType == FieldType.StaticList)
+            if (fieldType == FieldType.TextBox || fieldType == FieldType.ListSingleSelection)
             {
                 // Whitespace-only counts as missing, so "   " fails here even though it is not
                 // null or empty.

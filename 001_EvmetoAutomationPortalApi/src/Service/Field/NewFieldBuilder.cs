@@ -32,7 +32,7 @@ namespace Evmeto.AutomationPortal.Api.Service.Field
             field.Updated = now;
             field.Deleted = false;
 
-            if (field.Type == FieldType.List)
+            if (field.Type == (int)FieldType.ListSingleSelection)
             {
                 // List fields are never required on creation, whatever the resource asked for.
                 field.Required = false;

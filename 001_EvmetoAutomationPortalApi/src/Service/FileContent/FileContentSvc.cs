@@ -1,5 +1,6 @@
 using System.Text.Json;
 using AutoMapper;
+using EnsureThat;
 using Evmeto.AutomationPortal.Api.Domain.Exception;
 using Evmeto.AutomationPortal.Api.Domain.Permission;
 using Evmeto.AutomationPortal.Api.Domain.Query;
@@ -13,6 +14,7 @@ using HtmlDocument = HtmlAgilityPack.HtmlDocument;
 
 namespace Evmeto.AutomationPortal.Api.Service.FileContent
 {
+    using FileContent = Evmeto.AutomationPortal.Common.Domain.Model.FileContent;
     /// <summary>
     ///     Represents a service for FileContent entity.
     /// </summary>

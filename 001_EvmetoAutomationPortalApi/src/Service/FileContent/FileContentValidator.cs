@@ -1,7 +1,9 @@
+using System.Globalization;
 using Evmeto.AutomationPortal.Api.Domain.Exception;
 using Evmeto.AutomationPortal.Common.Domain.Model;
 
 namespace Evmeto.AutomationPortal.Api.Service.FileContent;
+using FileContent = Evmeto.AutomationPortal.Common.Domain.Model.FileContent;
 
 /// <summary>
 /// Checks values before they are assigned to a FileContent; each method returns its input so it can

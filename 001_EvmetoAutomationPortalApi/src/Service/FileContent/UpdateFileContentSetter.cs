@@ -1,7 +1,9 @@
+using EnsureThat;
 using Evmeto.AutomationPortal.Api.Resource;
 using Evmeto.AutomationPortal.Common.Domain.Model;
 
 namespace Evmeto.AutomationPortal.Api.Service.FileContent;
+using FileContent = Evmeto.AutomationPortal.Common.Domain.Model.FileContent;
 
 /// <summary>
 /// Applies only the fields that a partial update actually supplies, and reports whether any of them

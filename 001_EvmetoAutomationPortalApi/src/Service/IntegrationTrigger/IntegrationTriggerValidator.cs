@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Automation.Common.StringExtensionMethods;
 using EnsureThat;
 using JetBrains.Annotations;
 using Evmeto.AutomationPortal.Api.Domain.Exception;

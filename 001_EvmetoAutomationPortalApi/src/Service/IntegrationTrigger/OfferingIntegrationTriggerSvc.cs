@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using AutoMapper;
 using JetBrains.Annotations;
-using Evmeto.AutomationPortal.Api.Domain.Constant;
 using Evmeto.AutomationPortal.Api.Domain.Exception;
 using Evmeto.AutomationPortal.Api.Domain.Permission;
 using Evmeto.AutomationPortal.Api.Domain.Repository;

@@ -2,7 +2,6 @@ using System;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Evmeto.AutomationPortal.Api.Domain.Exception;
-using Evmeto.AutomationPortal.Api.Domain.Helper;
 using Evmeto.AutomationPortal.Api.Domain.Permission;
 using Evmeto.AutomationPortal.Api.Domain.Repository;
 using Evmeto.AutomationPortal.Api.Domain.Service;
@@ -10,7 +9,6 @@ using Evmeto.AutomationPortal.Api.Resource;
 using AutoMapper;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
-using Evmeto.AutomationPortal.Common.Utilities;
 
 
 namespace Evmeto.AutomationPortal.Api.Service.Maintenance

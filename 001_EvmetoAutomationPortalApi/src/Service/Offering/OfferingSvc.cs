@@ -376,21 +376,21 @@ public class OfferingSvc : IOfferingSvc
                 await PurgeOfferingAsync(offering);
                 result.Purged = true;
             }
-            else if (offeringSetter.SetDeleted())
+            else if (offeringSetter.SetDeleted(true))
             {
                 // Fields of the offering and of its direct children are marked deleted here.
                 // Deeper folders are marked deleted by the recursive walk during the save.
                 offering.Fields.ForEach(field =>
                 {
                     var fieldSetter =new UpdateFieldSetter(field);
-                    fieldSetter.SetDeleted();
+                    fieldSetter.SetDeleted(true);
                 });
                 foreach (var child in offering.Children)
                 {
                     child.Fields.ForEach(field =>
                     {
                         var fieldSetter =new UpdateFieldSetter(field);
-                        fieldSetter.SetDeleted();
+                        fieldSetter.SetDeleted(true);
                     });
                 }
                 
@@ -867,7 +867,7 @@ public class OfferingSvc : IOfferingSvc
         foreach (var child in offering.Children)
         {
             var offeringSetter = new UpdateOfferingSetter(child);
-            offeringSetter.SetDeleted();
+            offeringSetter.SetDeleted(true);
             _offeringRepository.Update(child);
             // Check for children and repeat
             var recursiveChild = (await _offeringRepository.GetOfferingWithChildrenAsync(child.Id)).Resource;

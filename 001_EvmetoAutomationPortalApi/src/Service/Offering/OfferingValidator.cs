@@ -1,6 +1,5 @@
 using AutoMapper.Internal;
 using Evmeto.AutomationPortal.Common.Domain.Model;
-using Evmeto.AutomationPortal.Common.Utilities;
 
 namespace Evmeto.AutomationPortal.Api.Service.Offering
 {

@@ -1,6 +1,5 @@
 using Evmeto.AutomationPortal.Api.Resource;
 using Evmeto.AutomationPortal.Common.Domain.Model;
-using Evmeto.AutomationPortal.Common.Utilities;
 using System;
 
 namespace Evmeto.AutomationPortal.Api.Service.Offering

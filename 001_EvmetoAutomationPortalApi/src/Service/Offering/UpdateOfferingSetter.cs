@@ -1,7 +1,5 @@
 using Evmeto.AutomationPortal.Api.Resource;
 using System;
-using Evmeto.AutomationPortal.Common.Utilities;
-using Evmeto.AutomationPortal.Api.Domain.Helper;
 
 using Ensure = EnsureThat.Ensure;
 using Evmeto.AutomationPortal.Common.Domain.Model;

@@ -10,6 +10,7 @@ using Evmeto.AutomationPortal.Common.Domain.Model;
 
 namespace Evmeto.AutomationPortal.Api.Service.Request
 {
+    using Field = Evmeto.AutomationPortal.Common.Domain.Model.Field;
     /// <summary>
     /// Checks submitted request data against the configured fields, throwing FieldValueException on
     /// the first problem found.
@@ -72,15 +73,15 @@ namespace Evmeto.AutomationPortal.Api.Service.Request
                 // beyond what the builder already parsed.
                 switch (field.Type)
                 {
-                    case (int)FieldType.Text:
-                    case (int)FieldType.Password:
+                    case (int)FieldType.TextBox:
+                    case (int)FieldType.SecureTextBox:
                         ValidateTextBox(field, requestField);
                         break;
-                    case (int)FieldType.List:
-                    case (int)FieldType.ListFilter:
+                    case (int)FieldType.ListSingleSelection:
+                    case (int)FieldType.RadioButton:
                         ValidateSingleSelection(field, requestField);
                         break;
-                    case (int)FieldType.ListMultiSelect:
+                    case (int)FieldType.ListMultipleSelection:
                         ValidateMultipleSelection(field, requestField);
                         break;
                 }

@@ -10,6 +10,7 @@ using Evmeto.AutomationPortal.Common.Domain.Model;
 
 namespace Evmeto.AutomationPortal.Api.Service.Request
 {
+    using Field = Evmeto.AutomationPortal.Common.Domain.Model.Field;
     /// <summary>
     /// Turns attachment field answers into RequestAttachment records and enforces the size limit in
     /// megabytes.
@@ -47,7 +48,7 @@ namespace Evmeto.AutomationPortal.Api.Service.Request
                 var fieldType = (FieldType)field.Type;
 
                 // Answers for non-attachment fields and null answers are skipped.
-                if (fieldType == FieldType.Attachment && newValue.Value != null)
+                if (fieldType == FieldType.FileAttachment && newValue.Value != null)
                 {
                     var file = GetFileAttachmentValue(newValue.Value.ToString(), field);
                     // An attachment with no content gives null and produces no record rather than

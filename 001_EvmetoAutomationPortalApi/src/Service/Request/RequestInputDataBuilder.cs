@@ -10,6 +10,7 @@ using Evmeto.AutomationPortal.Common.Domain.Model;
 
 namespace Evmeto.AutomationPortal.Api.Service.Request
 {
+    using Field = Evmeto.AutomationPortal.Common.Domain.Model.Field;
     /// <summary>
     /// Turns raw submitted answers into typed values stored on RequestData, according to each
     /// field's configured type.
@@ -68,7 +69,7 @@ namespace Evmeto.AutomationPortal.Api.Service.Request
                     }
 
                     // Skip empty Attachments.
-                    if (fieldType != FieldType.Attachment || !string.IsNullOrWhiteSpace((string)requestField.JsonValue))
+                    if (fieldType != FieldType.FileAttachment || !string.IsNullOrWhiteSpace((string)requestField.JsonValue))
                     {
                         fields.Add(requestField);
                     }
@@ -127,7 +128,7 @@ namespace Evmeto.AutomationPortal.Api.Service.Request
                 return GetDateTimeValue(stringFieldValue, field);
             }
 
-            if (fieldType == FieldType.ListMultiSelect)
+            if (fieldType == FieldType.ListMultipleSelection)
             {
                 // The original value is passed here, not the trimmed string, because the JSON
                 // array itself is needed.
@@ -139,12 +140,12 @@ namespace Evmeto.AutomationPortal.Api.Service.Request
                 return string.Empty;
             }
 
-            if (fieldType == FieldType.Table)
+            if (fieldType == FieldType.TableSingleSelection)
             {
                 return GetTableSingleSelectValue(fieldValue, field);
             }
 
-            if (fieldType == FieldType.TableMultiSelect)
+            if (fieldType == FieldType.TableMultipleSelection)
             {
                 return GetTableMultiSelectValue(fieldValue, field);
             }
@@ -154,7 +155,7 @@ namespace Evmeto.AutomationPortal.Api.Service.Request
                 return string.Empty;
             }
 
-            if (fieldType == FieldType.Attachment)
+            if (fieldType == FieldType.FileAttachment)
             {
                 return _attachmentBuilder.GetFileAttachmentValue(stringFieldValue, field)?.Name;
             }

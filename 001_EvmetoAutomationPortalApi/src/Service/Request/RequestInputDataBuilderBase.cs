@@ -8,6 +8,7 @@ using Evmeto.AutomationPortal.Common.Domain.Model;
 
 namespace Evmeto.AutomationPortal.Api.Service.Request
 {
+    using Field = Evmeto.AutomationPortal.Common.Domain.Model.Field;
     /// <summary>
     /// Shared lookup of configured fields for the submitted answers.
     /// </summary>

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 
 namespace Evmeto.AutomationPortal.Api.Service.Request
 {
+    using Field = Evmeto.AutomationPortal.Common.Domain.Model.Field;
     public class RequestInputSecureDataBuilder : RequestInputDataBuilderBase
     {
         public RequestInputSecureDataBuilder(IList<Field> fields) : base(fields)

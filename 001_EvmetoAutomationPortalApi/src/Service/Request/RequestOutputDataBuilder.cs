@@ -9,6 +9,7 @@ using System.Xml;
 
 namespace Evmeto.AutomationPortal.Api.Service.Request
 {
+    using Field = Evmeto.AutomationPortal.Common.Domain.Model.Field;
     public class RequestOutputDataBuilder
     {
         private readonly IList<Field> _fields;
@@ -43,7 +44,7 @@ namespace Evmeto.AutomationPortal.Api.Service.Request
                 var fieldType = (FieldType)field.Type;
 
                 // Static text has no answer, so it is never returned.
-                if (fieldType == FieldType.StaticText)
+                if (fieldType == FieldType.Paragraph)
                 {
                     continue;
                 }
@@ -133,7 +134,7 @@ namespace Evmeto.AutomationPortal.Api.Service.Request
 
             // Multi-select is handled before the blank check, so whitespace-only input gives a
             // one-item array holding that whitespace, not an empty string.
-            if (fieldType == FieldType.MultiSelectList)
+            if (fieldType == FieldType.ListMultipleSelection)
             {
                 return GetListMultiSelectValueXml(fieldValue);
             }
@@ -153,11 +154,11 @@ namespace Evmeto.AutomationPortal.Api.Service.Request
                 // any other text throws FormatException.
                 return bool.Parse(fieldValue);
             }
-            else if (fieldType == FieldType.TableSingleSelectList)
+            else if (fieldType == FieldType.TableSingleSelection)
             {
                 return GetTableSingleSelectValueXml(fieldValue);
             }
-            else if (fieldType == FieldType.TableMultiSelectList)
+            else if (fieldType == FieldType.TableMultipleSelection)
             {
                 return GetTableMultiSelectValueXml(fieldValue);
             }

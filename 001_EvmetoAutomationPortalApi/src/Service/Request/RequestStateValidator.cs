@@ -1,6 +1,5 @@
 using EnsureThat;
 using Evmeto.AutomationPortal.Api.Domain.Exception;
-using Evmeto.AutomationPortal.Api.Service.Assets.Validators;
 using Evmeto.AutomationPortal.Common.Domain.Model;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,31 +1,21 @@
 using AutoMapper;
 using CsvHelper;
-using Ensure.That;
-using Evmeto.AutomationPortal.Api.Domain.Config;
+using EnsureThat;
 using Evmeto.AutomationPortal.Api.Domain.Exception;
 using Evmeto.AutomationPortal.Api.Domain.Permission;
 using Evmeto.AutomationPortal.Api.Domain.Query;
 using Evmeto.AutomationPortal.Api.Domain.Repository;
 using Evmeto.AutomationPortal.Api.Domain.Service;
 using Evmeto.AutomationPortal.Api.Service.Config;
-using Evmeto.AutomationPortal.Api.Service.Csv.Export;
-using Evmeto.AutomationPortal.Api.Service.Csv.Export.Request;
-using Evmeto.AutomationPortal.Api.Service.Property.Cost;
-using Evmeto.AutomationPortal.Api.Service.Property.Duration;
-using Evmeto.AutomationPortal.Api.Service.Request.Validator;
 using Evmeto.AutomationPortal.Api.Resource;
-using Evmeto.AutomationPortal.Common.Service.Data.TypeMapping;
 using Microsoft.EntityFrameworkCore.Storage;
 using Microsoft.AspNetCore.Http;
-using Evmeto.AutomationPortal.Common.Domain.Config;
 using Evmeto.AutomationPortal.Common.Domain.Model;
-using Evmeto.AutomationPortal.Common.Domain.Model.Agent.Data;
-using Evmeto.AutomationPortal.Common.Domain.Model.Request;
-using Evmeto.AutomationPortal.Common.Domain.Model.Request.Data;
 using Microsoft.Extensions.Logging;
 
 namespace Evmeto.AutomationPortal.Api.Service.Request
 {
+    using Field = Evmeto.AutomationPortal.Common.Domain.Model.Field;
     public class RequestSvc : IRequestSvc
     {
         private readonly IPermissionSvc _permissionSvc;

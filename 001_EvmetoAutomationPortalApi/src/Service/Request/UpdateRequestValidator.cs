@@ -1,5 +1,5 @@
 using Evmeto.AutomationPortal.Api.Domain.Exception;
-using Evmeto.AutomationPortal.Api.Domain.Model;
+using Evmeto.AutomationPortal.Common.Domain.Model;
 using Evmeto.AutomationPortal.Api.Domain.Permission;
 using Evmeto.AutomationPortal.Api.Resource;
 
@@ -11,13 +11,13 @@ namespace Evmeto.AutomationPortal.Api.Service.Request;
 /// </summary>
 public class UpdateRequestValidator
 {
-    private readonly Domain.Model.Request _request;
+    private readonly Common.Domain.Model.Request _request;
     private readonly IPermissionSvc _permissionSvc;
     private const string Approved = "Approved";
     private const string Rejected = "Rejected";
     private const string Closed = "Closed";
 
-    public UpdateRequestValidator(Domain.Model.Request request, IPermissionSvc permissionSvc)
+    public UpdateRequestValidator(Common.Domain.Model.Request request, IPermissionSvc permissionSvc)
     {
         EnsureThat.EnsureArg.IsNotNull(request, nameof(request));
         EnsureThat.EnsureArg.IsNotNull(permissionSvc, nameof(permissionSvc));

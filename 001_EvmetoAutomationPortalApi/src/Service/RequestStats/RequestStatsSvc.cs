@@ -6,9 +6,7 @@ using Evmeto.AutomationPortal.Api.Domain.Permission;
 using Evmeto.AutomationPortal.Api.Domain.Query;
 using Evmeto.AutomationPortal.Api.Domain.Repository;
 using Evmeto.AutomationPortal.Api.Domain.Service;
-using Evmeto.AutomationPortal.Api.Exceptions;
 using Evmeto.AutomationPortal.Api.Resource;
-using Evmeto.AutomationPortal.Common.Domain.Constants;
 using Evmeto.AutomationPortal.Common.Domain.Model;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Logging;
@@ -252,8 +250,8 @@ namespace Evmeto.AutomationPortal.Api.Service.RequestStats
             // Both permission checks are started before either is awaited, so they can run at the
             // same time. Awaiting the first before starting the second would run them one after
             // the other.
-            var authorizedOfferingsForApprovalAndTeamGroups = _permissionSvc.GetAuthorizedOfferingsAsync(offeringCollection, OfferingGroupType.HPECompatible, onlyAdditional: false);
-            var authorizedOfferingsForSecurityGroups = _permissionSvc.GetAuthorizedOfferingsAsync(offeringCollection, OfferingGroupType.Compatible, onlyAdditional: false);
+            var authorizedOfferingsForApprovalAndTeamGroups = _permissionSvc.GetAuthorizedOfferingsAsync(offeringCollection, OfferingGroupType.HPECompatible);
+            var authorizedOfferingsForSecurityGroups = _permissionSvc.GetAuthorizedOfferingsAsync(offeringCollection, OfferingGroupType.Compatible);
 
             // Only the offering ids are kept. An empty collection from the repository gives two
             // empty lists rather than null.

@@ -106,10 +106,11 @@ public partial class OfferingRepository : RepositoryBase, IOfferingRepository
             var userName = _permissionSvc.GetUserName();
             // Rebuilt from Context.Offerings because the filtered query feeds the authorisation
             // check; the base conditions and the query filter survive only through the permitted
-            // id list, so sorting has to be applied to this new query.
+            // id list, so sorting and the service have to be applied to this new query.
             offeringsQuery = Context.Offerings
                 .AsNoTracking()
                 .Include(o => o.Favorites.Where(f => f.ResourceType == "Offering" && f.User == userName))
+                .Include(o => o.Service)
                 .Where(o => permittedOfferingIds.Contains(o.Id))
                 .ApplySort(sort);
         }
@@ -187,11 +188,11 @@ public partial class OfferingRepository : RepositoryBase, IOfferingRepository
     /// <remarks>Retrieving the full offering object is an expensive query, as it requires multiple joins</remarks>
     public static Task<List<Offering>> GetOfferingsForAuthorizationCheck(IQueryable<Offering> query)
     {
-        // The projection keeps only the columns the permission service reads, plus Children, so
-        // the call avoids the joins of the full offering.
+        // The projection keeps only the columns the permission service reads, plus the children a
+        // non-administrator can see, so the call avoids the joins of the full offering.
         var search = query
             .Include(o => o.Children)
-            .Select(o => new Offering { Id = o.Id, ServiceId = o.ServiceId, AdSecurityGroup = o.AdSecurityGroup, AdApprovalGroup = o.AdApprovalGroup, AdTeamGroup = o.AdTeamGroup, OfferingType = o.OfferingType, ItemParentId = o.ItemParentId, Children = o.Children })
+            .Select(o => new Offering { Id = o.Id, ServiceId = o.ServiceId, AdSecurityGroup = o.AdSecurityGroup, AdApprovalGroup = o.AdApprovalGroup, AdTeamGroup = o.AdTeamGroup, OfferingType = o.OfferingType, ItemParentId = o.ItemParentId, Children = o.Children.Where(c => !c.Deleted && c.Active).ToList() })
             .ToListAsync();
 
         return search;

@@ -53,8 +53,7 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Repository
         public async Task<QueryResult<Service>> GetActiveServicesAsync(ServiceQuery query, IList<int> serviceIds)
         {
             var sort = query.GetSortDictionary<Service>();
-            // Passing null or an empty list for serviceIds does not return nothing. It removes the
-            // id restriction, so every active, non-deleted service is listed.
+            // Only the given services are listed: an empty list lists none.
             var queryable = BuildServicesQuery(query, onlyActive: true, serviceIds: serviceIds, sort: sort);
             var dbServices = await PaginationService.KeysetPaginateAsync<Service>(
                 queryable,
@@ -82,9 +81,9 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Repository
                 queryable = queryable.Where(s => s.Active);
             }
 
-            // The id filter applies only when at least one id is given. Both null and empty mean
-            // no restriction.
-            if (serviceIds?.Count > 0)
+            // The id filter applies whenever a list is given, even an empty one. Null means no
+            // restriction.
+            if (serviceIds != null)
             {
                 queryable = queryable.Where(s => serviceIds.Contains(s.Id));
             }

@@ -114,7 +114,10 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Repository
             var wikiQuery = Context.WikiItems.AsNoTracking().Include(w => w.Parent).Where(w => !w.Deleted && w.Active && (w.Name.Contains(query.Search) || w.Description.Contains(query.Search)));
             if (!_permissionSvc.IsAdministrator() && !_permissionSvc.IsDeveloper())
             {
-                var allWiki = Context.WikiItems.AsNoTracking().Include(w => w.Parent).Where(w => !w.Deleted && w.Active && (w.Name.Contains(query.Search) || w.Description.Contains(query.Search)));
+                // Every item is loaded tracked first, so each page's Parent chain is complete for the
+                // ancestor check, not just its first level.
+                await Context.WikiItems.LoadAsync();
+                var allWiki = Context.WikiItems.Include(w => w.Parent).Where(w => !w.Deleted && w.Active && (w.Name.Contains(query.Search) || w.Description.Contains(query.Search)));
                 var permittedWikiItemIds = await GetAuthorizedWikiItemIds(allWiki);
 
                 wikiQuery = Context.WikiItems.AsNoTracking().Where(o => permittedWikiItemIds.Contains(o.Id));

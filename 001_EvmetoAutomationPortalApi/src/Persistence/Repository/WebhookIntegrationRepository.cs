@@ -240,16 +240,18 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Repository
                     Endpoint = i.Endpoint,
                     Owner = i.Owner,
                     RootLink = i.RootIntegrationTriggers.Any(),
-                    ServiceLinks = i.ServiceIntegrationTriggers.Where(t => t.Service.Deleted == false).GroupBy(t => new { t.Service.Id, t.Service.Name }).Select(t => new ServiceLink()
+                    // One link per service or offering: a trigger is skipped when an earlier trigger of the
+                    // same integration names the same one (this needs no SQL APPLY).
+                    ServiceLinks = i.ServiceIntegrationTriggers.Where(t => t.Service.Deleted == false && !Context.ServiceIntegrationTriggers.Any(e => e.IntegrationId == t.IntegrationId && e.ServiceId == t.ServiceId && e.Id < t.Id)).Select(t => new ServiceLink()
                     {
-                        Id = t.Key.Id,
-                        Name = t.Key.Name
+                        Id = t.Service.Id,
+                        Name = t.Service.Name
                     }).ToList(),
-                    OfferingLinks = i.OfferingIntegrationTriggers.Where(t => t.Offering.Deleted == false).GroupBy(t => new { t.Offering.Id, t.Offering.Name, t.Offering.OfferingType }).Select(t => new OfferingLink()
+                    OfferingLinks = i.OfferingIntegrationTriggers.Where(t => t.Offering.Deleted == false && !Context.OfferingIntegrationTriggers.Any(e => e.IntegrationId == t.IntegrationId && e.OfferingId == t.OfferingId && e.Id < t.Id)).Select(t => new OfferingLink()
                     {
-                        Id = t.Key.Id,
-                        Name = t.Key.Name,
-                        OfferingType = t.Key.OfferingType
+                        Id = t.Offering.Id,
+                        Name = t.Offering.Name,
+                        OfferingType = t.Offering.OfferingType
                     }).ToList()
                 }).ApplySort(sort);
 

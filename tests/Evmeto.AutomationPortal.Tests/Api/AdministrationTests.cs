@@ -149,9 +149,11 @@ public class AdministrationTests
         await using (var dana = await host.SignInAsync("dana"))
         {
             var webhooks = dana.Controller<WebhookIntegrationController>();
+            // An update that sends no header list leaves the headers alone.
+            Assert.True(Value<ResultResource<WebhookIntegrationResource>>(await webhooks.UpdateWebhookIntegrationAsync(teams, new UpdateWebhookIntegrationResource { Endpoint = "http://127.0.0.1:9/hook" })).Success);
             var read = Resource<WebhookIntegrationResource>(await webhooks.GetWebhookIntegrationAsync(teams));
             Assert.Equal("team channel", read.Description);
-            Assert.Equal(["X-Key=rotated", "X-New=n"], read.WebhookIntegrationHeaders.Select(h => $"{h.HeaderName}={h.HeaderValue}").Order());
+            Assert.Equal(["X-Key=rotated", "X-New=n"], read.WebhookIntegrationHeaders.Where(h => !h.Deleted).Select(h => $"{h.HeaderName}={h.HeaderValue}").Order());
 
             var listed = Items<WebhookIntegrationResource>(await webhooks.GetWebhookIntegrationsAsync(new WebhookIntegrationQueryResource()));
             Assert.Equal(["Teams", "Slack", "Slack"], listed.Select(w => w.Name));

@@ -518,12 +518,11 @@ public static class AppDbContextExtensions
 			return existingItem;
 		}
 
-		// A soft-deleted list being revived under Keep takes Deleted from nothing here. Its
-		// Deleted flag is left as stored.
 		if(((collisionOptions == CollisionOptions.Overwrite) || ((collisionOptions == CollisionOptions.Keep) && existingItem is not null && existingItem.Deleted)) && existingItem is not null)
 		{
 			existingItem.Name = list.Name;
 			existingItem.Description= list.Description;
+			existingItem.Deleted = list.Deleted;
 			existingItem.Created = list.Created;
 			existingItem.Updated = timestamp;
 			existingItem.Owner = list.Owner;

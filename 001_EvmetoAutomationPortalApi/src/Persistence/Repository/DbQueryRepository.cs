@@ -367,7 +367,8 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Repository
                     Owner = query.Owner,
                     QueryParameters = query.QueryParameters.Where(qp => qp.Deleted == false).ToList(),
                     QueryOutputs = query.QueryOutputs.Where(qo => qo.Deleted == false).ToList(),
-                    OfferingLinks = queryOutputGroup.Where(d => d.Deleted == false).Select(f => new OfferingLink { Id = f.OfferingId, Name = f.Offering.Name}).Distinct().ToList()
+                    // One link per offering: its live field with the lowest id (a Distinct here needs SQL APPLY).
+                    OfferingLinks = queryOutputGroup.Where(d => d.Deleted == false && !Context.Fields.Any(g => g.QueryId == d.QueryId && g.OfferingId == d.OfferingId && !g.Deleted && g.Id < d.Id)).Select(f => new OfferingLink { Id = f.OfferingId, Name = f.Offering.Name}).ToList()
                 }
             );
 

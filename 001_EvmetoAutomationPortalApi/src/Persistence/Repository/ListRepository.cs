@@ -264,11 +264,12 @@ public class ListRepository : RepositoryBase, IListRepository
                     Owner = list.Owner,
                     Values = list.Values.Where(v => v.Deleted == false).OrderBy(v => v.Order).ToList(),
                     Fields = list.Fields,
-                    OfferingLinks = fields.Where(o => o.Deleted == false).Select(f => new OfferingLink
+                    // One link per offering: its live field with the lowest id (a Distinct here needs SQL APPLY).
+                    OfferingLinks = fields.Where(o => o.Deleted == false && !Context.Fields.Any(g => g.ListId == o.ListId && g.OfferingId == o.OfferingId && !g.Deleted && g.Id < o.Id)).Select(f => new OfferingLink
                     {
                         Id = f.OfferingId,
                         Name = f.Offering!.Name // set to offering name, so it is available after exporting
-                    }).Distinct().ToList(), // indirect relation to offering over field
+                    }).ToList(), // indirect relation to offering over field
                 });
 
         // A Limit of zero or less means no cap. Otherwise at most Limit rows are handed to the

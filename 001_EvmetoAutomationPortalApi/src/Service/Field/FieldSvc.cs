@@ -143,6 +143,11 @@ public class FieldSvc : IFieldSvc
             _logger.LogError(ex, "Order by error.");
             return new QueryResultResource<FieldResource>(ex.Message, ex.StackTrace);
         }
+        catch (ResourceForbiddenException ex)
+        {
+            _logger.LogError(ex, "Resource forbidden.");
+            return new QueryResultResource<FieldResource>(ex);
+        }
         catch (TokenExpiredException ex)
         {
             _logger.LogError(ex, "Token expired.");

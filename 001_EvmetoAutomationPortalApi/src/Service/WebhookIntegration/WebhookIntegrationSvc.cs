@@ -161,7 +161,7 @@ public class WebhookIntegrationSvc : SvcBase<WebhookIntegrationSvc>, IWebhookInt
     {
         var isModified = false;
 
-        var headersToCheck = integration.WebhookIntegrationHeaders;
+        IEnumerable<WebhookIntegrationHeader> headersToCheck = [];
         if (updateResource.WebhookIntegrationHeaders != null)
         {
             // Existing headers are matched against incoming headers by Id; incoming headers

@@ -5,15 +5,11 @@
 // ConfigSettings row (release 4.6.3, its plain defaults) with role groups that name the groups of standin.settings.json,
 // and the request states. The logos' FileContent rows are not added (their content comes from files of 003).
 using System;
-using System.Data.Common;
 using System.Linq;
-using System.Threading;
 using System.Threading.Tasks;
 using Evmeto.AutomationPortal.Common.Domain.Model;
 using Evmeto.AutomationPortal.Common.Persistence.Context;
-using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.EntityFrameworkCore.Diagnostics;
 using Microsoft.Extensions.Configuration;
 
 namespace Evmeto.AutomationPortal.Api.StandIn
@@ -63,23 +59,7 @@ namespace Evmeto.AutomationPortal.Api.StandIn
 
         protected override void ConfigureDbContextOptions(DbContextOptionsBuilder options)
         {
-            options.UseSqlite($"Data Source={Configuration["SqliteFile"]}").AddInterceptors(new NewIdFunction());
-        }
-
-        private sealed class NewIdFunction : DbConnectionInterceptor
-        {
-            public override void ConnectionOpened(DbConnection connection, ConnectionEndEventData eventData) =>
-                Register(connection);
-
-            public override Task ConnectionOpenedAsync(DbConnection connection, ConnectionEndEventData eventData, CancellationToken cancellationToken = default)
-            {
-                Register(connection);
-                return Task.CompletedTask;
-            }
-
-            // EF Core's SQLite provider stores a Guid as upper-case text.
-            private static void Register(DbConnection connection) =>
-                ((SqliteConnection)connection).CreateFunction("newid", () => Guid.NewGuid().ToString().ToUpperInvariant(), isDeterministic: false);
+            options.UseSqlite($"Data Source={Configuration["SqliteFile"]}").AddInterceptors(new Evmeto.AutomationPortal.StandIn.NewIdFunction());
         }
     }
 }

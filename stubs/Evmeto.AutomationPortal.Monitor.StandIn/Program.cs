@@ -6,13 +6,9 @@
 // uses as a column default, is registered as a SQLite function on every connection. All other settings are the
 // Monitor's own (its appsettings.json, overridable on the command line, e.g. --MonitorIntervalSeconds 15).
 using System;
-using System.Data.Common;
-using System.Threading;
 using System.Threading.Tasks;
 using Evmeto.AutomationPortal.Common.Persistence.Context;
-using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.EntityFrameworkCore.Diagnostics;
 using Microsoft.Extensions.Configuration;
 
 namespace Evmeto.AutomationPortal.Monitor.StandIn
@@ -40,22 +36,6 @@ namespace Evmeto.AutomationPortal.Monitor.StandIn
         /// SQLite on the given file, with newid() available on every connection.
         /// </summary>
         public static DbContextOptionsBuilder UseSqlite(DbContextOptionsBuilder options, string sqliteFile) =>
-            options.UseSqlite($"Data Source={sqliteFile}").AddInterceptors(new NewIdFunction());
-
-        private sealed class NewIdFunction : DbConnectionInterceptor
-        {
-            public override void ConnectionOpened(DbConnection connection, ConnectionEndEventData eventData) =>
-                Register(connection);
-
-            public override Task ConnectionOpenedAsync(DbConnection connection, ConnectionEndEventData eventData, CancellationToken cancellationToken = default)
-            {
-                Register(connection);
-                return Task.CompletedTask;
-            }
-
-            // EF Core's SQLite provider stores a Guid as upper-case text.
-            private static void Register(DbConnection connection) =>
-                ((SqliteConnection)connection).CreateFunction("newid", () => Guid.NewGuid().ToString().ToUpperInvariant(), isDeterministic: false);
-        }
+            options.UseSqlite($"Data Source={sqliteFile}").AddInterceptors(new Evmeto.AutomationPortal.StandIn.NewIdFunction());
     }
 }

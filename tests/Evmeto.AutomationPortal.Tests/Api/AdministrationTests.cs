@@ -1,5 +1,4 @@
 using System.IO.Compression;
-using System.Net;
 using Evmeto.AutomationPortal.Api.Controller;
 using Evmeto.AutomationPortal.Api.Resource;
 using Evmeto.AutomationPortal.Common.Domain.Model;
@@ -9,7 +8,7 @@ using Microsoft.AspNetCore.Mvc;
 namespace Evmeto.AutomationPortal.Tests.Api;
 
 /// <summary>
-/// Administration jobs behind the licence check, through the controllers (one scope per request); the health check over HTTP.
+/// Administration jobs behind the licence check, through the controllers (one scope per request).
 /// </summary>
 public class AdministrationTests
 {
@@ -184,10 +183,11 @@ public class AdministrationTests
         foreach (var (webhookId, purge, refused) in new[] { (rooted, false, true), (rooted, true, true), (onDeletedService, true, true), (onDeletedService, false, false) })
         {
             await using var dana = await host.SignInAsync("dana");
-            var result = Value<object>(await dana.Controller<WebhookIntegrationController>().DeleteWebhookIntegrationAsync(webhookId, new DeleteResource { Purge = purge }));
-            Assert.True(refused
-                ? result is ErrorResource { ErrorMessages: [var message] } && message.Contains("is in use and cannot be deleted")
-                : result is DeleteResultResource { Deleted: true });
+            var result = await dana.Controller<WebhookIntegrationController>().DeleteWebhookIntegrationAsync(webhookId, new DeleteResource { Purge = purge });
+            if (refused)
+                Assert.Contains("is in use and cannot be deleted", Route.Error(result).Message);
+            else
+                Assert.True(Route.Ok<DeleteResultResource>(result).Deleted);
         }
     }
 
@@ -246,17 +246,15 @@ public class AdministrationTests
         }
     }
 
-    [Theory]
-    [InlineData("oscar")]
-    [InlineData("dana")]
-    public async Task FeedbackAndLogs_AreListedReadAndPurgedByAdministratorsOnly(string userName)
+    [Fact]
+    public async Task FeedbackAndLogs_AreListedReadAndPurgedByAdministratorsOnly()
     {
         using var host = new StandInJobHost();
         await SeedAsync(host,
             new Feedback { Created = DateTime.UtcNow, User = "rita", Url = "/", Text = "kept" },
             new Log { Created = DateTime.UtcNow, LogMessage = "kept", Category = "Api" });
 
-        await using (var user = await host.SignInAsync(userName))
+        await using (var user = await host.SignInAsync("dana"))
         {
             var feedback = user.Controller<FeedbackController>();
             var logs = user.Controller<LogController>();
@@ -305,30 +303,17 @@ public class AdministrationTests
     }
 
     [Fact]
-    public async Task GroupSearch_PagesThroughTheDirectorysGroups()
+    public async Task GroupSearch_FindsTheDirectorysGroups_ForAdministratorsAndDevelopersOnly()
     {
         using var host = new StandInJobHost();
-        await using var dana = await host.SignInAsync("dana");
-        var groups = dana.Controller<UserGroupController>();
-        var found = Value<OdataQueryResultResource<UserGroupResource>>(await groups.GetGroups(new UserGroupQueryResource { Search = "Team" }));
-        Assert.Equal(["Payroll Team"], found.Items.Select(g => g.DisplayName));
-
-        var first = Value<OdataQueryResultResource<UserGroupResource>>(await groups.GetGroups(new UserGroupQueryResource { Search = "StandIn", PageSize = 3 }));
-        var next = Value<OdataQueryResultResource<UserGroupResource>>(await groups.GetGroups(new UserGroupQueryResource { Search = "StandIn", PageSize = 3, NextLink = first.NextLink }));
-        Assert.Equal((3, 1, 4), (first.Items.Count, next.Items.Count, first.TotalCount));
-        Assert.Equal(400, Status(await groups.GetGroups(new UserGroupQueryResource { PageSize = 0 })));
-    }
-
-    public class HealthCheck(StandInHostTests.StandInFactory factory) : IClassFixture<StandInHostTests.StandInFactory>
-    {
-        [Fact]
-        public async Task TheHealthCheck_NeedsASignedInUser_AndIsLicenceGated()
+        var search = new UserGroupQueryResource { Search = "Team" };
+        await using (var dana = await host.SignInAsync("dana"))
         {
-            Assert.Equal(HttpStatusCode.Unauthorized, (await factory.CreateClient().GetAsync("/api/v2")).StatusCode);
-
-            var response = await factory.As("alice").GetAsync("/api/v2");
-            Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
-            Assert.Contains("Licensing error: No license found.", await response.Content.ReadAsStringAsync());
+            var found = Value<OdataQueryResultResource<UserGroupResource>>(await dana.Controller<UserGroupController>().GetGroups(search));
+            Assert.Equal(["Payroll Team"], found.Items.Select(g => g.DisplayName));
         }
+
+        await using var oscar = await host.SignInAsync("oscar");
+        Assert.Equal(403, Status(await oscar.Controller<UserGroupController>().GetGroups(search)));
     }
 }

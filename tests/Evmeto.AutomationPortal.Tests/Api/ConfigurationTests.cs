@@ -3,8 +3,10 @@ using System.Net.Sockets;
 using Evmeto.AutomationPortal.Api.Controller;
 using Evmeto.AutomationPortal.Api.Resource;
 using Evmeto.AutomationPortal.Common.Domain.Model;
+using Evmeto.AutomationPortal.Common.Persistence.Context;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.Data.SqlClient;
 using Connections = Evmeto.AutomationPortal.Api.Controller.DbConnectionController;
 using Fields = Evmeto.AutomationPortal.Api.Controller.FieldController;
 using FolderTriggers = Evmeto.AutomationPortal.Api.Controller.FolderIntegrationTriggerController;
@@ -24,9 +26,9 @@ public abstract class ApiJobTestBase : IDisposable
     public void Dispose() => Host.Dispose();
 
     /// <summary>One request: a scope signed in as the user, the query string the route would carry, the action.</summary>
-    protected async Task<(int Status, dynamic? Value)> Call(string user, Func<JobScope, Task<IActionResult>> action, string? query = null)
+    protected async Task<(int Status, dynamic? Value)> Call(string user, Func<JobScope, Task<IActionResult>> action, string? query = null, StandInJobHost? host = null)
     {
-        await using var job = await Host.SignInAsync(user);
+        await using var job = await (host ?? Host).SignInAsync(user);
         if (query is not null)
             job.HttpContext.Request.QueryString = new QueryString(query);
         var result = (ObjectResult)await action(job);
@@ -75,6 +77,7 @@ public class ConfigurationTests : ApiJobTestBase
 
         public ClosingListener()
         {
+            SqlConnection.ClearAllPools(); // no pool blocking period left from an earlier test answers in its place
             _listener.Start();
             _ = Task.Run(async () =>
             {
@@ -101,14 +104,19 @@ public class ConfigurationTests : ApiJobTestBase
         var ordered = await Call<Fields>(c => c.GetFieldsAsync(new FieldQueryResource { Sort = "Order" }));
         var soft = await Call<Fields>(c => c.DeleteFieldAsync(ids[1], new DeleteResource()));
         var purged = await Call<Fields>(c => c.DeleteFieldAsync(ids[2], new DeleteResource { Purge = true }));
-        var unknown = await Call<Fields>(c => c.GetFieldAsync(99));
+        var softRead = await Call<Fields>(c => c.GetFieldAsync(ids[1]));
+        var purgedRead = await Call<Fields>(c => c.GetFieldAsync(ids[2]));
         var operatorList = await Call<Fields>("oscar", c => c.GetFieldsAsync(new FieldQueryResource()));
 
         Assert.Equal((400, "Could not create the field: Name is required."), (empty.Status, Error(empty.Value)));
         Assert.Equal((200, 1, 200, "First"), (moved.Status, (int)moved.Value!.Resource.Order, renamed.Status, (string)renamed.Value!.Resource.Name));
         Assert.Equal(["F3:1", "First:2", "F2:3"], Items<FieldResource>(ordered).Select(f => $"{f.Name}:{f.Order}"));
         Assert.Equal((true, true), ((bool)soft.Value!.Deleted, (bool)purged.Value!.Purged));
-        Assert.Equal((404, 403), (unknown.Status, operatorList.Status));
+        Assert.Equal(403, operatorList.Status);
+        // The soft-deleted row stays, marked Deleted (read by id as it stands); the purged one is gone.
+        await using var check = await Host.SignInAsync("alice");
+        var rows = check.Get<AppDbContext>().Fields;
+        Assert.Equal((200, 404, true, false), (softRead.Status, purgedRead.Status, rows.Single(f => f.Id == ids[1]).Deleted, rows.Any(f => f.Id == ids[2])));
     }
 
     [Fact]

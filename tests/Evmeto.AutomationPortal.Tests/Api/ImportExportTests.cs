@@ -13,7 +13,7 @@ using Queries = Evmeto.AutomationPortal.Api.Controller.DbQueryController;
 namespace Evmeto.AutomationPortal.Tests.Api;
 
 /// <summary>
-/// Job 24: services, offerings, fields, lists, database connections and queries exported and imported back, behind
+/// Job 24: services, offerings, fields, lists, database connections and queries exported and imported into another portal, behind
 /// the licence check, with each collision option, and imports the code refuses.
 /// </summary>
 public class ImportExportTests : ApiJobTestBase
@@ -65,9 +65,9 @@ public class ImportExportTests : ApiJobTestBase
     }
 
     /// <summary>The descriptions (help texts for fields) of every row of the six kinds, one set per kind.</summary>
-    private async Task<string[]> DescriptionsAsync(string? setTo = null)
+    private async Task<string[]> DescriptionsAsync(string? setTo = null, StandInJobHost? host = null)
     {
-        await using var job = await Host.SignInAsync("alice");
+        await using var job = await (host ?? Host).SignInAsync("alice");
         var context = job.Get<AppDbContext>();
         async Task<string> Of<TRow>(IQueryable<TRow> rows, Expression<Func<TRow, string>> text)
         {
@@ -80,15 +80,23 @@ public class ImportExportTests : ApiJobTestBase
     }
 
     [Fact]
-    public async Task Configuration_IsExportedAndImportedBack_AndBadImportsAreRefused()
+    public async Task Configuration_IsExportedAndImportedIntoAnotherPortal_AndBadImportsAreRefused()
     {
         await SeedAsync();
         var contents = await ExportAllAsync();
 
-        for (var kind = 0; kind < contents.Count; kind++)
+        using (var other = new StandInJobHost())
         {
-            var (status, value) = await Call("dana", Import(kind, contents[kind], CollisionOptions.Keep));
-            Assert.Equal((200, true), (status, (bool)value!.Success));
+            foreach (var kind in new[] { 3, 4, 5, 0, 1, 2 })
+            {
+                var (status, value) = await Call("dana", Import(kind, contents[kind], CollisionOptions.Keep), host: other);
+                Assert.Equal((200, true), (status, (bool)value!.Success));
+            }
+            Assert.Equal(["d", "d", "d", "d", "d", "d"], await DescriptionsAsync(host: other));
+            await using var check = await other.SignInAsync("alice");
+            var db = check.Get<AppDbContext>(); // one of each, the fields linked to the imported list and query
+            Assert.Equal("1 1 1 2 1 1 Colour:1/,Staff:/1", $"{db.Services.Count()} {db.Offerings.Count()} {db.Lists.Count()} {db.ListValues.Count()} {db.DatabaseConnections.Count()} {db.Queries.Count()} "
+                + string.Join(",", db.Fields.OrderBy(f => f.Id).Select(f => $"{f.Name}:{f.ListId}/{f.QueryId}")));
         }
         var empty = await Call("alice", Import(3, [], CollisionOptions.Keep));
         var notJson = await Call("alice", Import(4, "<export/>"u8.ToArray(), CollisionOptions.Keep));
@@ -96,7 +104,6 @@ public class ImportExportTests : ApiJobTestBase
         var noQueries = await Call("alice", Import(5, """{"BuildVersion":"4.6.3"}"""u8.ToArray(), CollisionOptions.Keep));
         var noOffering = await Call<Fields>(c => c.ImportAsync(new FieldImportResource { Content = contents[2], OfferingId = 99 }));
 
-        Assert.Equal(["d", "d", "d", "d", "d", "d"], await DescriptionsAsync());
         Assert.Equal((400, "Could not import the list: The import is not in a valid format: Content"), (empty.Status, Error(empty.Value)));
         Assert.Equal((400, 400, 400, 400), (notJson.Status, oldVersion.Status, noQueries.Status, noOffering.Status));
         Assert.Equal("Could not import the service: The import was made by a version that cannot be imported.", Error(oldVersion.Value));

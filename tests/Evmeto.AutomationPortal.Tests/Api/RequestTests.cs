@@ -19,7 +19,7 @@ public class RequestTests
     private static readonly RequestHistoryQueryResource History = new();
 
     [Fact]
-    public async Task SubmitRequest_StoresFieldValuesAndAttachment_AndRefusesOneOverMaxRequestAttachmentMb()
+    public async Task SubmitRequest_StoresFieldValuesAndAttachment_AndRefusesOneOverMaxRequestAttachmentMbOrOnAnOfferingNotAdmitted()
     {
         using var host = new StandInJobHost();
         var ids = await RequestCatalogue.SeedAsync(host);
@@ -28,10 +28,12 @@ public class RequestTests
 
         var created = Route.Res<RequestDetailsResource>(await requests.CreateRequestAsync(Route.NewRequest(ids.AddEmployee, ("Employee", "Eve"), ("Contract", Contract))), 201);
         var tooBig = await requests.CreateRequestAsync(Route.NewRequest(ids.AddEmployee, ("Employee", "Max"), ("Contract", Route.File("big.bin", new byte[1024 * 1024 + 1]))));
+        var notAdmitted = await requests.CreateRequestAsync(Route.NewRequest(ids.ResetServer, ("Server", "srv-1"))); // IT Team: not oscar's
 
         Assert.Equal(("New", "oscar", "Add employee", "Payroll"), (created.State, created.RequestedBy, created.OfferingName, created.ServiceName));
         Assert.Equal(["Eve", "contract.txt"], created.Data.Select(d => d.Value is FileAttachmentValueResource f ? f.Name : d.Value));
         Assert.Equal((400, "Could not create the request: Attachments may be at most 1 MB (field 'Contract')."), Route.Error(tooBig));
+        Assert.Equal((403, $"You may not access Offering {ids.ResetServer}."), Route.Error(notAdmitted));
         Assert.Equal(1, await job.Get<AppDbContext>().Requests.CountAsync());
     }
 
@@ -99,25 +101,16 @@ public class RequestTests
     }
 
     [Theory]
-    [InlineData("New", "In Progress", true)]
-    [InlineData("New", "Approved", false)]
-    [InlineData("Pending Approval", "Approved", true)]
-    [InlineData("Pending Approval", "In Progress", false)]
-    [InlineData("Approved", "In Progress", true)]
-    [InlineData("Approved", "Rejected", false)]
-    [InlineData("Rejected", "Approved", false)]
-    [InlineData("In Progress", "Failed", true)]
-    [InlineData("In Progress", "New", false)]
-    [InlineData("Complete", "Closed", true)]
-    [InlineData("Failed", "In Progress", false)]
-    [InlineData("Closed", "In Progress", false)]
-    [InlineData("New", "Unheard Of", false)]
-    public async Task StateChange_IsAllowedOnlyAlongRequestStateValidatorsTransitions(string from, string to, bool allowed)
+    [InlineData("Closed", "In Progress", " in state 'Closed'")]
+    [InlineData("On Hold", "Closed", "")] // a stored state RequestStateValidator doesn't know admits no change
+    public async Task StateChange_IsRefusedOffRequestStateValidatorsTransitions(string from, string to, string inState)
     {
         using var host = new StandInJobHost();
         var ids = await RequestCatalogue.SeedAsync(host);
         await using var job = await host.SignInAsync("alice");
         var db = job.Get<AppDbContext>();
+        if (await db.RequestStates.FindAsync(from) is null)
+            db.RequestStates.Add(new RequestState { Value = from });
         var request = new Request { OfferingId = ids.PayBonus, ServiceId = ids.Payroll, RequestedBy = "oscar", State = from, Created = DateTime.UtcNow, Updated = DateTime.UtcNow };
         db.Requests.Add(request);
         await db.SaveChangesAsync();
@@ -125,9 +118,8 @@ public class RequestTests
 
         var result = await job.Controller<RequestController>().UpdateRequestAsync(request.Id, new UpdateRequestResource { State = to });
 
-        var expected = allowed ? (200, to) : (400, $"Could not update the request: The state '{to}' is not permitted for request {request.Id} in state '{from}'.");
-        Assert.Equal(expected, allowed ? (200, Route.Res<RequestResource>(result).State) : Route.Error(result));
-        Assert.Equal(allowed ? to : from, (await db.Requests.AsNoTracking().SingleAsync()).State);
+        Assert.Equal((400, $"Could not update the request: The state '{to}' is not permitted for request {request.Id}{inState}."), Route.Error(result));
+        Assert.Equal(from, (await db.Requests.AsNoTracking().SingleAsync()).State);
     }
 
     [Fact]

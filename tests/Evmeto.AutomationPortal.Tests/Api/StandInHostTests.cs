@@ -1,7 +1,11 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json.Nodes;
+using Evmeto.AutomationPortal.Api.Controller;
+using Evmeto.AutomationPortal.Api.Resource;
 using Evmeto.AutomationPortal.Api.StandIn;
+using Evmeto.AutomationPortal.Common.Persistence.Context;
+using Evmeto.Management.Common.DotNet.Helper;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Data.Sqlite;
@@ -10,7 +14,7 @@ using Microsoft.Extensions.Configuration;
 namespace Evmeto.AutomationPortal.Tests.Api;
 
 /// <summary>
-/// The jobs that pass the licence check, and one that doesn't, through the stand-in start's own HTTP pipeline.
+/// The jobs that pass the licence check, and routes that don't, through the stand-in start's own HTTP pipeline.
 /// </summary>
 public class StandInHostTests(StandInHostTests.StandInFactory factory) : IClassFixture<StandInHostTests.StandInFactory>
 {
@@ -84,14 +88,36 @@ public class StandInHostTests(StandInHostTests.StandInFactory factory) : IClassF
 
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
         Assert.Contains("The licence is not in a valid format.", await response.Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.NotFound, (await factory.As("alice").GetAsync("/api/v2/license")).StatusCode);
     }
 
     [Fact]
-    public async Task ALicensedRoute_IsRefused()
+    public async Task ShowLicence_WithAStoredLicenceThatFailsTheCheck_ReportsItInvalid()
     {
-        var response = await factory.As("alice").GetAsync("/api/v2/services");
+        using var host = new StandInJobHost();
+        await using var job = await host.SignInAsync("oscar");
+        var context = job.Get<AppDbContext>();
+        context.ConfigSettings.Single().License = // made up here, so unsigned
+            """<license xmlns:xsi="http://www.w3.org/2001/XMLSchema-instance" xsi:type="portallicense"><usercount>3</usercount></license>""";
+        await context.SaveChangesAsync();
 
-        Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+        var shown = Route.Res<LicenseResource>(await job.Controller<LicenseController>().GetLicense(new LicenseQueryResource()));
+
+        Assert.Equal((false, 4, true), (shown.IsValid, shown.CurrentUserCount, shown.IsOverLicensedUserCapacity));
+        Assert.Equal(Wmi.GetIdentifier("Win32_ComputerSystemProduct", "UUID"), shown.ServerId);
+    }
+
+    [Theory]
+    [InlineData("GET", "/api/v2/services")]
+    [InlineData("GET", "/api/v2")] // the health check
+    [InlineData("PUT", "/api/v2/settings/customThemes")] // the whitelist admits /api/v2/settings only as it stands
+    public async Task ALicensedRoute_NeedsASignedInUser_AndIsRefused(string method, string path)
+    {
+        HttpRequestMessage Request() => new(new HttpMethod(method), path) { Content = JsonContent.Create(new { }) };
+        var anonymous = await factory.CreateClient().SendAsync(Request());
+        var response = await factory.As("alice").SendAsync(Request());
+
+        Assert.Equal((HttpStatusCode.Unauthorized, HttpStatusCode.Forbidden), (anonymous.StatusCode, response.StatusCode));
         Assert.Contains("Licensing error: No license found.", await response.Content.ReadAsStringAsync());
     }
 

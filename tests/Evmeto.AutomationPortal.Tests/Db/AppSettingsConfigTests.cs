@@ -3,12 +3,16 @@ using Evmeto.AutomationPortal.Db;
 
 namespace Evmeto.AutomationPortal.Tests.Db;
 
-public class AppSettingsConfigTests
+public sealed class AppSettingsConfigTests : IDisposable
 {
+    private readonly string _dir = Directory.CreateTempSubdirectory().FullName;
+
+    public void Dispose() => Directory.Delete(_dir, true);
+
     [Fact]
     public void SetConnectionString_WritesPortalConnection_AndKeepsTheOtherKeys()
     {
-        var path = Path.GetTempFileName();
+        var path = Path.Combine(_dir, "appsettings.json");
         File.WriteAllText(path, """
             {
               // the API's settings
@@ -30,7 +34,7 @@ public class AppSettingsConfigTests
     [Fact]
     public void AFileWithoutTheSections_GetsConnectionStrings_AndHasNoAuthMode()
     {
-        var path = Path.GetTempFileName();
+        var path = Path.Combine(_dir, "appsettings.json");
         File.WriteAllText(path, """{ "MonitorIntervalSeconds": 60 }""");
         var config = new AppSettingsConfig(path);
 

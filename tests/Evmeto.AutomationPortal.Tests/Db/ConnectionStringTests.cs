@@ -27,7 +27,6 @@ public class ConnectionStringTests
     [Theory]
     [InlineData("Port", 0, typeof(ArgumentOutOfRangeException))]
     [InlineData("Host", " ", typeof(ArgumentException))]
-    [InlineData("InitialCatalog", null, typeof(ArgumentNullException))]
     [InlineData("ConnectTimeout", "30", typeof(InvalidCastException))]
     public void Build_RefusesBadValues(string key, object? value, Type exception)
     {

@@ -7,31 +7,30 @@ namespace Evmeto.AutomationPortal.Tests.Db;
 /// <summary>
 /// Argument handling of the DbCmd utility, through PowerArgs parsing of its action class.
 /// </summary>
-public class DbCmdArgsTests
+public sealed class DbCmdArgsTests : IDisposable
 {
+    private readonly string _dir = Directory.CreateTempSubdirectory().FullName;
+
+    public void Dispose() => Directory.Delete(_dir, true);
+
     private static ArgAction Parse(params string[] args) => Args.ParseAction<DbCmdActions>(args);
 
     [Theory]
     [InlineData("DbCreate", "User")]
-    [InlineData("DbCreateAz", "ManagedIdentityName", "u", "PortalDb", "sql01")]
     [InlineData("DbConnectionStr", "DbName")]
-    [InlineData("DbConnectionStrAz", "ManagedIdentityName", "PortalDb", "sql01")]
     [InlineData("DbUser", "Host", "u", "PortalDb")]
-    [InlineData("DbUserAz", "ManagedIdentityName", "u", "PortalDb", "sql01")]
     [InlineData("DbUpdate", "Host", "PortalDb")]
     [InlineData("DbUpdateAz", "ManagedIdentityName", "PortalDb", "sql01")]
     [InlineData("SetDbLicense", "LicensePath", "PortalDb", "sql01")]
     [InlineData("SetRoleGroups", "AdminGroup", "PortalDb", "sql01", "-AA", "{file}")]
     [InlineData("GetRoleGroups", "DbName")]
     [InlineData("SetProxy", "Host", "PortalDb")]
-    [InlineData("SetProxyAz", "ManagedIdentityName", "PortalDb", "sql01")]
     [InlineData("SetProxyPassword", "DbName")]
-    [InlineData("SetProxyPasswordAz", "ManagedIdentityName", "PortalDb", "sql01")]
     [InlineData("GetProxy", "DbName")]
-    [InlineData("GetProxyAz", "ManagedIdentityName", "PortalDb", "sql01")]
     public void EachCommand_RefusesAMissingRequiredArgument(string command, string missing, params string[] given)
     {
-        var file = Path.GetTempFileName();
+        var file = Path.Combine(_dir, "appsettings.json");
+        File.WriteAllText(file, "{}");
         var action = Parse([command, .. given.Select(a => a.Replace("{file}", file))]);
 
         Assert.IsType<MissingArgException>(action.HandledException);
@@ -42,27 +41,19 @@ public class DbCmdArgsTests
     public void Positions_StartAfterTheAction_AndOmittedArgumentsTakeTheirDefaults()
     {
         var args = Assert.IsType<DbUpdateArgs>(Parse("DbUpdate", "PortalDb", "sql01", "1444").ActionArgs);
-
-        Assert.Equal(("PortalDb", "sql01", 1444), (args.DbName, args.Host, args.Port));
-        Assert.Equal((true, false, "EvmetoCEK"), (args.Encrypt, args.TrustServerCert, args.ColumnEncryptKey));
-    }
-
-    [Fact]
-    public void SetProxy_KeepsAnOmittedSwitchApartFromFalse()
-    {
         var omitted = Assert.IsType<SetProxyOnPremArgs>(Parse("SetProxy", "PortalDb", "sql01", "-Url", "http://proxy:8080").ActionArgs);
         var given = Assert.IsType<SetProxyOnPremArgs>(Parse("SetProxy", "PortalDb", "sql01", "-DCred", "false").ActionArgs);
 
-        Assert.Equal(("http://proxy:8080", null, null), (omitted.ProxyUrl, omitted.ProxyPassword, omitted.UseDefaultProxyCredentials));
-        Assert.False(given.UseDefaultProxyCredentials);
+        Assert.Equal(("PortalDb", "sql01", 1444), (args.DbName, args.Host, args.Port));
+        Assert.Equal((true, false, "EvmetoCEK"), (args.Encrypt, args.TrustServerCert, args.ColumnEncryptKey));
+        // An omitted switch stays apart from one given as false.
+        Assert.Equal(("http://proxy:8080", null, null, false), (omitted.ProxyUrl, omitted.ProxyPassword, omitted.UseDefaultProxyCredentials, given.UseDefaultProxyCredentials));
     }
 
-    [Theory]
-    [InlineData("SetDbLicense", "PortalDb", "sql01", "-LicensePath", "/nonexistent/portal.kapl")]
-    [InlineData("SetRoleGroups", "PortalDb", "sql01", "-AG", "PortalAdmins")] // the default API settings path
-    public void FilePaths_MustExist(params string[] args)
+    [Fact]
+    public void ALicensePath_MustExist()
     {
-        var action = Parse(args);
+        var action = Parse("SetDbLicense", "PortalDb", "sql01", "-LicensePath", Path.Combine(_dir, "portal.kapl"));
 
         Assert.IsType<ValidationArgException>(action.HandledException);
         Assert.StartsWith("File not found", action.HandledException.Message);

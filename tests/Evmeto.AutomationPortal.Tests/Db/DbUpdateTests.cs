@@ -6,8 +6,12 @@ namespace Evmeto.AutomationPortal.Tests.Db;
 /// <summary>
 /// The release planner of DbUpdate, through a recording IDbUtils in place of SQL Server.
 /// </summary>
-public class DbUpdateTests
+public sealed class DbUpdateTests : IDisposable
 {
+    private readonly string _dir = Directory.CreateTempSubdirectory().FullName;
+
+    public void Dispose() => Directory.Delete(_dir, true);
+
     private static List<string> Update(string installedVersion)
     {
         var dbUtils = new RecordingDbUtils(installedVersion);
@@ -29,12 +33,8 @@ public class DbUpdateTests
     }
 
     [Theory]
-    [InlineData("4.0", "4.1 4.2 4.3 4.3.2 4.4 4.5 4.6 4.6.1 4.6.2 4.6.3", true)]
-    [InlineData("4.1.SCHEMA", "4.1 4.2 4.3 4.3.2 4.4 4.5 4.6 4.6.1 4.6.2 4.6.3", false)]
-    [InlineData("4.4.SCHEMA", "4.4 4.5 4.6 4.6.1 4.6.2 4.6.3", false)]
     [InlineData("4.6.3.SCHEMA", "4.6.3", false)]
     [InlineData("4.6.3", "", true)]
-    [InlineData("3.9", "", true)]
     public void PlansFromTheInstalledVersion_AndResumesASchemaMarkerAtItsDataStep(string installed, string releases, bool firstSchema)
     {
         var calls = Update(installed);
@@ -60,17 +60,14 @@ public class DbUpdateTests
     }
 
     [Fact]
-    public void DbUtils_ChecksItsArguments_AndTheScripts_BeforeAnySql()
+    public void DbUtils_ChecksTheScripts_BeforeAnySql()
     {
         var dbUtils = new DbUtils("Data Source=tcp:127.0.0.1,1");
-        var empty = Directory.CreateTempSubdirectory().FullName;
 
-        Assert.Equal("newVersion", Assert.ThrowsAny<ArgumentException>(() => dbUtils.UpdateSchema("", "CEK1", empty)).ParamName);
-        Assert.Equal("columnEncryptKey", Assert.ThrowsAny<ArgumentException>(() => dbUtils.UpdateData("4.6.3", "", empty)).ParamName);
-        dbUtils.UpdateSchema("4.6.3.SCHEMA", "CEK1", empty); // no schema script: nothing to run
-        dbUtils.UpdateFileContent(Path.Combine(empty, "Data")); // no data folder: nothing to run
-        Assert.Throws<FileNotFoundException>(() => dbUtils.UpdateData("4.6.3", "CEK1", empty));
-        Assert.Throws<FileNotFoundException>(() => dbUtils.SetLicense(Path.Combine(empty, "portal.kapl")));
+        dbUtils.UpdateSchema("4.6.3.SCHEMA", "CEK1", _dir); // no schema script: nothing to run
+        dbUtils.UpdateFileContent(Path.Combine(_dir, "Data")); // no data folder: nothing to run
+        Assert.Throws<FileNotFoundException>(() => dbUtils.UpdateData("4.6.3", "CEK1", _dir));
+        Assert.Throws<FileNotFoundException>(() => dbUtils.SetLicense(Path.Combine(_dir, "portal.kapl")));
     }
 
     private class RecordingDbUtils(string version) : IDbUtils

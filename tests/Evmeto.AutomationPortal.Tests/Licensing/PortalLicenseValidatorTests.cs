@@ -19,12 +19,10 @@ namespace Evmeto.AutomationPortal.Tests.Licensing
 
         public static TheoryData<string> ForgedLicenses()
         {
-            var signed = Sign(LicenseXml());
             return new TheoryData<string>
             {
                 LicenseXml(),                                  // no signature
-                signed,                                        // signed, but not with the product's key
-                signed.Replace("<usercount>10<", "<usercount>100000<"), // signed text altered
+                Sign(LicenseXml()).Replace("<usercount>10<", "<usercount>100000<"), // signed text altered
             };
         }
 

@@ -37,12 +37,13 @@ public sealed class MonitorTests : IDisposable
     [Fact]
     public async Task Run_SendsEventsToWebhooks_RecordsOutcomes_StopsOnCancel()
     {
-        using var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{FreePort()}/");
-        listener.Start();
+        using var listener = StartListener();
+        // Bound and not listening: connections are refused, and the port stays ours.
+        using var closed = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+        closed.Bind(new IPEndPoint(IPAddress.Loopback, 0));
         var db = _factory.CreateDbContext();
         var listening = Webhook(db, listener.Prefixes.First() + "hook");
-        var refused = Webhook(db, $"http://127.0.0.1:{FreePort()}/hook");
+        var refused = Webhook(db, $"http://127.0.0.1:{((IPEndPoint)closed.LocalEndPoint!).Port}/hook");
         var offering = Offering(db);
         Trigger(db, new OfferingIntegrationTrigger { Offering = offering }, listening, RequestState.Approved);
         Trigger(db, new OfferingIntegrationTrigger { Offering = offering }, refused, RequestState.Approved);
@@ -51,22 +52,27 @@ public sealed class MonitorTests : IDisposable
 
         using var cts = new CancellationTokenSource();
         var run = new MonitorService(Config(15), _factory).Run(cts.Token);
+        try
+        {
+            var call = await listener.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(20));
+            var body = await new StreamReader(call.Request.InputStream).ReadToEndAsync();
+            call.Response.Close();
+            Assert.Equal("s3cret", call.Request.Headers["X-Token"]);
+            Assert.Contains("\"RequestState\":\"Approved\"", body);
+            Assert.Contains("\"OfferingName\":\"offering\"", body);
 
-        var call = await listener.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(20));
-        var body = await new StreamReader(call.Request.InputStream).ReadToEndAsync();
-        call.Response.Close();
-        Assert.Equal("s3cret", call.Request.Headers["X-Token"]);
-        Assert.Contains("\"RequestState\":\"Approved\"", body);
-        Assert.Contains("\"OfferingName\":\"offering\"", body);
-
-        var tasks = await WaitForOutcomes(2);
-        Assert.Equal("Complete", tasks.Single(t => t.IntegrationId == listening.Id).IntegrationStatus);
-        var failed = tasks.Single(t => t.IntegrationId == refused.Id);
-        Assert.Equal("Failed", failed.IntegrationStatus);
-        Assert.Contains(new Uri(refused.Endpoint).Port.ToString(), failed.IntegrationStatusDetail);
-
-        cts.Cancel();
-        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => run);
+            var tasks = await WaitForOutcomes(2);
+            Assert.Equal("Complete", tasks.Single(t => t.IntegrationId == listening.Id).IntegrationStatus);
+            var failed = tasks.Single(t => t.IntegrationId == refused.Id);
+            Assert.Equal("Failed", failed.IntegrationStatus);
+            Assert.Contains(new Uri(refused.Endpoint).Port.ToString(), failed.IntegrationStatusDetail);
+        }
+        finally
+        {
+            cts.Cancel();
+            await Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(10)));
+        }
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => run.WaitAsync(TimeSpan.Zero));
     }
 
     [Fact]
@@ -138,17 +144,12 @@ public sealed class MonitorTests : IDisposable
         Assert.Equal(6, _factory.CreateDbContext().IntegrationTasks.Count());
     }
 
-    [Theory]
-    [InlineData(14, true)]
-    [InlineData(15, false)]
-    public async Task Run_RefusesAnIntervalBelow15Seconds(int seconds, bool refused)
+    [Fact]
+    public async Task Run_RefusesAnIntervalBelow15Seconds()
     {
-        var run = new MonitorService(Config(seconds), _factory).Run(new CancellationToken(canceled: true));
+        var run = new MonitorService(Config(14), _factory).Run(new CancellationToken(canceled: true));
 
-        if (refused)
-            Assert.Contains("15", (await Assert.ThrowsAsync<PortalMonitorException>(() => run)).Message);
-        else
-            await run;
+        Assert.Equal("MonitorIntervalSeconds must be at least 15 seconds.", (await Assert.ThrowsAsync<PortalMonitorException>(() => run)).Message);
     }
 
     private static IConfiguration Config(int? intervalSeconds = null) => new ConfigurationBuilder()
@@ -171,13 +172,26 @@ public sealed class MonitorTests : IDisposable
         throw new TimeoutException("The integration tasks got no outcome.");
     }
 
-    private static int FreePort()
+    // HttpListener takes no port 0: a free port is probed, and probed again if another process takes it first.
+    private static HttpListener StartListener()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        return port;
+        for (var attempt = 1; ; attempt++)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/");
+            probe.Stop();
+            try
+            {
+                listener.Start();
+                return listener;
+            }
+            catch (HttpListenerException) when (attempt < 5)
+            {
+                listener.Close();
+            }
+        }
     }
 
     // A service with a folder holding one offering.

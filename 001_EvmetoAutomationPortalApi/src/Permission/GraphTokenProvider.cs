@@ -35,11 +35,11 @@ public class GraphTokenProvider(ITokenAcquisition tokenAcquisition, IEnumerable<
         var scopes = section.GetSection("Scopes").GetChildren().Select(x => x.Value!).ToArray();
         if (scopes.Length == 0)
         {
-            scopes = (section["Scopes"] ?? "user.read").Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            scopes = section["Scopes"]!.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         }
 
         var provider = new GraphTokenProvider(services.GetRequiredService<ITokenAcquisition>(), scopes);
         return new GraphServiceClient(new BaseBearerTokenAuthenticationProvider(provider),
-            section["BaseUrl"] ?? "https://graph.microsoft.com/v1.0");
+            section["BaseUrl"]);
     }
 }

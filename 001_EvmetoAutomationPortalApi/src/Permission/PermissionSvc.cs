@@ -84,7 +84,7 @@ namespace Evmeto.AutomationPortal.Api.Permission
             }
 
             // If we allow user based security
-            if (groupType.HasFlag(OfferingGroupType.User))
+            if (groupType.HasFlag(OfferingGroupType.AdSecurityGroup))
             {
                 // If we can authorize via the user's directory then that's good enough - we don't need to worry about any of the other stuff.
                 if (await IsOfferingUserAuthorizedAsync(offering))
@@ -94,7 +94,7 @@ namespace Evmeto.AutomationPortal.Api.Permission
             }
 
             // If we allow team based security
-            if (groupType.HasFlag(OfferingGroupType.Team))
+            if (groupType.HasFlag(OfferingGroupType.AdTeamGroup))
             {
                 // If we can authorize via the offering AD team group then that's good enough - we don't need to worry about any of the other stuff.
                 if (await IsOfferingTeamAuthorizedAsync(offering))
@@ -189,7 +189,7 @@ namespace Evmeto.AutomationPortal.Api.Permission
                 // the item.
                 var isAuthorized = offering.OfferingType switch
                 {
-                    OfferingType.Item => await IsOfferingAuthorizedAsync(offering, groupType, includeDeveloperRole),
+                    OfferingType.Offering => await IsOfferingAuthorizedAsync(offering, groupType, includeDeveloperRole),
                     OfferingType.Folder => await IsFolderAuthorizedAsync(offering, groupType, includeDeveloperRole),
                     _ => throw new PermissionException($"Invalid offering type {offering.OfferingType}.")
                 };

@@ -103,7 +103,7 @@ namespace Evmeto.AutomationPortal.Monitor.Service
                     RequestState = requestState,
                     User = "Evmeto Automation Monitor",
                     Action = action,
-                    ActionType = ActionType.Internal
+                    ActionType = ActionType.Integration
                 };
                 await _requestRepository.AddHistoryAsync(entity);
             }

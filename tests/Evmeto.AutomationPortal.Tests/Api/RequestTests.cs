@@ -60,7 +60,7 @@ public class RequestTests
 
         Assert.Equal([second, first], list.Select(r => r.Id));
         Assert.Equal(("Add employee", "Eve"), (detail.OfferingName, detail.Data[0].Value));
-        Assert.Equal([("Created", ActionType.System, "oscar"), ("Please hurry", ActionType.Action, "oscar")], history.Select(h => (h.Action, h.ActionType, h.User)));
+        Assert.Equal([("Created", ActionType.Request, "oscar"), ("Please hurry", ActionType.RequestHistory, "oscar")], history.Select(h => (h.Action, h.ActionType, h.User)));
         Assert.Equal(("contract.txt", "text/plain", "signed"), (download.Name, download.ContentType, System.Text.Encoding.UTF8.GetString(download.Content)));
         Assert.Equal((true, true), (deleted.Deleted, deleted.Purged));
         Assert.Empty(Route.Ok<RequestAttachmentQueryResultResource>(await requests.GetRequestAttachmentsAsync(first, new())).Items);

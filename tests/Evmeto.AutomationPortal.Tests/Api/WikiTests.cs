@@ -7,12 +7,12 @@ namespace Evmeto.AutomationPortal.Tests.Api;
 
 public class WikiTests
 {
-    internal static async Task<int> CreateAsync(StandInJobHost host, string name, string group, int? folderId = null, WikiItemType type = WikiItemType.Item)
+    internal static async Task<int> CreateAsync(StandInJobHost host, string name, string group, int? folderId = null, WikiItemType type = WikiItemType.Document)
     {
         await using var alice = await host.SignInAsync("alice");
         var created = await alice.Controller<WikiItemController>().CreateWikiItemAsync(new NewWikiItemResource
         {
-            Name = name, Description = name, AdSecurityGroup = group, FolderId = folderId, WikiItemType = type, Text = type == WikiItemType.Item ? $"# {name}" : null
+            Name = name, Description = name, AdSecurityGroup = group, FolderId = folderId, WikiItemType = type, Text = type == WikiItemType.Document ? $"# {name}" : null
         });
         return Resource<WikiItemResource>(created).Id;
     }

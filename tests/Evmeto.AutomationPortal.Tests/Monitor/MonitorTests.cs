@@ -231,7 +231,7 @@ public sealed class MonitorTests : IDisposable
     {
         db.Add(new RequestState { Value = state });
         var request = new Request { Offering = offering, OfferingName = offering.Name, ServiceId = offering.ServiceId, State = state, Data = "{}" };
-        db.Add(new RequestHistory { Request = request, Created = created, Action = state, ActionType = ActionType.System, RequestState = state });
+        db.Add(new RequestHistory { Request = request, Created = created, Action = state, ActionType = ActionType.Request, RequestState = state });
         db.SaveChanges();
     }
 

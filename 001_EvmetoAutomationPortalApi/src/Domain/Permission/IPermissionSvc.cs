@@ -11,14 +11,14 @@ public interface IPermissionSvc
 	/// <summary>
 	/// groupType is a flags value; the default checks both user and approver groups.
 	/// </summary>
-	Task<bool> IsOfferingAuthorizedAsync(Offering offering, OfferingGroupType groupType = OfferingGroupType.User | OfferingGroupType.Approver, bool includeDeveloperRole = true);
+	Task<bool> IsOfferingAuthorizedAsync(Offering offering, OfferingGroupType groupType = OfferingGroupType.AdSecurityGroup | OfferingGroupType.Approval, bool includeDeveloperRole = true);
 	Task<bool> IsOfferingApproverAuthorizedAsync(Offering offering);
 	Task<bool> IsRequestAuthorizedAsync(Request request);
 	/// <summary>
 	/// Developers pass by default; passing false checks group membership only.
 	/// </summary>
 	Task<bool> IsWikiItemAuthorizedAsync(WikiItem wikiItem, bool includeDeveloperRole = true);
-	Task<IEnumerable<Offering>> GetAuthorizedOfferingsAsync(IEnumerable<Offering> offerings, OfferingGroupType groupType = OfferingGroupType.User | OfferingGroupType.Approver, bool includeDeveloperRole = true);
+	Task<IEnumerable<Offering>> GetAuthorizedOfferingsAsync(IEnumerable<Offering> offerings, OfferingGroupType groupType = OfferingGroupType.AdSecurityGroup | OfferingGroupType.Approval, bool includeDeveloperRole = true);
 	/// <summary>
 	/// Filters the input down to the items the caller may see instead of failing on the first
 	/// denied one.

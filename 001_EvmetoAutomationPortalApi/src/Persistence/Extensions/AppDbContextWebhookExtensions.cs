@@ -3,7 +3,6 @@ using Evmeto.AutomationPortal.Api.Domain.ImportExport;
 using Evmeto.AutomationPortal.Api.Resource;
 using Evmeto.AutomationPortal.Common.Domain.Model;
 using Evmeto.AutomationPortal.Common.Persistence.Context;
-using Microsoft.EntityFrameworkCore;
 
 namespace Evmeto.AutomationPortal.Api.Persistence.Extensions;
 

@@ -54,7 +54,7 @@ public class FieldRepository : RepositoryBase, IFieldRepository
         if (field == null)
             throw new ResourceNotFoundException(string.Format(Resources.ResourceNotFound, nameof(Field), fieldId));
 
-        if (!await _permissionService.IsOfferingAuthorizedAsync(field.Offering, OfferingGroupType.RequestOffering))
+        if (!await _permissionService.IsOfferingAuthorizedAsync(field.Offering, OfferingGroupType.AdSecurityGroup))
             throw new ResourceForbiddenException(string.Format(Resources.ResourceForbidden, nameof(Offering), field.Offering.Id));
 
         // CustomField is also accepted here even though the message lists only the four list and

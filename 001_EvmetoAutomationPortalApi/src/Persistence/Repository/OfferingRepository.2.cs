@@ -171,7 +171,7 @@ public partial class OfferingRepository : RepositoryBase, IOfferingRepository
         var permissionOfferings = await GetOfferingsForAuthorizationCheck(query);
         // Only offerings the user is authorised for in the User group type are returned; the id
         // list built from them restricts the final query.
-        var offerings = await _permissionSvc.GetAuthorizedOfferingsAsync(permissionOfferings, OfferingGroupType.User, true);
+        var offerings = await _permissionSvc.GetAuthorizedOfferingsAsync(permissionOfferings, OfferingGroupType.AdSecurityGroup, true);
         return offerings;
     }
 
@@ -216,7 +216,7 @@ public partial class OfferingRepository : RepositoryBase, IOfferingRepository
 
         // Authorisation is checked before the markdown is read, so a forbidden user gets a
         // forbidden error whether or not markdown exists.
-        var authorized = await _permissionSvc.IsOfferingAuthorizedAsync(offering, OfferingGroupType.User, true);
+        var authorized = await _permissionSvc.IsOfferingAuthorizedAsync(offering, OfferingGroupType.AdSecurityGroup, true);
         if (!authorized)
         {
             throw new ResourceForbiddenException(string.Format(CultureInfo.CurrentCulture, Resources.ResourceForbidden, "Offering", offeringId));

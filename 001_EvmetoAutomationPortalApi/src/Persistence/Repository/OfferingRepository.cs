@@ -70,7 +70,7 @@ public partial class OfferingRepository(
         // Offerings are checked against Run rights.
         if (offering.OfferingType == OfferingType.Offering)
         {
-            var isAuthorized = await _permissionSvc.IsOfferingAuthorizedAsync(offering, OfferingGroupType.Run);
+            var isAuthorized = await _permissionSvc.IsOfferingAuthorizedAsync(offering, OfferingGroupType.AdSecurityGroup);
             if (!isAuthorized)
             {
                 throw new ResourceForbiddenException(string.Format(Resources.ResourceForbidden, nameof(Offering), offeringId));

@@ -108,7 +108,7 @@ public class RequestRepository : RepositoryBase, IRequestRepository
         // a non-administrator never sees requests for offerings that are inactive, deleted or of
         // another type.
         IQueryable<Offering> offeringQueryable = Context.Offerings.AsNoTracking()
-                                                        .Where(o => !o.Deleted && o.Active && o.OfferingType == OfferingType.Request)
+                                                        .Where(o => !o.Deleted && o.Active && o.OfferingType == OfferingType.Offering)
                                                         .ApplyQueryFilter(offeringFilter);
 
         var offerings = await OfferingRepository.GetOfferingsForAuthorizationCheck(offeringQueryable);
@@ -117,7 +117,7 @@ public class RequestRepository : RepositoryBase, IRequestRepository
                                                         .Select(o => o.Id)
                                                         .ToList();
         
-        var authorizedOfferingsForSecurityGroups = (await _permissionSvc.GetAuthorizedOfferingsAsync(offerings, OfferingGroupType.SecurityGroup))
+        var authorizedOfferingsForSecurityGroups = (await _permissionSvc.GetAuthorizedOfferingsAsync(offerings, OfferingGroupType.AdSecurityGroup))
                                                  .Select(o => o.Id)
                                                  .ToList();
         var currentUser = _permissionSvc.GetUserName();

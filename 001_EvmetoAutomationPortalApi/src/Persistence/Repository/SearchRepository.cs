@@ -105,7 +105,7 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Repository
                     Id = offering.Id,
                     ServiceId = offering.ServiceId,
                     Title = offering.Name,
-                    Type = offering.OfferingType == OfferingType.Standard ? SearchItemType.StaticOffering : SearchItemType.DynamicOffering
+                    Type = offering.OfferingType == OfferingType.Offering ? SearchItemType.Offering : SearchItemType.OfferingFolder
                 });
         }
 
@@ -134,7 +134,7 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Repository
                 {
                     Id = wikiItem.Id,
                     Title = wikiItem.Name,
-                    Type = wikiItem.WikiItemType == WikiItemType.Folder ? SearchItemType.WikiFolder : SearchItemType.WikiPage,
+                    Type = wikiItem.WikiItemType == WikiItemType.Folder ? SearchItemType.WikiFolder : SearchItemType.WikiDoc,
                 })
                 .ToList();
         }
@@ -160,13 +160,13 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Repository
         {
             var filter = new OfferingFilter
             {
-                OfferingType = new OfferingTypeFilter { Eq = OfferingType.Standard },
+                OfferingType = new OfferingTypeFilter { Eq = OfferingType.Offering },
                 Active = new BoolFilter { Eq = true },
                 Deleted = new BoolFilter { Eq = false }
             };
 
             var allOffering = await _offeringRepository.GetOfferingsForAuthorizationCheck(filter);
-            var permittedOfferings = await _permissionSvc.GetAuthorizedOfferingsAsync(allOffering, OfferingGroupType.TeamGroup, true);
+            var permittedOfferings = await _permissionSvc.GetAuthorizedOfferingsAsync(allOffering, OfferingGroupType.AdTeamGroup, true);
 
             // Distinct collapses several permitted offerings of the same service into one id. For
             // example, offerings 4 and 9 of service 2 produce the single id 2.
@@ -191,7 +191,7 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Repository
         private async Task<IEnumerable<Offering>> GetAuthorizedOfferings(IQueryable<Offering> query)
         {
             var allOfferings = await GetOfferingsForAuthorizationCheck(query);
-            var authorizedOfferings = await _permissionSvc.GetAuthorizedOfferingsAsync(allOfferings, OfferingGroupType.TeamGroup, true);
+            var authorizedOfferings = await _permissionSvc.GetAuthorizedOfferingsAsync(allOfferings, OfferingGroupType.AdTeamGroup, true);
 
             return authorizedOfferings;
         }

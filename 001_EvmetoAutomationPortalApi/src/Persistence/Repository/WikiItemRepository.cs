@@ -437,7 +437,7 @@ public class WikiItemRepository : RepositoryBase, IWikiItemRepository
         var wikiItems = Context.WikiItems.Where(w => w.Deleted == false && w.ItemParentId == parentId).ToList();
         foreach (var wikItem in wikiItems)
         {
-            if (wikItem.WikiItemType == WikiItemType.WikiFolder)
+            if (wikItem.WikiItemType == WikiItemType.Folder)
             {
                 var children = await GetWikiItems(wikItem.Id);
                 wikItem.Children = children;
@@ -454,7 +454,7 @@ public class WikiItemRepository : RepositoryBase, IWikiItemRepository
 
         foreach (var child in children)
         {
-            if (child.WikiItemType == WikiItemType.WikiFolder)
+            if (child.WikiItemType == WikiItemType.Folder)
             {
                 await PopulateChildren(child);
             }
@@ -479,7 +479,7 @@ public class WikiItemRepository : RepositoryBase, IWikiItemRepository
                            .FirstOrDefaultAsync();
         }
 
-        if (wikiItem != null && wikiItem.WikiItemType == WikiItemType.WikiFolder)
+        if (wikiItem != null && wikiItem.WikiItemType == WikiItemType.Folder)
         {
             await PopulateChildren(wikiItem);
         }

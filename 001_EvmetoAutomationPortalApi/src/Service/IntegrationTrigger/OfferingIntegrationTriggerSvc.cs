@@ -28,16 +28,16 @@ namespace Evmeto.AutomationPortal.Api.Service.IntegrationTrigger
         [UsedImplicitly]
         public async Task<OfferingIntegrationTriggerQueryResultResource> GetOfferingIntegrationTriggersAsync(OfferingIntegrationTriggerQueryResource queryResource)
         {
-            // OfferingType.Unknown is passed for every read, update and delete here; creation
+            // OfferingType.Offering is passed for every read, update and delete here; creation
             // takes no offering type at all.
-            var triggers = await Invoke(async () => await GetAsync(queryResource, OfferingType.Unknown), Resources.GetOfferingIntegrationTriggersError);
+            var triggers = await Invoke(async () => await GetAsync(queryResource, OfferingType.Offering), Resources.GetOfferingIntegrationTriggersError);
             return triggers;
         }
 
         [UsedImplicitly]
         public async Task<ResultResource<OfferingIntegrationTriggerResource>> GetOfferingIntegrationTriggerAsync(int triggerId)
         {
-            var trigger = await Invoke(async () => await GetByIdAsync(triggerId, OfferingType.Unknown), Resources.GetOfferingIntegrationTriggerError);
+            var trigger = await Invoke(async () => await GetByIdAsync(triggerId, OfferingType.Offering), Resources.GetOfferingIntegrationTriggerError);
             return trigger;
         }
 
@@ -52,15 +52,15 @@ namespace Evmeto.AutomationPortal.Api.Service.IntegrationTrigger
         public async Task<ResultResource<OfferingIntegrationTriggerResource>> UpdateOfferingIntegrationTriggerAsync(int triggerId, UpdateOfferingIntegrationTriggerResource updateResource)
         {
             // The update and delete go through the same repository lookup as the single read,
-            // using the same OfferingType.Unknown.
-            var trigger = await Invoke(async () => await UpdateAsync(triggerId, OfferingType.Unknown, updateResource), Resources.UpdateOfferingIntegrationTriggerError);
+            // using the same OfferingType.Offering.
+            var trigger = await Invoke(async () => await UpdateAsync(triggerId, OfferingType.Offering, updateResource), Resources.UpdateOfferingIntegrationTriggerError);
             return trigger;
         }
 
         [UsedImplicitly]
         public async Task<DeleteResultResource> DeleteOfferingIntegrationTriggerAsync(int triggerId)
         {
-            var deleteResult = await Invoke(async () => await DeleteAsync(triggerId, OfferingType.Unknown), Resources.DeleteOfferingIntegrationTriggerError);
+            var deleteResult = await Invoke(async () => await DeleteAsync(triggerId, OfferingType.Offering), Resources.DeleteOfferingIntegrationTriggerError);
             return deleteResult;
         }
     }

@@ -10,7 +10,6 @@ using Evmeto.AutomationPortal.Api.Domain.Query;
 using Evmeto.AutomationPortal.Api.Domain.Repository;
 using Evmeto.AutomationPortal.Api.Domain.Service;
 using Evmeto.AutomationPortal.Api.Resource;
-using Evmeto.AutomationPortal.Common.Domain.Model;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
 

@@ -265,13 +265,13 @@ namespace Evmeto.AutomationPortal.Api.Service.Request
             var authFilter = new OfferingFilter
             {
                 ServiceId = new IdFilter { Eq = serviceId },
-                OfferingType = new OfferingTypeFilter { Eq = OfferingType.Standard },
+                OfferingType = new OfferingTypeFilter { Eq = OfferingType.Offering },
                 Active = new BoolFilter { Eq = true },
                 Deleted = new BoolFilter { Eq = false }
             };
 
             var offeringsToAuth = await _offeringRepository.GetOfferingsForAuthorizationCheck(authFilter);
-            var offeringsAuthorized = await _permissionSvc.GetAuthorizedOfferingsAsync(offeringsToAuth, OfferingGroupType.Service, true);
+            var offeringsAuthorized = await _permissionSvc.GetAuthorizedOfferingsAsync(offeringsToAuth, OfferingGroupType.AdSecurityGroup, true);
             return offeringsAuthorized.Any();
         }
 
@@ -285,9 +285,9 @@ namespace Evmeto.AutomationPortal.Api.Service.Request
                 var requestResult = await _requestRepository.GetRequestAsync(requestHistoryResource.RequestId);
                 var request = requestResult.Resource;
 
-                // Actions added by users are recorded as ActionType.Action, while rows written by
-                // the service itself use ActionType.System.
-                var result = await AddRequestHistoryAsync(request, requestHistoryResource.Action, ActionType.Action);
+                // Actions added by users are recorded as ActionType.RequestHistory, while rows written by
+                // the service itself use ActionType.Request.
+                var result = await AddRequestHistoryAsync(request, requestHistoryResource.Action, ActionType.RequestHistory);
 
                 return _mapper.Map<Result<RequestHistory>, ResultResource<RequestHistoryResource>>(result);
             }
@@ -364,7 +364,7 @@ namespace Evmeto.AutomationPortal.Api.Service.Request
                 var newRequest = await AddRequestAsync(request);
 
                 var newRequestId = newRequest.Resource.Id;
-                await AddRequestHistoryAsync(newRequest.Resource, "Created", ActionType.System);
+                await AddRequestHistoryAsync(newRequest.Resource, "Created", ActionType.Request);
                 await AddRequestSecureDataAsync(newRequestId, requestResource, offeringFields);
                 await AddRequestAttachments(newRequestId, requestResource, offeringFields);
 
@@ -568,7 +568,7 @@ namespace Evmeto.AutomationPortal.Api.Service.Request
                 var updatedRequest = await UpdateRequestAsync(request);
                 // History is written after the update and inside the same transaction, so it
                 // records the state that was saved and is rolled back together with it.
-                await AddRequestHistoryAsync(request, historyAction ?? request.State, ActionType.System);
+                await AddRequestHistoryAsync(request, historyAction ?? request.State, ActionType.Request);
 
                 await transaction.CommitAsync();
 

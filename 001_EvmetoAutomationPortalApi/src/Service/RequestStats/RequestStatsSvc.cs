@@ -242,7 +242,7 @@ namespace Evmeto.AutomationPortal.Api.Service.RequestStats
             {
                 OfferingType = new OfferingTypeFilter
                 {
-                    Eq = OfferingType.ServiceRequest
+                    Eq = OfferingType.Offering
                 }
             };
             var offeringCollection = await _offeringRepository.GetOfferingsForAuthorizationCheck(offeringFilter);
@@ -250,8 +250,8 @@ namespace Evmeto.AutomationPortal.Api.Service.RequestStats
             // Both permission checks are started before either is awaited, so they can run at the
             // same time. Awaiting the first before starting the second would run them one after
             // the other.
-            var authorizedOfferingsForApprovalAndTeamGroups = _permissionSvc.GetAuthorizedOfferingsAsync(offeringCollection, OfferingGroupType.HPECompatible);
-            var authorizedOfferingsForSecurityGroups = _permissionSvc.GetAuthorizedOfferingsAsync(offeringCollection, OfferingGroupType.Compatible);
+            var authorizedOfferingsForApprovalAndTeamGroups = _permissionSvc.GetAuthorizedOfferingsAsync(offeringCollection, OfferingGroupType.ApprovalAndTeamGroup);
+            var authorizedOfferingsForSecurityGroups = _permissionSvc.GetAuthorizedOfferingsAsync(offeringCollection, OfferingGroupType.AdSecurityGroup);
 
             // Only the offering ids are kept. An empty collection from the repository gives two
             // empty lists rather than null.

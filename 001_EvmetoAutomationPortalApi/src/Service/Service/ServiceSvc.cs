@@ -109,7 +109,7 @@ namespace Evmeto.AutomationPortal.Api.Service.Service
 
             var offerings = await _offeringRepository.GetOfferingsForAuthorizationCheck(offeringQuery);
             var authorizedOfferings =
-                await _permissionSvc.GetAuthorizedOfferingsAsync(offerings, OfferingGroupType.UseOffering, true);
+                await _permissionSvc.GetAuthorizedOfferingsAsync(offerings, OfferingGroupType.AdSecurityGroup, true);
             return authorizedOfferings.Select(o => o.ServiceId).Distinct().ToList();
         }
 
@@ -170,7 +170,7 @@ namespace Evmeto.AutomationPortal.Api.Service.Service
             };
             var offerings = await _offeringRepository.GetOfferingsForAuthorizationCheck(offeringQuery);
             var authorizedOfferings =
-                await _permissionSvc.GetAuthorizedOfferingsAsync(offerings, OfferingGroupType.UseOffering, true);
+                await _permissionSvc.GetAuthorizedOfferingsAsync(offerings, OfferingGroupType.AdSecurityGroup, true);
             return authorizedOfferings.Any();
         }
 
@@ -611,7 +611,7 @@ namespace Evmeto.AutomationPortal.Api.Service.Service
             };
             var offerings = await _offeringRepository.GetOfferingsForAuthorizationCheck(offeringQuery);
             var authorizedOfferings =
-                await _permissionSvc.GetAuthorizedOfferingsAsync(offerings, OfferingGroupType.UseOffering, true);
+                await _permissionSvc.GetAuthorizedOfferingsAsync(offerings, OfferingGroupType.AdSecurityGroup, true);
             return authorizedOfferings.Any();
         }
 

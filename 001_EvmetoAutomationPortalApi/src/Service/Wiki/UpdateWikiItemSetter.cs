@@ -132,7 +132,7 @@ namespace Evmeto.AutomationPortal.Api.Service.Wiki
                 return false;
             }
 
-            _wikiItem.Text = _wikiItem.WikiItemType == WikiItemType.Item
+            _wikiItem.Text = _wikiItem.WikiItemType == WikiItemType.Document
                 ? _wikiItemValidator.ValidateText(newValue)
                 : newValue;
             return true;

@@ -24,7 +24,7 @@ namespace Evmeto.AutomationPortal.Api.Service.Wiki
             ValidateOwner(wikiItem.Owner);
 
             // Only Item entries need body text; other kinds may have none.
-            if (wikiItem.WikiItemType == WikiItemType.Item)
+            if (wikiItem.WikiItemType == WikiItemType.Document)
             {
                 ValidateText(wikiItem.Text);
             }

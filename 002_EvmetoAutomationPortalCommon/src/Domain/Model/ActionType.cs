@@ -7,12 +7,6 @@ namespace Evmeto.AutomationPortal.Common.Domain.Model
     {
         Request,
         RequestHistory,
-        Integration,
-
-        // Other names: changes made by the portal itself, actions added by users, and entries
-        // written by the monitor for integrations.
-        System = Request,
-        Action = RequestHistory,
-        Internal = Integration
+        Integration
     }
 }

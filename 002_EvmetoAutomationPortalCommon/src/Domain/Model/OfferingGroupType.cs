@@ -14,19 +14,8 @@ namespace Evmeto.AutomationPortal.Common.Domain.Model
         AdTeamGroup = 0x02,
         All = 0x03,
 
-        // Names the permission checks use. Approval has a bit of its own so that HasFlag can test it.
-        User = AdSecurityGroup,
-        SecurityGroup = AdSecurityGroup,
-        Compatible = AdSecurityGroup,
-        UseOffering = AdSecurityGroup,
-        RequestOffering = AdSecurityGroup,
-        Run = AdSecurityGroup,
-        Service = AdSecurityGroup,
-        Team = AdTeamGroup,
-        TeamGroup = AdTeamGroup,
+        // The approval group as a flag of its own, so that HasFlag can test it.
         Approval = 0x04,
-        Approver = Approval,
-        ApprovalAndTeamGroup = Approval | AdTeamGroup,
-        HPECompatible = ApprovalAndTeamGroup
+        ApprovalAndTeamGroup = Approval | AdTeamGroup
     }
 }

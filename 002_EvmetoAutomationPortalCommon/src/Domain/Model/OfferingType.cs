@@ -6,13 +6,6 @@ namespace Evmeto.AutomationPortal.Common.Domain.Model
     public enum OfferingType
     {
         Offering,
-        Folder,
-
-        // Other names for an offering that is not a folder.
-        Item = Offering,
-        Standard = Offering,
-        Request = Offering,
-        ServiceRequest = Offering,
-        Unknown = Offering
+        Folder
     }
 }

@@ -9,11 +9,6 @@ namespace Evmeto.AutomationPortal.Common.Domain.Model
         Offering,
         OfferingFolder,
         WikiDoc,
-        WikiFolder,
-
-        // Other names: an offering, a folder of offerings, a wiki page.
-        StaticOffering = Offering,
-        DynamicOffering = OfferingFolder,
-        WikiPage = WikiDoc
+        WikiFolder
     }
 }

@@ -6,10 +6,6 @@ namespace Evmeto.AutomationPortal.Common.Domain.Model
     public enum WikiItemType
     {
         Document = 0,
-        Folder = 1,
-
-        // Other names for the same two kinds.
-        Item = Document,
-        WikiFolder = Folder
+        Folder = 1
     }
 }

@@ -7,7 +7,9 @@ using Evmeto.AutomationPortal.Common.Persistence.Context;
 namespace Evmeto.AutomationPortal.Api.Persistence.Extensions;
 
 /// <summary>
-/// Imports exported webhook integrations and their headers (WebhookIntegrationRepository's import).
+/// Imports exported webhook integrations and their headers (WebhookIntegrationRepository's import):
+/// the entry and loops of Persistence/Context/AppDbContextExtensions.2.cs, and the two leaves moved
+/// here from AppDbContextExtensions.8.cs, which stay out of the build.
 /// Integrations come first, so each header's WebhookIntegrationId can be rewired through the
 /// old-to-new id map.
 /// </summary>

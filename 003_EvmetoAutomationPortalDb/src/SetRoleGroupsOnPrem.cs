@@ -39,8 +39,9 @@ namespace Evmeto.AutomationPortal.Db
             }
 
             Logger.LogInfo("Configuring on-prem admin group...");
-            // Only the admin group is written; the other groups are not set here.
-            DbManager.SetRoleGroups(_params.AdminGroup);
+            // Only the admin group is written; the other groups are not set here. The API splits
+            // the stored groups on ';', so the comma separated groups are stored that way.
+            DbManager.SetRoleGroups(_params.AdminGroup.Replace(',', ';'));
 
             LogInfo("Completed successfully.");
         }

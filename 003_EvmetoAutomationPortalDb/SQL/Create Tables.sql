@@ -146,6 +146,7 @@ CREATE TABLE [dbo].[ListValue] (
     [Updated] datetime NOT NULL,
     [UniqueID] uniqueidentifier NOT NULL DEFAULT newid(),
     [Value] nvarchar(max) NULL,
+    [Description] nvarchar(max) NULL,
     [Deleted] bit NOT NULL,
     [ListId] int NOT NULL REFERENCES [dbo].[List] ([ID]),
     [Order] int NOT NULL

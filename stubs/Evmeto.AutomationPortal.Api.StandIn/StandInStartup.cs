@@ -3,7 +3,7 @@
 // default, is registered as a SQLite function on every connection. When the host is built, the schema is created from
 // the EF model if the file has none, and the rows that "Create Tables.sql" inserts are added if missing: the one
 // ConfigSettings row (release 4.6.3, its plain defaults) with role groups that name the groups of standin.settings.json,
-// and the request states. The logos' FileContent rows are not added (their content comes from files of 003).
+// the request states and the logos' FileContent rows (logo1 to logo3, image/png, no content).
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -52,6 +52,12 @@ namespace Evmeto.AutomationPortal.Api.StandIn
                     new[] { RequestState.New, RequestState.InProgress, RequestState.PendingApproval, RequestState.Approved,
                             RequestState.Rejected, RequestState.Closed, RequestState.Complete, RequestState.Failed }
                         .Select(value => new RequestState { Value = value }));
+            }
+
+            if (!context.FileContent.Any())
+            {
+                context.FileContent.AddRange(Enumerable.Range(1, 3)
+                    .Select(i => new FileContent { Name = $"logo{i}", FileName = $"logo{i}.png", ContentType = "image/png" }));
             }
 
             context.SaveChanges();

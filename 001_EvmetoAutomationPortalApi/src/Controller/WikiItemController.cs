@@ -137,7 +137,7 @@ namespace Evmeto.AutomationPortal.Api.Controller
 		/// <response code="403">The user is not authorized to export this wiki item</response>
 		/// <response code="404">The wiki item is not found</response>
 		[HttpGet]
-		[Authorize(Roles = "administrator, operator")]
+		[Authorize(Roles = "administrator, developer")]
 		[Route("/v{version:apiVersion}/wikiItems/{wikiItemId}/export")]
 		[ProducesResponseType(typeof(ResultResource<ExportResource>), StatusCodes.Status200OK)]
 		[ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
@@ -145,8 +145,7 @@ namespace Evmeto.AutomationPortal.Api.Controller
 		[ProducesResponseType(typeof(ErrorResource), StatusCodes.Status404NotFound)]
 		public async Task<IActionResult> ExportAsync(int wikiItemId)
 		{
-			// Export is limited to administrator and operator, and combined with the class-level
-			// roles this means developers alone cannot export.
+			// Export is limited to administrator and developer, as every other export.
 			var result = await _wikiItemSvc.ExportAsync(wikiItemId);
 			return CheckError(result) ?? Ok(result);
 		}
@@ -158,7 +157,7 @@ namespace Evmeto.AutomationPortal.Api.Controller
 		/// <response code="400">There was a problem with the query</response>
 		/// <response code="403">The user is not authorized to export any wiki item's</response>
 		[HttpGet]
-		[Authorize(Roles = "administrator, operator")]
+		[Authorize(Roles = "administrator, developer")]
 		[Route("/v{version:apiVersion}/wikiItems/export")]
 		[ProducesResponseType(typeof(ResultResource<ExportResource>), StatusCodes.Status200OK)]
 		[ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
@@ -180,14 +179,14 @@ namespace Evmeto.AutomationPortal.Api.Controller
 		/// <response code="400">There was a problem with the payload</response>
 		/// <response code="403">The user is not authorized to import wiki item's</response>
 		[HttpPost]
-		[Authorize(Roles = "administrator, operator")]
+		[Authorize(Roles = "administrator, developer")]
 		[Route("/v{version:apiVersion}/wikiItems/import")]
 		[ProducesResponseType(typeof(ImportResultResource), StatusCodes.Status200OK)]
 		[ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
 		[ProducesResponseType(typeof(ErrorResource), StatusCodes.Status403Forbidden)]
 		public async Task<IActionResult> ImportAsync([FromBody] WikiItemImportResource importResource)
 		{
-			// Import uses the same administrator and operator role set as export, so content a
+			// Import uses the same administrator and developer role set as export, so content a
 			// user can export they can also import.
 			var result = await _wikiItemSvc.ImportAsync(importResource);
 			return CheckError(result) ?? Ok(result);

@@ -130,6 +130,7 @@ public class AdministrationTests
             Assert.True(Value<ResultResource<WebhookIntegrationResource>>(await webhooks.UpdateWebhookIntegrationAsync(teams, new UpdateWebhookIntegrationResource
             {
                 Description = "team channel",
+                IncludeRequestData = true,
                 WebhookIntegrationHeaders = [new() { Id = key.Id, HeaderName = "X-Key", HeaderValue = "rotated" }, new() { HeaderName = "X-New", HeaderValue = "n" }]
             })).Success);
 
@@ -158,6 +159,7 @@ public class AdministrationTests
             Assert.Equal(["Teams", "Slack", "Slack"], listed.Select(w => w.Name));
             Assert.Equal(["HR"], listed[0].ServiceLinks.Select(s => s.Name));
             Assert.Equal([true, false, false], listed.Select(w => w.InUse));
+            Assert.Equal([true, false, false], listed.Select(w => w.IncludeRequestData));
             Assert.True(Value<DeleteResultResource>(await webhooks.DeleteWebhookIntegrationAsync(slack, new DeleteResource())).Deleted);
         }
     }
@@ -195,15 +197,11 @@ public class AdministrationTests
     public async Task Logos_AreListedDownloadedAndReplacedByAnAdministrator()
     {
         using var host = new StandInJobHost();
-        await SeedAsync(host,
-            new FileContent { Name = "logo", FileName = "logo.png", ContentType = "image/png", Content = [1, 2, 3] },
-            new FileContent { Name = "logoDark", FileName = "logo-dark.png", ContentType = "image/png", Content = [4, 5] });
 
         await using (var oscar = await host.SignInAsync("oscar"))
         {
             var files = oscar.Controller<FileContentController>();
-            Assert.Equal(["logo", "logoDark"], Value<FileContentQueryResultResource>(await files.GetFileContentAsync(new FileContentQueryResource())).Items.Select(f => f.Name));
-            Assert.Equal([1, 2, 3], Resource<FileContentResource>(await files.DownloadFileContentAsync(1)).Content);
+            Assert.Equal(["logo1", "logo2", "logo3"], Value<FileContentQueryResultResource>(await files.GetFileContentAsync(new FileContentQueryResource())).Items.Select(f => f.Name));
             Assert.Equal(404, Status(await files.DownloadFileContentAsync(999)));
             Assert.Equal(403, Status(await files.UpdateFileContentAsync(2, new UpdateFileContentResource { FileName = "x.png" })));
         }
@@ -218,7 +216,14 @@ public class AdministrationTests
 
         await using (var alice = await host.SignInAsync("alice"))
         {
-            Assert.Equal([9], Resource<FileContentResource>(await alice.Controller<FileContentController>().DownloadFileContentAsync(2)).Content);
+            await alice.Controller<FileContentController>().UpdateFileContentAsync(2, new UpdateFileContentResource { FileName = "logo-dark.svg" });
+        }
+
+        await using (var alice = await host.SignInAsync("alice"))
+        {
+            var renamed = Resource<FileContentResource>(await alice.Controller<FileContentController>().DownloadFileContentAsync(2));
+            Assert.Equal("logo-dark.svg", renamed.FileName);
+            Assert.Equal([9], renamed.Content);
         }
     }
 

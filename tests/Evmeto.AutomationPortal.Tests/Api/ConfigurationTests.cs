@@ -152,8 +152,8 @@ public class ConfigurationTests : ApiJobTestBase
         var colours = await Create<Lists>(c => c.CreateListAsync(new NewListResource
             { Name = "Colours", Description = "c", Values = [new ListValueResource { Value = "red" }, new ListValueResource { Value = "blue" }] }));
         var sizes = await Create<Lists>(c => c.CreateListAsync(new NewListResource { Name = "Sizes", Description = "s" }));
-        var small = await Create<Lists>(c => c.CreateListValueAsync(sizes, new NewListValueResource { Value = "S" }));
-        await Create<Lists>(c => c.CreateListValueAsync(sizes, new NewListValueResource { Value = "M" }));
+        var small = await Create<Lists>(c => c.CreateListValueAsync(sizes, new NewListValueResource { Value = "S", Description = "size" }));
+        var medium = await Create<Lists>(c => c.CreateListValueAsync(sizes, new NewListValueResource { Value = "M" }));
         await Service();
         var offering = await Offering("O", "Payroll Team");
         await Field("Colour", offering, FieldType.ListSingleSelection, listId: colours);
@@ -161,6 +161,7 @@ public class ConfigurationTests : ApiJobTestBase
 
         var noList = await Call<Lists>(c => c.CreateListValueAsync(99, new NewListValueResource { Value = "L" }));
         var renamed = await Call<Lists>("dana", c => c.UpdateListValueAsync(small, new UpdateListValueResource { Value = "Small" }));
+        await Call<Lists>(c => c.UpdateListValueAsync(medium, new UpdateListValueResource { Description = "medium" }));
         var values = await Call<Lists>(c => c.GetListValuesAsync(new ListValueQueryResource
             { Sort = "Value", Filter = new ListValueFilterResource { ListId = new() { Eq = sizes } } }));
         var lists = await Call<Lists>(c => c.GetListsAsync(new ListQueryResource()));
@@ -169,7 +170,7 @@ public class ConfigurationTests : ApiJobTestBase
         var after = await Call<Lists>(c => c.GetListAsync(sizes));
 
         Assert.Equal((404, 200), (noList.Status, renamed.Status));
-        Assert.Equal(["M", "Small"], Items<ListValueResource>(values).Select(v => v.Value));
+        Assert.Equal(["M:medium", "Small:size"], Items<ListValueResource>(values).Select(v => $"{v.Value}:{v.Description}"));
         var listed = Items<ListResource>(lists).ToList();
         Assert.Equal(["Colours:red,blue:O", "Sizes:Small,M:"], listed.Select(l =>
             $"{l.Name}:{string.Join(",", l.Values.Select(v => v.Value))}:{string.Join(",", l.OfferingLinks.Select(o => o.Name))}"));

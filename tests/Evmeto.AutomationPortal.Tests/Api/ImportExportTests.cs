@@ -24,7 +24,7 @@ public class ImportExportTests : ApiJobTestBase
         await Service();
         var offering = await Offering("O", "Payroll Team");
         var list = await Create<Lists>(c => c.CreateListAsync(new NewListResource
-            { Name = "L", Description = "d", Values = [new ListValueResource { Value = "red" }, new ListValueResource { Value = "blue" }] }));
+            { Name = "L", Description = "d", Values = [new ListValueResource { Value = "red", Description = "d" }, new ListValueResource { Value = "blue", Description = "d" }] }));
         var connection = await Connection("C", 1);
         var query = await Create<Queries>(c => c.CreateDbQueryAsync(new NewDbQueryResource
             { Name = "Q", Description = "d", ConnectionId = connection, CommandText = "select Name from Staff", QueryOutputs = [new QueryOutputResource { ColumnName = "Name" }] }));
@@ -64,7 +64,7 @@ public class ImportExportTests : ApiJobTestBase
         return contents;
     }
 
-    /// <summary>The descriptions (help texts for fields) of every row of the six kinds, one set per kind.</summary>
+    /// <summary>The descriptions (help texts for fields) of every row of the six kinds and of list values, one set per kind.</summary>
     private async Task<string[]> DescriptionsAsync(string? setTo = null, StandInJobHost? host = null)
     {
         await using var job = await (host ?? Host).SignInAsync("alice");
@@ -76,7 +76,8 @@ public class ImportExportTests : ApiJobTestBase
             return string.Join(",", (await rows.Select(text).ToListAsync()).Distinct().Order());
         }
         return [await Of(context.Services, x => x.Description), await Of(context.Offerings, x => x.Description), await Of(context.Fields, x => x.HelpText),
-            await Of(context.Lists, x => x.Description), await Of(context.DatabaseConnections, x => x.Description), await Of(context.Queries, x => x.Description)];
+            await Of(context.Lists, x => x.Description), await Of(context.DatabaseConnections, x => x.Description), await Of(context.Queries, x => x.Description),
+            await Of(context.ListValues, x => x.Description)];
     }
 
     [Fact]
@@ -92,10 +93,11 @@ public class ImportExportTests : ApiJobTestBase
                 var (status, value) = await Call("dana", Import(kind, contents[kind], CollisionOptions.Keep), host: other);
                 Assert.Equal((200, true), (status, (bool)value!.Success));
             }
-            Assert.Equal(["d", "d", "d", "d", "d", "d"], await DescriptionsAsync(host: other));
+            Assert.Equal(["d", "d", "d", "d", "d", "d", "d"], await DescriptionsAsync(host: other));
             await using var check = await other.SignInAsync("alice");
             var db = check.Get<AppDbContext>(); // one of each, the fields linked to the imported list and query
-            Assert.Equal("1 1 1 2 1 1 Colour:1/,Staff:/1", $"{db.Services.Count()} {db.Offerings.Count()} {db.Lists.Count()} {db.ListValues.Count()} {db.DatabaseConnections.Count()} {db.Queries.Count()} "
+            Assert.Equal("1 1 1 red:0,blue:1 1 1 Colour:1/,Staff:/1", $"{db.Services.Count()} {db.Offerings.Count()} {db.Lists.Count()} "
+                + string.Join(",", db.ListValues.OrderBy(v => v.Id).Select(v => $"{v.Value}:{v.Order}")) + $" {db.DatabaseConnections.Count()} {db.Queries.Count()} "
                 + string.Join(",", db.Fields.OrderBy(f => f.Id).Select(f => $"{f.Name}:{f.ListId}/{f.QueryId}")));
         }
         var empty = await Call("alice", Import(3, [], CollisionOptions.Keep));
@@ -124,7 +126,7 @@ public class ImportExportTests : ApiJobTestBase
         for (var kind = 0; kind < contents.Count; kind++)
             Assert.Equal(200, (await Call("alice", Import(kind, contents[kind], options))).Status);
 
-        Assert.Equal(Enumerable.Repeat(descriptions, 6), await DescriptionsAsync());
+        Assert.Equal(Enumerable.Repeat(descriptions, 7), await DescriptionsAsync());
     }
 
     [Fact]

@@ -41,7 +41,7 @@ public class ReportingTests
         RequestServiceStatsQueryResource perService = new();
         return
         [
-            $"{total.TotalRequestCount} requests, {total.ClosedRequestCount} done, cost {total.TotalCostSaved:0}, time {total.TotalTimeSaved}",
+            $"{total.TotalRequestCount} requests, {total.OpenRequestCount} open, {total.ClosedRequestCount} done, cost {total.TotalCostSaved:0}, time {total.TotalTimeSaved}",
             Lines(await stats.GetRequestStateStatsAsync(new RequestStateStatsQueryResource()), "State", "RequestCount"),
             Lines(await stats.GetRequestUserStatsAsync(new RequestUserStatsQueryResource()), "RequestedBy", "RequestCount"),
             Lines(await stats.GetRequestCountPerOfferingAsync(perOffering), "OfferingName", "RequestCount"),
@@ -55,7 +55,7 @@ public class ReportingTests
 
     private static readonly string[] AllRequestStats =
     [
-        "3 requests, 2 done, cost 13, time 7",
+        "3 requests, 1 open, 2 done, cost 13, time 7",
         "Closed 1, Complete 1, Pending Approval 1",
         "alice 1, oscar 2",
         "Add employee 1, Pay bonus 1, Reset server 1",
@@ -82,7 +82,7 @@ public class ReportingTests
         {
             // An operator counts only the requests of offerings his groups admit, and sees no costs and no requesters.
             Assert.True(await job.MayCallAsync<StatsController>(nameof(StatsController.GetRequestTotalStatsAsync)));
-            Assert.Equal(["2 requests, 1 done, cost 0, time 5", "Complete 1, Pending Approval 1", "", "Add employee 1, Pay bonus 1", "Payroll 2", "", "", "Add employee 5", "Payroll 5"],
+            Assert.Equal(["2 requests, 1 open, 1 done, cost 0, time 5", "Complete 1, Pending Approval 1", "", "Add employee 1, Pay bonus 1", "Payroll 2", "", "", "Add employee 5", "Payroll 5"],
                 await NineStatsAsync(job.Controller<StatsController>()));
         }
         await using (var job = await host.SignInAsync("dana"))

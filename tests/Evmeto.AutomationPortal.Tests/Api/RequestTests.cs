@@ -35,6 +35,11 @@ public class RequestTests
         Assert.Equal((400, "Could not create the request: Attachments may be at most 1 MB (field 'Contract')."), Route.Error(tooBig));
         Assert.Equal((403, $"You may not access Offering {ids.ResetServer}."), Route.Error(notAdmitted));
         Assert.Equal(1, await job.Get<AppDbContext>().Requests.CountAsync());
+
+        // The largest limit the settings admit still takes an attachment.
+        await job.Get<AppDbContext>().ConfigSettings.ExecuteUpdateAsync(s => s.SetProperty(c => c.MaxRequestAttachmentMb, 2048));
+        await using var later = await host.SignInAsync("oscar");
+        await later.SubmitAsync(ids.AddEmployee, ("Employee", "Ann"), ("Contract", Contract));
     }
 
     [Fact]
@@ -169,6 +174,10 @@ public class RequestTests
             Assert.Equal(forbidden, Route.Error(await requests.GetRequestAsync(server, Detail)));
             Assert.Equal(forbidden, Route.Error(await requests.UpdateRequestAsync(server, new UpdateRequestResource { State = "Closed" })));
             Assert.False(await job.MayCallAsync<RequestController>(nameof(RequestController.DeleteRequestAsync)));
+            // Not the offering's approver: he may close his request, not approve it.
+            Assert.Equal((400, $"Could not update the request: The state 'Approved' is not permitted for request {bonus}."),
+                Route.Error(await requests.UpdateRequestAsync(bonus, new UpdateRequestResource { State = "Approved" })));
+            Assert.Equal("Closed", Route.Res<RequestResource>(await requests.UpdateRequestAsync(bonus, new UpdateRequestResource { State = "Closed" })).State);
         }
         await using (var job = await host.SignInAsync("dana"))
         {

@@ -40,9 +40,15 @@ public class WikiTests
             Assert.Equal(400, Status(await wiki.UpdatePermissionsAsync(new WikiItemPermissionsResource { WikiItemIds = [leave], Permissions = [Permission("replace")] })));
         }
 
-        await using (var alice = await host.SignInAsync("alice"))
+        await using (var oscar = await host.SignInAsync("oscar"))
         {
-            var wiki = alice.Controller<WikiItemController>();
+            Assert.False(await oscar.MayCallAsync<WikiItemController>(nameof(WikiItemController.ImportAsync)));
+        }
+
+        await using (var dana = await host.SignInAsync("dana"))
+        {
+            Assert.True(await dana.MayCallAsync<WikiItemController>(nameof(WikiItemController.ImportAsync)));
+            var wiki = dana.Controller<WikiItemController>();
             var export = Resource<ExportResource>(await wiki.ExportAsync(folder));
             Assert.Contains("Annual leave", Unzip(export));
             Assert.Equal(404, Status(await wiki.ExportAsync(999)));

@@ -587,6 +587,8 @@ public static class AppDbContextExtensions
 			existingItem.Updated = timestamp;
 			existingItem.UniqueId = listValue.UniqueId;
 			existingItem.Value = listValue.Value;
+			existingItem.Description = listValue.Description;
+			existingItem.Order = listValue.Order;
 			existingItem.Deleted = listValue.Deleted;
 			// A value whose list is not part of this import throws. Records saved earlier stay
 			// saved.
@@ -604,6 +606,8 @@ public static class AppDbContextExtensions
 			Created = timestamp,
 			Updated = timestamp,
 			Value = listValue.Value,
+			Description = listValue.Description,
+			Order = listValue.Order,
 			Deleted = listValue.Deleted,
 			UniqueId = existingItem == null ? listValue.UniqueId : Guid.NewGuid(),
 		};

@@ -98,8 +98,8 @@ public class FileContentRepository : RepositoryBase, FileContentRepo
     public FileContent UpdateFileContent(FileContent fileContent)
     {
         // Update attaches the entity and marks it Modified, so every column is written on the next
-        // SaveChanges, including Content. A FileContent built from the projected queries has no
-        // bytes and would overwrite them.
+        // SaveChanges, including Content, so the entity passed in is the whole record
+        // (DownloadFileContentAsync), not one built from the projected queries.
         var entityEntry = Context.FileContent.Update(fileContent);
         return entityEntry.Entity;
     }

@@ -51,6 +51,8 @@ public class RequestStatsRepository : RepositoryBase, IRequestStatsRepository
 
 		int totalRequestsCompleted = await completedRequests.CountAsync();
 
+		int openRequests = await requests.CountAsync(r => r.State == New || r.State == Pending || r.State == Approved || r.State == InProgress);
+
 		// With no completed requests the sum query is skipped and 0 is used, so the total is never
 		// null or missing.
 		int completedRequestTimeSaved = totalRequestsCompleted > 0 ? await completedRequests.SumAsync(r => r.TimeSaved) : 0;
@@ -67,6 +69,7 @@ public class RequestStatsRepository : RepositoryBase, IRequestStatsRepository
 		{
 			TotalRequestCount = totalRequests,
 			ClosedRequestCount = totalRequestsCompleted,
+			OpenRequestCount = openRequests,
 			TotalTimeSaved = completedRequestTimeSaved,
 			LeadTime = velocity,
 			TotalCostSaved = totalCostSaved

@@ -238,6 +238,7 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Repository
                     Name = i.Name,
                     Description = i.Description,
                     Endpoint = i.Endpoint,
+                    IncludeRequestData = i.IncludeRequestData,
                     Owner = i.Owner,
                     RootLink = i.RootIntegrationTriggers.Any(),
                     // One link per service or offering: a trigger is skipped when an earlier trigger of the

@@ -156,7 +156,8 @@ namespace Evmeto.AutomationPortal.Api.Service.FileContent
                     nameof(FileContent)));
             }
 
-            var result = await _fileContentRepository.GetFileContentAsync(fileContentId);
+            // The whole record, with its bytes: the update writes every column.
+            var result = await _fileContentRepository.DownloadFileContentAsync(fileContentId);
             var fileContent = result.Resource;
             // The setter changes the loaded entity in place, so fileContent already holds the new
             // values when it is passed to the save step.

@@ -51,14 +51,14 @@ public class UpdateListValueSetter
     {
         EnsureArg.IsNotNull(listValueResource, nameof(listValueResource));
 
-        return SetValue(listValueResource.Value);
+        return SetValue(listValueResource.Value) | SetDescription(listValueResource.Description);
     }
 
     public bool SetModifiedFields(UpdateListValueResource updateListValue)
     {
         EnsureArg.IsNotNull(updateListValue, nameof(updateListValue));
 
-        return SetValue(updateListValue.Value);
+        return SetValue(updateListValue.Value) | SetDescription(updateListValue.Description);
     }
 
     private bool SetValue(string newValue)
@@ -74,6 +74,18 @@ public class UpdateListValueSetter
         }
 
         _listValue.Value = newValue.Trim();
+        _listValue.Updated = DateTime.UtcNow;
+        return true;
+    }
+
+    private bool SetDescription(string newValue)
+    {
+        if (newValue == null || newValue.Equals(_listValue.Description, StringComparison.Ordinal))
+        {
+            return false;
+        }
+
+        _listValue.Description = newValue.Trim();
         _listValue.Updated = DateTime.UtcNow;
         return true;
     }

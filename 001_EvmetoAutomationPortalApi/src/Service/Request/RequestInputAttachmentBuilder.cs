@@ -98,7 +98,7 @@ namespace Evmeto.AutomationPortal.Api.Service.Request
                 }
 
                 // MB times 1024 times 1024, e.g. 5 MB gives 5,242,880 bytes.
-                var maxBytes = _maxAttachmentMb * MaxAttachmentMbDefault * MaxAttachmentMbDefault;
+                var maxBytes = (long)_maxAttachmentMb * MaxAttachmentMbDefault * MaxAttachmentMbDefault;
                 if (valueResource.Content.Length > maxBytes)
                 {
                     throw new FieldValueException(

@@ -512,6 +512,12 @@ namespace Evmeto.AutomationPortal.Api.Service.Request
 
                 var request = (await _requestRepository.GetRequestAsync(requestId)).Resource;
 
+                // The approver and role rules for a new state.
+                if (!string.IsNullOrEmpty(requestResource.State))
+                {
+                    await new UpdateRequestValidator(request, _permissionSvc).ValidateRequestState(requestResource);
+                }
+
                 // update fields
                 var updateSetter = new UpdateRequestSetter(request, _requestRepository, _configCache);
                 // When nothing changed, no transaction is opened and no history row is written.

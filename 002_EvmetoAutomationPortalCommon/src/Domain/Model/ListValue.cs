@@ -11,6 +11,7 @@ namespace Evmeto.AutomationPortal.Common.Domain.Model
     {
         [CanSort]
         public string Value { get; set; }
+        public string Description { get; set; }
         public bool Deleted { get; set; }
 
         [CanSort]

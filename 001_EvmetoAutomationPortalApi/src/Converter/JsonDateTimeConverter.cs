@@ -42,7 +42,7 @@ public class JsonDateTimeConverter : JsonConverter<DateTime>
         DateTime value,
         JsonSerializerOptions options)
     {
-        // Uses the current culture, not the invariant culture used when reading.
-        writer.WriteStringValue(value.ToString(Format));
+        // Uses the invariant culture, the same as when reading.
+        writer.WriteStringValue(value.ToString(Format, CultureInfo.InvariantCulture));
     }
 }

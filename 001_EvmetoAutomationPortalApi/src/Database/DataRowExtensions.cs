@@ -113,7 +113,8 @@ public static class DataRowExtensions
 
         if (type == typeof(byte[]))
         {
-            return row.Field<byte[]>(columnName);
+            var bytes = row.Field<byte[]>(columnName);
+            return bytes == null ? null : Convert.ToHexString(bytes);
         }
 
         // Types not listed here, such as double, cannot be used as sort keys.

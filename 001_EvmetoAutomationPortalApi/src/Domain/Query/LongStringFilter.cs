@@ -38,7 +38,6 @@ public class LongStringFilter : IFilterableType
         var filter = new AutoFilterer.Types.StringFilter
         {
             Contains = Contains,
-            NotContains = NotContains,
             StartsWith = StartsWith,
             EndsWith = EndsWith,
             CombineWith = CombineWith,
@@ -50,7 +49,11 @@ public class LongStringFilter : IFilterableType
         {
             // A "does not contain" test alone would drop rows whose value is null, so null is
             // OR-ed back in; rows with no text count as not containing the term.
-            expression = expression.Combine(OperatorComparisonAttribute.IsNull.BuildExpression(context), CombineType.Or);
+            var notContains = new AutoFilterer.Types.StringFilter { NotContains = NotContains }.BuildExpression(context)
+                .Combine(OperatorComparisonAttribute.IsNull.BuildExpression(context), CombineType.Or);
+            expression = Contains is null && StartsWith is null && EndsWith is null
+                ? notContains
+                : expression.Combine(notContains, CombineType.And);
         }
 
         return expression;

@@ -51,8 +51,8 @@ public class StringFilter : IFilterableType
 
         var expression = filter.BuildExpression(context);
 
-        // ne replaces every other operator: the method returns only NOT(value equals NotEquals)
-        // and ignores the combined expression.
+        // ne is combined with the other operators: NOT(value equals NotEquals) joins the
+        // combined expression.
         if (NotEquals is not null)
         {
             var expressionNot = new AutoFilterer.Types.StringFilter
@@ -63,7 +63,8 @@ public class StringFilter : IFilterableType
             // This overwrites the bound Equals value, so the filter object no longer holds what
             // the client sent after the call.
             Equals = NotEquals;
-            return Expression.Not(expressionNot.BuildExpression(context));
+            var notExpression = Expression.Not(expressionNot.BuildExpression(context));
+            expression = expression is null ? notExpression : expression.Combine(notExpression, CombineWith);
         }
 
         if (NotContains is not null)

@@ -134,7 +134,7 @@ namespace Evmeto.AutomationPortal.Api.Permission
             // Any child
             foreach (Offering offering in offeringFolder.Children)
             {
-                if (await IsOfferingAuthorizedAsync(offering, groupType))
+                if (await IsOfferingAuthorizedAsync(offering, groupType, includeDeveloperRole))
                 {
                     return true;
                 }

@@ -519,7 +519,17 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Context
             Ensure.That(appConfiguration, nameof(appConfiguration)).IsNotNull();
             Ensure.That(importExport, nameof(importExport)).IsNotNull();
 
-            // do a first pass for the lists
+            // do a first pass for the folders to make sure that parent folders are action first
+            foreach(var importItem in importExport.WikiItems.Where(w => w.WikiItemType == WikiItemType.Folder))
+            {
+                // lookup the user folder. We need the parent folder unique ID if we are restoring the user
+                // backup to the same environment
+                var userFolderUniqueId = context.WikiItems.FirstOrDefault(us => us.Owner == owner && us.WikiItemType == WikiItemType.UserFolder)?.UniqueId;
+
+                await context.ImportWikiItemIfNotExists(importItem, collisionOptions, owner, parentUniqueId != null ? parentUniqueId : importItem.ParentFolder.UniqueId == appConfiguration.Wiki.RootWikiUniqueId ? userFolderUniqueId : importItem.ParentFolder.UniqueId);
+            }
+
+            // then do a pass for the lists
             foreach(var importItem in importExport.WikiItems.Where(w => w.WikiItemType == WikiItemType.WikiList))
             {
                 // lookup the user folder. We need the parent folder unique ID if we are restoring the user
@@ -541,16 +551,6 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Context
             }
 
 
-
-            // do a second pass for the folders to make sure that parent folders are action first
-            foreach(var importItem in importExport.WikiItems.Where(w => w.WikiItemType == WikiItemType.Folder))
-            {
-                // lookup the user folder. We need the parent folder unique ID if we are restoring the user
-                // backup to the same environment
-                var userFolderUniqueId = context.WikiItems.FirstOrDefault(us => us.Owner == owner && us.WikiItemType == WikiItemType.UserFolder)?.UniqueId;
-
-                await context.ImportWikiItemIfNotExists(importItem, collisionOptions, owner, parentUniqueId != null ? parentUniqueId : importItem.ParentFolder.UniqueId == appConfiguration.Wiki.RootWikiUniqueId ? userFolderUniqueId : importItem.ParentFolder.UniqueId);
-            }
 
             // now do a final pass for the articles
             foreach(var importItem in importExport.WikiItems.Where(w => w.WikiItemType == WikiItemType.Article))
@@ -643,11 +643,11 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Context
                 await context.SaveChangesAsync();
                 return newWikiItem;
             }
-            catch { }
-
-            // should never really get down here under normal circumstances, but if we do, return
-            // existing item that we've already added anyway
-            return existingWikiItem;
+            catch
+            {
+                context.Entry(newWikiItem).State = EntityState.Detached;
+                throw;
+            }
         }
         #endregion
 

@@ -201,12 +201,13 @@ public static partial class AppDbContextExtensions
             return existingList;
         }
 
-        // Deleted is not copied here, so a new list always starts with the entity's default, and
-        // Updated takes the imported Created time rather than now.
+        // Deleted is copied from the import, and Updated takes the imported Created time rather
+        // than now.
         var exportListForSave = new List
         {
             Name = list.Name,
             Description = list.Description,
+            Deleted = list.Deleted,
             Id = 0,
             Created = DateTime.Now.ToUniversalTime(),
             Updated = list.Created,

@@ -257,7 +257,7 @@ public static partial class AppDbContextExtensions
         var destination = context.OfferingMarkdowns.FirstOrDefault(m => m.UniqueId == offeringMarkdown.UniqueId);
 
         // Update the page, regardless as to whether it already exists. 
-        if (parentUniqueId != null && parentService?.UniqueId == parentUniqueId || destination == null)
+        if (parentUniqueId == null || parentService?.UniqueId == parentUniqueId || destination == null)
         {
             if (collisionOptions == CollisionOptions.Keep && destination != null)
             {

@@ -140,6 +140,7 @@ public static partial class AppDbContextExtensions
             CommandText = query.CommandText,
             Name = query.Name,
             Description = query.Description,
+            Deleted = query.Deleted,
             Owner = owner,
             Created = utcNow,
             Updated = utcNow,

@@ -110,7 +110,7 @@ public static partial class AppDbContextExtensions
 
          // ActionOnCollision.RenameOnCollision
          ReportElement.AddLabelPlacingIdFirst(ref service.Description, service.ServiceId);
-         service.ServiceId = service.ServiceId.HasValue ? -service.ServiceId : service.ServiceId;
+         service.ServiceId = null;
          service.Owner = owner;
          service.NormaliseValues(owner);
 
@@ -226,7 +226,6 @@ public static partial class AppDbContextExtensions
       switch (parentType)
       {
          case ParentType.Service when parentService == null:
-         case ParentType.Service when parentUniqueId == null:
             throw new BadImportRequestException($"The parent Service must be included when importing new Offering '{offering.Title}'");
          case ParentType.Offering when parentFolder == null:
          case ParentType.Offering when parentUniqueId == null:
@@ -288,9 +287,14 @@ public static partial class AppDbContextExtensions
 
       if (existingOffering != null)
       {
+         if (collisionOptions.ActionOnCollision == ActionOnCollision.ReplaceIfExists)
+         {
+            offering.OfferingId = existingOffering.OfferingId;
+         }
+
          var importedOffering = collisionOptions.ActionOnCollision switch
          {
-            ActionOnCollision.IgnoreOnCollision when parentFolder == null => throw new ApiResourceNotFoundException<Offering>(offering.OfferingId),
+            ActionOnCollision.IgnoreOnCollision when parentFolder == null && parentService == null => throw new ApiResourceNotFoundException<Offering>(offering.OfferingId),
             ActionOnCollision.IgnoreOnCollision when existingOffering.OfferingId == null 
                => throw new ApiResourceNotFoundException<Offering>(nameof(Offering.OfferingId), offering.OfferingId.ToString()),
             ActionOnCollision.IgnoreOnCollision => existingOffering,
@@ -590,10 +594,11 @@ public static partial class AppDbContextExtensions
       {
          foreach (var list in import.Lists)
          {
+            var originalListId = list.ListId;
             var result = await context.ImportList(list, collisionOptions, owner);
-            if (list.ListId != null && result.ListId != null)
+            if (originalListId != null && result.ListId != null)
             {
-               listMap.Add(list.ListId.Value, result.ListId!.Value);
+               listMap.Add(originalListId.Value, result.ListId!.Value);
             }
          }
       }
@@ -778,6 +783,7 @@ public static partial class AppDbContextExtensions
             case (ActionOnCollision.IgnoreOnCollision, _):
                return;
             case (ActionOnCollision.RenameOnCollision, _):
+               listValue.ListValueId = null;
                break;
          }
       }
@@ -803,10 +809,11 @@ public static partial class AppDbContextExtensions
       {
          foreach (var databaseConnection in import.DatabaseConnections)
          {
+            var originalConnectionId = databaseConnection.DatabaseConnectionId;
             var result = await context.ImportDbConnection(databaseConnection, collisionOptions, owner);
-            if (databaseConnection.DatabaseConnectionId != null && result.DatabaseConnectionId != null)
+            if (originalConnectionId != null && result.DatabaseConnectionId != null)
             {
-               connectionMap.Add(databaseConnection.DatabaseConnectionId.Value, result.DatabaseConnectionId.Value);
+               connectionMap.Add(originalConnectionId.Value, result.DatabaseConnectionId.Value);
             }
          }
       }
@@ -884,10 +891,11 @@ public static partial class AppDbContextExtensions
       {
          foreach (var query in import.Queries)
          {
+            var originalQueryId = query.QueryId;
             var result = await context.ImportQuery(query, collisionOptions, owner, connectionMap);
-            if (query.QueryId != null && result.QueryId != null)
+            if (originalQueryId != null && result.QueryId != null)
             {
-               queryMap.Add(query.QueryId.Value, result.QueryId.Value);
+               queryMap.Add(originalQueryId.Value, result.QueryId.Value);
             }
          }
       }
@@ -991,6 +999,8 @@ public static partial class AppDbContextExtensions
          case ActionOnCollision.RenameOnCollision:
             context.FieldParameters.Add(fieldParameter);
             break;
+         case ActionOnCollision.IgnoreOnCollision:
+            break;
          default:
             throw new BadImportRequestException($"Unknown Collision setting for {collisionOptions.ActionOnCollision}");
       }
@@ -1007,10 +1017,11 @@ public static partial class AppDbContextExtensions
       {
          foreach (var queryOutput in import.QueryOutputs)
          {
+            var originalQueryOutputId = queryOutput.QueryOutputId;
             var result = await context.ImportQueryOutput(queryOutput, collisionOptions, queryMap);
-            if (queryOutput.QueryOutputId != null && result.QueryOutputId != null)
+            if (originalQueryOutputId != null && result.QueryOutputId != null)
             {
-               queryOutputMap.Add(queryOutput.QueryOutputId.Value, result.QueryOutputId.Value);
+               queryOutputMap.Add(originalQueryOutputId.Value, result.QueryOutputId.Value);
             }
          }
       }
@@ -1147,6 +1158,8 @@ public static partial class AppDbContextExtensions
          case (_, _, true):
             queryParameter.OutputParameterId = updatedOutputParameterId;
             break;
+         case (_, _, false) when queryParameter.OutputParameterId == null:
+            break;
          case (ActionOnCollision.ReplaceIfExists, _, false):
          case (ActionOnCollision.IgnoreOnCollision or ActionOnCollision.RenameOnCollision, DatabaseProvider.Sqlite, false):
             break;
@@ -1220,7 +1233,7 @@ public static partial class AppDbContextExtensions
             var existingWikiItems = await context.WikiItems.IgnoreQueryFilters().Where(e => e.UniqueId == parentUniqueId).ToListAsync();
             if (existingWikiItems.Count == 1)
             {
-               var existingWikiItems2 = await context.WikiItems.IgnoreQueryFilters().Where(e => e.ParentId == existingWikiItems[0].ParentId)
+               var existingWikiItems2 = await context.WikiItems.IgnoreQueryFilters().Where(e => e.ParentId == existingWikiItems[0].WikiItemId)
                   .Where(onlyExistingTitleFilter(wikiItem, context.Database.ProviderName!))
                   .ToListAsync();
 

@@ -100,6 +100,12 @@ public class ImportExportTests : ApiJobTestBase
                 + string.Join(",", db.ListValues.OrderBy(v => v.Id).Select(v => $"{v.Value}:{v.Order}")) + $" {db.DatabaseConnections.Count()} {db.Queries.Count()} "
                 + string.Join(",", db.Fields.OrderBy(f => f.Id).Select(f => $"{f.Name}:{f.ListId}/{f.QueryId}")));
         }
+        // A deleted query that read the exported query's output is left out of its export.
+        var reader = await Create<Queries>(c => c.CreateDbQueryAsync(new NewDbQueryResource { Name = "R", Description = "d", ConnectionId = 1,
+            CommandText = "select 1", QueryParameters = [new QueryParameterResource { ParameterName = "@name", QueryOutputId = 1 }] }));
+        Assert.Equal(200, (await Call<Queries>(c => c.DeleteDbQueryAsync(reader, new DeleteResource()))).Status);
+        Assert.Equal(200, (await Call("alice", Exports[5])).Status);
+
         var empty = await Call("alice", Import(3, [], CollisionOptions.Keep));
         var notJson = await Call("alice", Import(4, "<export/>"u8.ToArray(), CollisionOptions.Keep));
         var oldVersion = await Call("alice", Import(0, """{"BuildVersion":"3.9.1","Services":[]}"""u8.ToArray(), CollisionOptions.Keep));

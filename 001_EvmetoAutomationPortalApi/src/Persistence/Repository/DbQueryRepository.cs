@@ -288,8 +288,10 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Repository
                         .Include(q => q.Connection)
                         .FirstOrDefaultAsync();
 
-                    // If the source query is deleted this adds null and the recursive call
-                    // receives null.
+                    // If the source query is deleted it is skipped.
+                    if (dependentQuery == null)
+                        continue;
+
                     queries.Add(dependentQuery);
                     queries.AddRange(await GetQueryParameterDependencies(dependentQuery));
                 }
@@ -319,6 +321,9 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Repository
                         .Include(q => q.QueryOutputs)
                         .Include(q => q.Connection)
                         .FirstOrDefaultAsync();
+
+                    if (dependentQuery == null)
+                        continue;
 
                     queries.Add(dependentQuery);
                     queries.AddRange(await GetQueryOutputDependencies(dependentQuery));

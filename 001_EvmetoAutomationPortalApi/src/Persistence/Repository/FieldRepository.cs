@@ -393,6 +393,7 @@ public class FieldRepository : RepositoryBase, IFieldRepository
 
         // Several triggers may point to the same integration, so it is exported only once.
         webhookIntegrations = webhookIntegrations
+            .Where(w => w is not null)
             .DistinctBy(w => w.Id)
             .ToList();
 

@@ -127,7 +127,7 @@ public partial class OfferingRepository : RepositoryBase, IOfferingRepository
                                                                .FirstOrDefault(w => w.Id == offeringIntegrationTrigger.IntegrationId && w.Deleted == false))
                                                                 .ToList());
 
-        webhookIntegrations = [.. webhookIntegrations.DistinctBy(w => w.Id)];
+        webhookIntegrations = [.. webhookIntegrations.Where(w => w != null).DistinctBy(w => w.Id)];
 
         return webhookIntegrations;
     }
@@ -154,7 +154,7 @@ public partial class OfferingRepository : RepositoryBase, IOfferingRepository
                                                                .FirstOrDefault(w => w.Id == offeringIntegrationTrigger.IntegrationId && w.Deleted == false))
                                                                 .ToList());
 
-        webhookIntegrations = [.. webhookIntegrations.DistinctBy(w => w.Id)];
+        webhookIntegrations = [.. webhookIntegrations.Where(w => w != null).DistinctBy(w => w.Id)];
 
         return webhookIntegrations;
     }

@@ -449,6 +449,7 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Repository
             // Need to remove dupicate web hook which might be referenced by
             // multiple triggers.
             var distinctWebhookIntegrations = webhookIntegrations
+                .Where(w => w != null)
                 .DistinctBy((WebhookIntegration w) => w.Id).ToList();
 
             return distinctWebhookIntegrations;

@@ -27,7 +27,7 @@ public static class XssValidation
     {
         var htmlSanitizer = new HtmlSanitizer();
         var sanitizedQueryString = htmlSanitizer.Sanitize(queryString);
-        var encoded = WebUtility.HtmlEncode(queryString);
+        var encoded = WebUtility.HtmlEncode(queryString).Replace("&#39;", "'").Replace("&quot;", "\"");
         if (encoded != sanitizedQueryString)
             return false;
         return true;

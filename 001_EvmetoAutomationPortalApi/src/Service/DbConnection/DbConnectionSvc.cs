@@ -93,7 +93,7 @@ namespace Evmeto.AutomationPortal.Api.Service.DbConnection
                 // A SqlException carrying this one error code is reported to the caller as
                 // forbidden, not as a listing failure. Any other SQL error falls through to the
                 // formatted list error below.
-                if (ex.ErrorCode == -2146232060)
+                if (ex.Number == 229)
                 {
                     _logger.LogError(ex, "Resource forbidden.");
                     return new QueryResultResource<DbConnectionResource>(ex);
@@ -155,7 +155,7 @@ namespace Evmeto.AutomationPortal.Api.Service.DbConnection
             {
                 // As in the list method, this single SqlException error code is returned as a
                 // forbidden result. Other SQL errors are wrapped in an error message.
-                if (ex.ErrorCode == -2146232060)
+                if (ex.Number == 229)
                 {
                     _logger.LogError(ex, "Resource forbidden.");
                     return new ResultResource<DbConnectionResource>(ex);

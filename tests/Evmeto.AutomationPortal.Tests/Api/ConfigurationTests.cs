@@ -164,15 +164,18 @@ public class ConfigurationTests : ApiJobTestBase
         await Call<Lists>(c => c.UpdateListValueAsync(medium, new UpdateListValueResource { Description = "medium" }));
         var values = await Call<Lists>(c => c.GetListValuesAsync(new ListValueQueryResource
             { Sort = "Value", Filter = new ListValueFilterResource { ListId = new() { Eq = sizes } } }));
+        var red = ((ListResource)(await Call<Lists>(c => c.GetListAsync(colours))).Value!.Resource).Values.Single(v => v.Value == "red").Id;
+        var recoloured = await Call<Lists>(c => c.UpdateListAsync(colours, new UpdateListResource
+            { Name = "Colours", Description = "c", Values = [new ListValueResource { Id = red, Value = "red" }, new ListValueResource { Value = "green" }] }));
         var lists = await Call<Lists>(c => c.GetListsAsync(new ListQueryResource()));
         var operatorLists = await Call<Lists>("oscar", c => c.GetListsAsync(new ListQueryResource()));
         var deleted = await Call<Lists>(c => c.DeleteListAsync(sizes, new DeleteResource()));
         var after = await Call<Lists>(c => c.GetListAsync(sizes));
 
-        Assert.Equal((404, 200), (noList.Status, renamed.Status));
+        Assert.Equal((404, 200, 200), (noList.Status, renamed.Status, recoloured.Status));
         Assert.Equal(["M:medium", "Small:size"], Items<ListValueResource>(values).Select(v => $"{v.Value}:{v.Description}"));
         var listed = Items<ListResource>(lists).ToList();
-        Assert.Equal(["Colours:red,blue:O", "Sizes:Small,M:"], listed.Select(l =>
+        Assert.Equal(["Colours:red,green:O", "Sizes:Small,M:"], listed.Select(l =>
             $"{l.Name}:{string.Join(",", l.Values.Select(v => v.Value))}:{string.Join(",", l.OfferingLinks.Select(o => o.Name))}"));
         Assert.Equal((403, "You may not access List."), (operatorLists.Status, Error(operatorLists.Value)));
         Assert.Equal((true, true), ((bool)deleted.Value!.Deleted, (bool)after.Value!.Resource.Deleted));

@@ -342,6 +342,7 @@ public class ListSvc : IListSvc
                     // Added without saving; the single save in UpdateListAsync below writes the
                     // list, the new values and the soft-deletes together.
                     await _listRepository.AddAsync(newListValueToCreate);
+                    list.Values.Add(newListValueToCreate);
                     modified = true;
                 }
 

@@ -109,7 +109,8 @@ namespace Evmeto.AutomationPortal.Api.Service.Request
             {
                 throw new FieldValueException(
                     string.Format(CultureInfo.InvariantCulture,
-                        Resources.InvalidRegexMatch, field.Name, value, field.RegEx));
+                        Resources.InvalidRegexMatch, field.Name,
+                        field.Type == (int)FieldType.SecureTextBox ? "********" : value, field.RegEx));
             }
         }
 

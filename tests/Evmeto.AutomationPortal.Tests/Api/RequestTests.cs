@@ -40,6 +40,13 @@ public class RequestTests
         await job.Get<AppDbContext>().ConfigSettings.ExecuteUpdateAsync(s => s.SetProperty(c => c.MaxRequestAttachmentMb, 2048));
         await using var later = await host.SignInAsync("oscar");
         await later.SubmitAsync(ids.AddEmployee, ("Employee", "Ann"), ("Contract", Contract));
+
+        // An optional secure answer sent as null is taken.
+        later.Get<AppDbContext>().Fields.Add(new Field { OfferingId = ids.PayBonus, Name = "Pin", Type = (int)FieldType.SecureTextBox, Order = 1 });
+        await later.Get<AppDbContext>().SaveChangesAsync();
+        var noPin = Route.NewRequest(ids.PayBonus, ("Amount", "5"));
+        noPin.Data.Add(new NewFieldValueResource { Name = "Pin" });
+        Route.Res<RequestDetailsResource>(await later.Controller<RequestController>().CreateRequestAsync(noPin), 201);
     }
 
     [Fact]

@@ -31,7 +31,7 @@ namespace Evmeto.AutomationPortal.Api.Service.Request
                         {
                             RequestId = requestId,
                             FieldId = field.Id,
-                            Value = fieldValue.Value.ToString()?.Trim()
+                            Value = fieldValue.Value?.ToString()?.Trim()
                         };
 
                         secureRequestData.Add(newItem);

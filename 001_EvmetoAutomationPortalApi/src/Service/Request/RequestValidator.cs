@@ -84,7 +84,8 @@ namespace Evmeto.AutomationPortal.Api.Service.Request
         private static int FromSeconds(int value)
         {
             // Wraps a count past one day back into the day: 90000 seconds becomes 3600. Negative
-            // counts make the DateTime subtraction fall below MinValue and throw.
+            // counts wrap backwards from midnight: -3600 seconds becomes 82800.
+            value = ((value % 86400) + 86400) % 86400;
             return Convert.ToInt32((DateTime.MinValue + TimeSpan.FromSeconds(value)).TimeOfDay.TotalSeconds);
         }
     }

@@ -119,10 +119,11 @@ public class CertUtils
 		using var process = new Process();
 		process.StartInfo = start;
 		process.Start();
-		// For scripts outputing vast amounts of information - can deadlock.
+		// Standard error is drained concurrently so neither pipe can fill and block the script.
+		var errorTask = process.StandardError.ReadToEndAsync();
 		var result = process.StandardOutput.ReadToEnd();
-		// Standard error is read only after standard output reaches end of stream.
-		var error = process.StandardError.ReadToEnd();
+		// Standard error is collected after standard output reaches end of stream.
+		var error = errorTask.Result;
 		if (!string.IsNullOrEmpty(error))
 		{
 			throw new ApplicationException(error);

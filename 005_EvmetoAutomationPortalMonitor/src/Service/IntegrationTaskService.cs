@@ -230,13 +230,13 @@ public class IntegrationTaskService : IIntegrationTaskService
                 int integrationId = eventIntTrigger.IntegrationTrigger.IntegrationId;
                 IntegrationType integrationType = eventIntTrigger.IntegrationTrigger.IntegrationType;
 
-                // Unlike the concurrent path, a duplicate ends the whole method and nothing from
-                // this group is queued, including tasks already created in this loop.
+                // As in the concurrent path, a duplicate skips only this trigger; tasks already
+                // created in this loop are still queued.
                 if (!TryCreateIntegrationTask(requestId, requestHistoryId, integrationId, integrationType, out IntegrationTask? integrationTask))
-                    return;
+                    continue;
 
                 if (integrationTask is null)
-                    return;
+                    continue;
 
                 integrationTasks.Add((integrationTask, requestEvent));
             }

@@ -139,9 +139,14 @@ namespace Evmeto.AutomationPortal.Monitor.Service
                 // Assumes events arrive ordered by Created ascending; the last one becomes the new
                 // lower bound.
                 var newStart = events.Last().Created;
-                // Replaces rather than extends the list: only ids from this batch matter, because
-                // the new cursor equals the last event's time and older ids fall below it.
+                // Replaces rather than extends the list when the cursor advances: only ids from this
+                // batch matter, because the new cursor equals the last event's time and older ids
+                // fall below it. If the cursor stays put, earlier ids at that time are kept.
                 var newPreviousIds = events.Select(ev => ev.RequestHistoryId).ToList();
+                if (newStart == start)
+                {
+                    newPreviousIds.AddRange(previousIds.Except(newPreviousIds));
+                }
 
                 var integrations = await requestEventService.GetIntegrations(events, cancellationToken);
                 if (integrations.WebhookIntegrations.Count <= 0)

@@ -43,7 +43,6 @@ public class StringFilter : IFilterableType
         {
             Equals = Equals,
             Contains = Contains,
-            NotContains = NotContains,
             StartsWith = StartsWith,
             EndsWith = EndsWith,
             CombineWith = CombineWith,
@@ -71,7 +70,9 @@ public class StringFilter : IFilterableType
         {
             // notContains alone would drop null values, so null is OR-ed back in as not containing
             // the term.
-            expression = expression.Combine(OperatorComparisonAttribute.IsNull.BuildExpression(context), CombineType.Or);
+            var notContains = new AutoFilterer.Types.StringFilter { NotContains = NotContains }.BuildExpression(context)
+                .Combine(OperatorComparisonAttribute.IsNull.BuildExpression(context), CombineType.Or);
+            expression = expression is null ? notContains : expression.Combine(notContains, CombineWith);
         }
 
         return expression;

@@ -536,6 +536,7 @@ public static class AppDbContextExtensions
 		{
 			Name = list.Name,
 			Description= list.Description,
+			Deleted = list.Deleted,
 			Id = 0,
 			Created = DateTime.Now.ToUniversalTime(),
 			Updated = list.Created,
@@ -772,6 +773,7 @@ public static class AppDbContextExtensions
 			CommandText = query.CommandText,
 			Name = query.Name,
 			Description = query.Description,
+			Deleted = query.Deleted,
 			Owner = owner,
 			Created = timestamp,
 			Updated = timestamp,

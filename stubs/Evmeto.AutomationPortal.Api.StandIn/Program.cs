@@ -1,4 +1,4 @@
-// Stand-in start for the web API (001_EvmetoAutomationPortalApi), for a machine without SQL Server, Windows sign-in or
+// Stand-in start for the web API (Evmeto.AutomationPortal.Api), for a machine without SQL Server, Windows sign-in or
 // an Active Directory. It builds the API's own host (Api.Program.CreateHostBuilder) with StandInStartup, which keeps the
 // portal database in one SQLite file, and adds what Authentication:Mode=WindowsAuth would add, with stand-ins for
 // Negotiate and LDAP: the StandIn sign-in scheme (user name from the X-StandIn-User request header), StandInDirectoryClient

@@ -1,4 +1,4 @@
-// Stand-in start for the Monitor (005_EvmetoAutomationPortalMonitor), for machines without SQL Server.
+// Stand-in start for the Monitor (Evmeto.AutomationPortal.Monitor), for machines without SQL Server.
 // It runs the Monitor's own host (Evmeto.AutomationPortal.Monitor.Program.Run) with EF Core's SQLite provider on one
 // file, the file the API's stand-in start uses, so a request made through the API reaches the Monitor. The file is the
 // setting "SqliteFile" (command line --SqliteFile <path> or environment SqliteFile; default portal.db in the working

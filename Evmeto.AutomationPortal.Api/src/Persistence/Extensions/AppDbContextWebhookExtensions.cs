@@ -8,8 +8,8 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Extensions;
 
 /// <summary>
 /// Imports exported webhook integrations and their headers (WebhookIntegrationRepository's import):
-/// the entry and loops of Persistence/Context/AppDbContextExtensions.2.cs, and the two leaves moved
-/// here from AppDbContextExtensions.8.cs, which stay out of the build.
+/// the entry and loops of Persistence/Context/AppDbContextExtensions.ListsQueriesWikiWebhooks.cs, and the two leaves moved
+/// here from AppDbContextExtensions.WebhookHeadersAndWikiItem.cs, which stay out of the build.
 /// Integrations come first, so each header's WebhookIntegrationId can be rewired through the
 /// old-to-new id map.
 /// </summary>

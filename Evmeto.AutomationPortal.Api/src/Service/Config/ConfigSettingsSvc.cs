@@ -1,6 +1,6 @@
 namespace Evmeto.AutomationPortal.Api.Service.Config
 {
-    /// <summary>External _caller/API interface for all related functions in <c>ConfigSettings</c> _caller. </summary>
+    /// <summary>External API interface for all related functions in <c>ConfigSettings</c>.</summary>
     public class ConfigSettingsSvc : SvcBase<global::Evmeto.AutomationPortal.Api.Service.Config.ConfigSettingsSvc>, global::Evmeto.AutomationPortal.Api.Domain.Service.IConfigSettingsSvc
     {
         /// <summary>

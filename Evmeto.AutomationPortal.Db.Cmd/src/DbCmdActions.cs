@@ -72,7 +72,7 @@ public class DbCmdActions
 
     [ArgActionMethod]
     [ArgDescription(CmdHelp.SetRoleGroupsDescription)]
-    public void SetRoleGroups(SetRoleGroupsOnPremOnPremArgs args)
+    public void SetRoleGroups(SetRoleGroupsOnPremArgs args)
         => new SetRoleGroupsOnPrem(args, Logger).SetRoleGroups();
 
     [ArgActionMethod]

@@ -4,7 +4,7 @@ using PowerArgs;
 namespace Evmeto.AutomationPortal.Db.Cmd;
 
 /// <inheritdoc/>
-public class SetRoleGroupsOnPremOnPremArgs : ISetRoleGroupsOnPremParams
+public class SetRoleGroupsOnPremArgs : ISetRoleGroupsOnPremParams
 {
     /// <inheritdoc/>
     [ArgRequired]

@@ -30,12 +30,12 @@ namespace Evmeto.AutomationPortal.Api.Service
                 var result = await invocation();
                 return result;
             }
-            catch(OrderByException exaorder)
+            catch(OrderByException ex)
             {
-                Logger.LogError(exaorder, "Order by error.");
+                Logger.LogError(ex, "Order by error.");
                 // The order-by error passes message and stack trace strings, so it uses the same
                 // constructor as the general failure.
-                return (TResult)Activator.CreateInstance(typeof(TResult), exaorder.Message, exaorder.StackTrace);
+                return (TResult)Activator.CreateInstance(typeof(TResult), ex.Message, ex.StackTrace);
             }
             catch(ResourceForbiddenException ex)
             {

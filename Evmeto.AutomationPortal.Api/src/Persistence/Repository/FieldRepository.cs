@@ -125,11 +125,11 @@ public class FieldRepository : RepositoryBase, IFieldRepository
 
             field.Order = order;
             var movedUpUpdated = Context.Fields.Update(field);
-            foreach (var isrvField in fields)
+            foreach (var siblingField in fields)
             {
-                order = ++order;
-                isrvField.Order = order;
-                Context.Fields.Update(isrvField);
+                ++order;
+                siblingField.Order = order;
+                Context.Fields.Update(siblingField);
             }
             await Context.SaveChangesAsync();
             return new Result<Field>(movedUpUpdated.Entity);
@@ -150,11 +150,11 @@ public class FieldRepository : RepositoryBase, IFieldRepository
             var movedDownUpdated = Context.Fields.Update(field);
             // The descending order is needed so that the siblings closest to the target get the
             // highest numbers.
-            foreach (var isrvField in fields.OrderByDescending(o => o.Order))
+            foreach (var siblingField in fields.OrderByDescending(o => o.Order))
             {
-                order = --order;
-                isrvField.Order = order;
-                Context.Fields.Update(isrvField);
+                --order;
+                siblingField.Order = order;
+                Context.Fields.Update(siblingField);
             }
             await Context.SaveChangesAsync();
             return new Result<Field>(movedDownUpdated.Entity);

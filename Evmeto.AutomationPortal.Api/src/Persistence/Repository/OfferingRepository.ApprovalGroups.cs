@@ -18,24 +18,24 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Repository
         {
             // An empty or null stored value starts an empty list, so that no empty entry is split
             // out of it.
-            List<string> AdGroups = string.IsNullOrEmpty(offering.AdApprovalGroup)
+            List<string> adGroups = string.IsNullOrEmpty(offering.AdApprovalGroup)
                 ? new List<string>()
                 : offering.AdApprovalGroup.Split(";").ToList();
             // Removes run before adds, so a group both removed and added in one request ends up
             // present.
             foreach (OfferingPermission p in permissions.Permissions.Where(p => p.Operation.Equals("remove", StringComparison.InvariantCultureIgnoreCase) && p.GroupType.Equals("approval", StringComparison.InvariantCultureIgnoreCase)).ToList())
             {
-                List<string> AdGroupsToRem = p.Groups.Select(g => g.DisplayName).ToList();
+                List<string> adGroupsToRemove = p.Groups.Select(g => g.DisplayName).ToList();
                 // Except also drops duplicates from the remaining list, and the names are matched
                 // case-sensitively.
-                AdGroups = AdGroups.Except(AdGroupsToRem).ToList();
+                adGroups = adGroups.Except(adGroupsToRemove).ToList();
             }
             // add groups (if any)
             foreach (OfferingPermission p in permissions.Permissions
                 .Where(p => p.Operation.Equals("add", StringComparison.InvariantCultureIgnoreCase) && p.GroupType.Equals("approval", StringComparison.InvariantCultureIgnoreCase)).ToList())
             {
-                List<string> AdGroupsToAdd = p.Groups.Select(g => g.DisplayName).ToList();
-                AdGroups.AddRange(AdGroupsToAdd);
+                List<string> adGroupsToAdd = p.Groups.Select(g => g.DisplayName).ToList();
+                adGroups.AddRange(adGroupsToAdd);
             }
             // replace groups (if any)
             if(permissions.Permissions.Any(p => p.Operation.Equals("replace", StringComparison.InvariantCultureIgnoreCase) && p.GroupType.Equals("approval", StringComparison.InvariantCultureIgnoreCase)))
@@ -43,15 +43,15 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Repository
                 foreach (OfferingPermission p in permissions.Permissions
                 .Where(p => p.Operation.Equals("replace", StringComparison.InvariantCultureIgnoreCase) && p.GroupType.Equals("approval", StringComparison.InvariantCultureIgnoreCase)))
                 {
-                    List<string> AdGroupsToReplace = p.Groups.Select(g => g.DisplayName).ToList();
+                    List<string> adGroupsToReplace = p.Groups.Select(g => g.DisplayName).ToList();
                     // A replace discards the result of any removes and adds. When several replace
                     // entries exist, only the last one counts.
-                    AdGroups = AdGroupsToReplace.ToList();
+                    adGroups = adGroupsToReplace.ToList();
                 }
             }
             // Distinct is applied after all steps, so adding a name that is already present does
             // not duplicate it. For example, "A;B" plus add "B" gives "A;B".
-            offering.AdApprovalGroup = string.Join(";", AdGroups.Distinct().ToList());
+            offering.AdApprovalGroup = string.Join(";", adGroups.Distinct().ToList());
 
         }
         /// <summary>
@@ -61,23 +61,23 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Repository
         /// </summary>
         private static void ValidateOperations(OfferingPermissions permissions)
         {
-            bool r1 = permissions.Permissions.Any(p => p.GroupType.Equals("user", StringComparison.InvariantCultureIgnoreCase) && (p.Operation.Equals("add", StringComparison.InvariantCultureIgnoreCase) || p.Operation.Equals("remove", StringComparison.InvariantCultureIgnoreCase)));
-            bool r4 = permissions.Permissions.Any(p => p.GroupType.Equals("user", StringComparison.InvariantCultureIgnoreCase) && p.Operation.Equals("replace", StringComparison.InvariantCultureIgnoreCase));
-            if (r1 && r4)
+            bool userAddOrRemove = permissions.Permissions.Any(p => p.GroupType.Equals("user", StringComparison.InvariantCultureIgnoreCase) && (p.Operation.Equals("add", StringComparison.InvariantCultureIgnoreCase) || p.Operation.Equals("remove", StringComparison.InvariantCultureIgnoreCase)));
+            bool userReplace = permissions.Permissions.Any(p => p.GroupType.Equals("user", StringComparison.InvariantCultureIgnoreCase) && p.Operation.Equals("replace", StringComparison.InvariantCultureIgnoreCase));
+            if (userAddOrRemove && userReplace)
             {
                 throw new PermissionException("'Replace' can not be used in combination with 'Add' or 'Remove' for 'User Groups'."); 
             }
-            bool t3 = permissions.Permissions.Any(p => p.GroupType.Equals("team", StringComparison.InvariantCultureIgnoreCase) && (p.Operation.Equals("add", StringComparison.InvariantCultureIgnoreCase) || p.Operation.Equals("remove", StringComparison.InvariantCultureIgnoreCase)));
-            bool t4 = permissions.Permissions.Any(p => p.GroupType.Equals("team", StringComparison.InvariantCultureIgnoreCase) && p.Operation.Equals("replace", StringComparison.InvariantCultureIgnoreCase));
-            if (t3 && t4)
+            bool teamAddOrRemove = permissions.Permissions.Any(p => p.GroupType.Equals("team", StringComparison.InvariantCultureIgnoreCase) && (p.Operation.Equals("add", StringComparison.InvariantCultureIgnoreCase) || p.Operation.Equals("remove", StringComparison.InvariantCultureIgnoreCase)));
+            bool teamReplace = permissions.Permissions.Any(p => p.GroupType.Equals("team", StringComparison.InvariantCultureIgnoreCase) && p.Operation.Equals("replace", StringComparison.InvariantCultureIgnoreCase));
+            if (teamAddOrRemove && teamReplace)
             {
                 throw new PermissionException("'Replace' can not be used in combination with 'Add' or 'Remove' for 'Team Groups'.");
             }
             // This check is why the replace branch above never has to combine with adds or removes
             // for requests that passed validation.
-            bool a3 = permissions.Permissions.Any(p => p.GroupType.Equals("approval", StringComparison.InvariantCultureIgnoreCase) && (p.Operation.Equals("add", StringComparison.InvariantCultureIgnoreCase) || p.Operation.Equals("remove", StringComparison.InvariantCultureIgnoreCase)));
-            bool a4 = permissions.Permissions.Any(p => p.GroupType.Equals("approval", StringComparison.InvariantCultureIgnoreCase) && p.Operation.Equals("replace", StringComparison.InvariantCultureIgnoreCase));
-            if (a3 && a4)
+            bool approvalAddOrRemove = permissions.Permissions.Any(p => p.GroupType.Equals("approval", StringComparison.InvariantCultureIgnoreCase) && (p.Operation.Equals("add", StringComparison.InvariantCultureIgnoreCase) || p.Operation.Equals("remove", StringComparison.InvariantCultureIgnoreCase)));
+            bool approvalReplace = permissions.Permissions.Any(p => p.GroupType.Equals("approval", StringComparison.InvariantCultureIgnoreCase) && p.Operation.Equals("replace", StringComparison.InvariantCultureIgnoreCase));
+            if (approvalAddOrRemove && approvalReplace)
             {
                 throw new PermissionException("'Replace' can not be used in combination with 'Add' or 'Remove' for 'Approval Groups'."); 
             }

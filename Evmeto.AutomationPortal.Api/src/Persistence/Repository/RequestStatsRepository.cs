@@ -62,7 +62,7 @@ public class RequestStatsRepository : RepositoryBase, IRequestStatsRepository
         // reports summing to 12 give 4. The guard returns 0 when nothing is completed, which
         // avoids dividing by zero. The id list stays a subquery, so the whole calculation runs in
         // the database.
-        decimal velocity = totalRequestsCompleted > 0 ? (await Context.RequestSlaReports.Where(rsr => completedRequests.Select(c => c.Id).Contains(rsr.RequestId)).SumAsync(rsr => rsr.CompletionSLA)) / totalRequestsCompleted : 0;
+        decimal leadTime = totalRequestsCompleted > 0 ? (await Context.RequestSlaReports.Where(rsr => completedRequests.Select(c => c.Id).Contains(rsr.RequestId)).SumAsync(rsr => rsr.CompletionSLA)) / totalRequestsCompleted : 0;
 		decimal totalCostSaved = await completedRequests.SumAsync(r => r.CostSaved);
 
 		var requestTotalStats = new RequestTotalStats()
@@ -71,7 +71,7 @@ public class RequestStatsRepository : RepositoryBase, IRequestStatsRepository
 			ClosedRequestCount = totalRequestsCompleted,
 			OpenRequestCount = openRequests,
 			TotalTimeSaved = completedRequestTimeSaved,
-			LeadTime = velocity,
+			LeadTime = leadTime,
 			TotalCostSaved = totalCostSaved
 		};
 		return new Result<RequestTotalStats>(requestTotalStats);

@@ -50,8 +50,8 @@ public class RootIntegrationTriggerRepository : RepositoryBase, IRootIntegration
             throw new ConflictException(string.Format(Resources.ExistingRootIntegrationFound, nameof(RootIntegrationTrigger), rootIntegrationTrigger.IntegrationType, rootIntegrationTrigger.IntegrationId, rootIntegrationTrigger.RequestState));
         }
 
-        var actionTemplateEntity = await Context.RootIntegrationTriggers.AddAsync(rootIntegrationTrigger);
-        return new Result<RootIntegrationTrigger>(actionTemplateEntity.Entity);
+        var entry = await Context.RootIntegrationTriggers.AddAsync(rootIntegrationTrigger);
+        return new Result<RootIntegrationTrigger>(entry.Entity);
     }
 
     public async Task ReloadAsync(RootIntegrationTrigger rootIntegrationTrigger)

@@ -28,10 +28,10 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Repository
         {
             var sort = query.GetSortDictionary<WebhookIntegration>();
 
-            var locations = BuildIntegrationsQuery(query, sort);
+            var integrations = BuildIntegrationsQuery(query, sort);
 
             var pagedList = await PaginationService.KeysetPaginateAsync(
-                locations,
+                integrations,
                 builder => BuildKeysetPaginationSort(sort, builder),
                 async id => await Context.WebhookIntegrations.FindAsync(GetId<WebhookIntegration>(id)),
                 query.PageSize);
@@ -221,7 +221,7 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Repository
         private IQueryable<WebhookIntegration> BuildIntegrationsQuery(WebhookIntegrationQuery query, IDictionary<string, SortOrder>? sort)
         {
             // Create a new WebhookIntegration to populate the data
-            var locations = this.Context.WebhookIntegrations.AsNoTracking()
+            var integrations = this.Context.WebhookIntegrations.AsNoTracking()
                 .Include(i => i.RootIntegrationTriggers)
                 .Include(i => i.ServiceIntegrationTriggers)
                     .ThenInclude(t => t.Service)
@@ -260,10 +260,10 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Repository
             // Limit means no cap.
             if (query.Limit > 0)
             {
-                locations = locations.Take(query.Limit);
+                integrations = integrations.Take(query.Limit);
             }
 
-            return locations;
+            return integrations;
         }
 
         private static void BuildKeysetPaginationSort(

@@ -32,9 +32,9 @@ public class WikiItemRepository : RepositoryBase, IWikiItemRepository
     /// </summary>
     public async Task<Result<WikiItem>> AddAsync(WikiItem wikiItem)
     {
-        var properties = await Context.WikiItems.AddAsync(wikiItem);
+        var entry = await Context.WikiItems.AddAsync(wikiItem);
 
-        return new Result<WikiItem>(properties.Entity);
+        return new Result<WikiItem>(entry.Entity);
     }
 
     /// <summary>
@@ -435,12 +435,12 @@ public class WikiItemRepository : RepositoryBase, IWikiItemRepository
     private async Task<List<WikiItem>> GetWikiItems(int? parentId)
     {
         var wikiItems = Context.WikiItems.Where(w => w.Deleted == false && w.ItemParentId == parentId).ToList();
-        foreach (var wikItem in wikiItems)
+        foreach (var wikiItem in wikiItems)
         {
-            if (wikItem.WikiItemType == WikiItemType.Folder)
+            if (wikiItem.WikiItemType == WikiItemType.Folder)
             {
-                var children = await GetWikiItems(wikItem.Id);
-                wikItem.Children = children;
+                var children = await GetWikiItems(wikiItem.Id);
+                wikiItem.Children = children;
             }
         }
 

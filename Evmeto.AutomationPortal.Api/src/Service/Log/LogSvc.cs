@@ -186,9 +186,9 @@ namespace Evmeto.AutomationPortal.Api.Service.Log
                 // generic export error.
                 if (string.IsNullOrEmpty(queryResource.LogIds))
                 {
-                    var emptyrepositoryResultExport = await _logRepository.ExportAsync();
+                    var allLogsExport = await _logRepository.ExportAsync();
 
-                    var emptyExportResult = _mapper.Map<Result<Domain.ImportExport.Export>, ResultResource<ExportResource>>(emptyrepositoryResultExport);
+                    var emptyExportResult = _mapper.Map<Result<Domain.ImportExport.Export>, ResultResource<ExportResource>>(allLogsExport);
 
                     return emptyExportResult;
                 }

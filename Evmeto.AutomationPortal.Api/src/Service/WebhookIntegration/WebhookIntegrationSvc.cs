@@ -334,13 +334,13 @@ public class WebhookIntegrationSvc : SvcBase<WebhookIntegrationSvc>, IWebhookInt
     /// </summary>
     private static void CheckIntegrationInUse(WebhookIntegration integration, bool forPurge)
     {
-        var inUse1 = integration.RootIntegrationTriggers.Count > 0;
+        var hasRootTriggers = integration.RootIntegrationTriggers.Count > 0;
 
-        var inUse2 = (forPurge ? integration.ServiceIntegrationTriggers.Select(t => t.Service) : integration.ServiceIntegrationTriggers.Select(t => t.Service).Where(s => !s.Deleted));
+        var servicesInUse = (forPurge ? integration.ServiceIntegrationTriggers.Select(t => t.Service) : integration.ServiceIntegrationTriggers.Select(t => t.Service).Where(s => !s.Deleted));
 
-        var inUse3 = (forPurge ? integration.OfferingIntegrationTriggers.Select(t => t.Offering) : integration.OfferingIntegrationTriggers.Select(t => t.Offering).Where(o => !o.Deleted));
+        var offeringsInUse = (forPurge ? integration.OfferingIntegrationTriggers.Select(t => t.Offering) : integration.OfferingIntegrationTriggers.Select(t => t.Offering).Where(o => !o.Deleted));
 
-        if (inUse1 || inUse2.Any() || inUse3.Any())
+        if (hasRootTriggers || servicesInUse.Any() || offeringsInUse.Any())
             throw new ObjectInUseException(string.Format(Resources.WebhookIntegrationInUse, integration.Name));
     }
 

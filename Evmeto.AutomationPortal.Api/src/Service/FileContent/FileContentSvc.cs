@@ -208,7 +208,7 @@ namespace Evmeto.AutomationPortal.Api.Service.FileContent
             }
         }
 
-        // workaround for Issue #1198 - Bug: When changing logo on production environment, it requires rebuild client application so it can pickup from index.html
+        // Workaround: a changed logo needs a rebuild of the client application to be picked up from index.html on production
         private async Task UpdateDevEnvFileContent(FileContent fileContent)
         {
             // logo name e.g. logo1, logo2, logo3...

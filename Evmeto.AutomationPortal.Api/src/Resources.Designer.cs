@@ -59,9 +59,9 @@ namespace Evmeto.AutomationPortal.Api {
             }
         }
         
-        internal static string CouldNotResolveUserIdentitifier {
+        internal static string CouldNotResolveUserIdentifier {
             get {
-                return ResourceManager.GetString("CouldNotResolveUserIdentitifier", resourceCulture);
+                return ResourceManager.GetString("CouldNotResolveUserIdentifier", resourceCulture);
             }
         }
         

@@ -295,7 +295,7 @@ namespace Evmeto.AutomationPortal.Api.Permission
 
             if (string.IsNullOrEmpty(userId))
             {
-                _logger.LogWarning(Resources.CouldNotResolveUserIdentitifier);
+                _logger.LogWarning(Resources.CouldNotResolveUserIdentifier);
                 return [];
             }
 

@@ -6,11 +6,10 @@ using Evmeto.AutomationPortal.Common.Domain.Model;
 using Evmeto.AutomationPortal.Common.Persistence.Context;
 using Microsoft.EntityFrameworkCore;
 using MR.AspNetCore.Pagination;
-using FileContentRepo = Evmeto.AutomationPortal.Api.Domain.Repository.IFileContentRepository;
 
 namespace Evmeto.AutomationPortal.Api.Persistence.Repository;
 
-public class FileContentRepository : RepositoryBase, FileContentRepo
+public class FileContentRepository : RepositoryBase, IFileContentRepository
 {
     public FileContentRepository(AppDbContext context, IPaginationService paginationService, IModelSerializer modelSerializer)
                                         : base(context, paginationService, modelSerializer)

@@ -228,8 +228,7 @@ public class GraphClient : IDirectoryClient
         List<string> names = [];
         // TransitiveMemberOf also returns non-group objects such as directory roles; the OfType
         // filter keeps only Group entries.
-        var initialRequest = await _graphServiceClient.Me.TransitiveMemberOf.GetAsync();
-        var allResults = initialRequest;
+        var allResults = await _graphServiceClient.Me.TransitiveMemberOf.GetAsync();
 
         names.AddRange(
             allResults!.Value!
@@ -241,8 +240,7 @@ public class GraphClient : IDirectoryClient
         // rather than only the first page.
         while (allResults.OdataNextLink != null)
         {
-            var paginationResult = await _graphServiceClient.Me.TransitiveMemberOf.WithUrl(allResults.OdataNextLink).GetAsync();
-            allResults = paginationResult;
+            allResults = await _graphServiceClient.Me.TransitiveMemberOf.WithUrl(allResults.OdataNextLink).GetAsync();
 
             names.AddRange(
                 allResults!.Value!

@@ -240,31 +240,30 @@ public static class AppDbContextExtensions
 		if(parentMatches &&
 			((collisionOptions == CollisionOptions.Overwrite) || ((collisionOptions == CollisionOptions.Keep) && existingItem is not null && existingItem.Deleted)) && existingItem is not null)
 		{
-			var item = existingItem;
-			item.Name = offering.Name;
-			item.Description = offering.Description;
-			item.Active = offering.Active;
-			item.AdSecurityGroup = offering.AdSecurityGroup;
-			item.AdApprovalGroup = offering.AdApprovalGroup;
-			item.AdTeamGroup = offering.AdTeamGroup;
-			item.Color = offering.Color;
-			item.CostSaved = offering.CostSaved;
-			item.Deleted = offering.Deleted;
-			item.Icon = offering.Icon;
+			existingItem.Name = offering.Name;
+			existingItem.Description = offering.Description;
+			existingItem.Active = offering.Active;
+			existingItem.AdSecurityGroup = offering.AdSecurityGroup;
+			existingItem.AdApprovalGroup = offering.AdApprovalGroup;
+			existingItem.AdTeamGroup = offering.AdTeamGroup;
+			existingItem.Color = offering.Color;
+			existingItem.CostSaved = offering.CostSaved;
+			existingItem.Deleted = offering.Deleted;
+			existingItem.Icon = offering.Icon;
 			// ItemParentId and ServiceId come from the values set at the top of this method, not
 			// from the export.
-			item.ItemParentId = offering.ItemParentId;
-			item.MobileActive = offering.MobileActive;
-			item.OfferingType = offering.OfferingType;
-			item.Owner = offering.Owner;
-			item.RequiresExternalId = offering.RequiresExternalId;
-			item.ServiceId = offering.ServiceId;
-			item.Tag = offering.Tag;
-			item.TimeSaved = offering.TimeSaved;
+			existingItem.ItemParentId = offering.ItemParentId;
+			existingItem.MobileActive = offering.MobileActive;
+			existingItem.OfferingType = offering.OfferingType;
+			existingItem.Owner = offering.Owner;
+			existingItem.RequiresExternalId = offering.RequiresExternalId;
+			existingItem.ServiceId = offering.ServiceId;
+			existingItem.Tag = offering.Tag;
+			existingItem.TimeSaved = offering.TimeSaved;
 			// UniqueId is unchanged here, because it was the lookup key.
-			item.UniqueId = offering.UniqueId;
-			item.Created = offering.Created;
-			item.Updated = timestamp;
+			existingItem.UniqueId = offering.UniqueId;
+			existingItem.Created = offering.Created;
+			existingItem.Updated = timestamp;
 
 			await context.SaveChangesAsync();
 
@@ -1050,19 +1049,18 @@ public static class AppDbContextExtensions
 		if (parentMatches &&
 			((collisionOptions == CollisionOptions.Overwrite) || ((collisionOptions == CollisionOptions.Keep) && existingItem is not null && existingItem.Deleted)) && existingItem is not null)
 		{
-			var item = existingItem;
-			item.Name = wikiItem.Name;
-			item.Description = wikiItem.Description;
-			item.Active = wikiItem.Active;
-			item.AdSecurityGroup = wikiItem.AdSecurityGroup;
-			item.Deleted = wikiItem.Deleted;
-			item.ItemParentId = wikiItem.ItemParentId;
-			item.WikiItemType = wikiItem.WikiItemType;
-			item.Owner = wikiItem.Owner;
-			item.Created = wikiItem.Created;
-			item.UniqueId = wikiItem.UniqueId;
-			item.Text = wikiItem.Text;
-			item.Updated = timestamp;
+			existingItem.Name = wikiItem.Name;
+			existingItem.Description = wikiItem.Description;
+			existingItem.Active = wikiItem.Active;
+			existingItem.AdSecurityGroup = wikiItem.AdSecurityGroup;
+			existingItem.Deleted = wikiItem.Deleted;
+			existingItem.ItemParentId = wikiItem.ItemParentId;
+			existingItem.WikiItemType = wikiItem.WikiItemType;
+			existingItem.Owner = wikiItem.Owner;
+			existingItem.Created = wikiItem.Created;
+			existingItem.UniqueId = wikiItem.UniqueId;
+			existingItem.Text = wikiItem.Text;
+			existingItem.Updated = timestamp;
 
 			await context.SaveChangesAsync();
 

@@ -38,9 +38,9 @@ public class OfferingIntegrationTriggerController : PortalApiControllerBase
     /// Get a list of offering integration triggers
     /// </summary>
     [HttpGet]
-    [ProducesResponseType(typeof(OfferingIntegrationTriggerQueryResultResource), 200)]
-    [ProducesResponseType(typeof(ErrorResource), 400)]
-    [ProducesResponseType(typeof(ErrorResource), 403)]
+    [ProducesResponseType(typeof(OfferingIntegrationTriggerQueryResultResource), StatusCodes.Status200OK)]
+    [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
+    [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status403Forbidden)]
     public async Task<IActionResult> GetOfferingIntegrationTriggersAsync([FromQuery] OfferingIntegrationTriggerQueryResource queryResource)
     {
         OfferingIntegrationTriggerQueryResultResource response = await _triggerSvc.GetOfferingIntegrationTriggersAsync(queryResource);
@@ -54,10 +54,10 @@ public class OfferingIntegrationTriggerController : PortalApiControllerBase
     /// </summary>
     /// <param name="offeringTriggerId">The trigger ID to retrieve</param>
     [HttpGet("{offeringTriggerId}")]
-    [ProducesResponseType(typeof(ResultResource<OfferingIntegrationTriggerResource>), 200)]
-    [ProducesResponseType(typeof(ErrorResource), 400)]
-    [ProducesResponseType(typeof(ErrorResource), 403)]
-    [ProducesResponseType(typeof(ErrorResource), 404)]
+    [ProducesResponseType(typeof(ResultResource<OfferingIntegrationTriggerResource>), StatusCodes.Status200OK)]
+    [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
+    [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status403Forbidden)]
+    [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status404NotFound)]
     public async Task<IActionResult> GetOfferingIntegrationTriggerAsync(int offeringTriggerId)
     {
         ResultResource<OfferingIntegrationTriggerResource> response = await _triggerSvc.GetOfferingIntegrationTriggerAsync(offeringTriggerId);
@@ -70,10 +70,10 @@ public class OfferingIntegrationTriggerController : PortalApiControllerBase
     /// <param name="newResource">The new resource to create</param>
     [HttpPost]
     [Authorize(Roles = "administrator, developer")]
-    [ProducesResponseType(typeof(ResultResource<OfferingIntegrationTriggerResource>), 201)]
-    [ProducesResponseType(typeof(ErrorResource), 400)]
-    [ProducesResponseType(typeof(ErrorResource), 403)]
-    [ProducesResponseType(typeof(ErrorResource), 404)]
+    [ProducesResponseType(typeof(ResultResource<OfferingIntegrationTriggerResource>), StatusCodes.Status201Created)]
+    [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
+    [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status403Forbidden)]
+    [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status404NotFound)]
     public async Task<IActionResult> CreateOfferingIntegrationTriggerAsync([FromBody] NewOfferingIntegrationTriggerResource newResource)
     {
         ResultResource<OfferingIntegrationTriggerResource> response = await _triggerSvc.CreateOfferingIntegrationTriggerAsync(newResource);
@@ -89,10 +89,10 @@ public class OfferingIntegrationTriggerController : PortalApiControllerBase
     /// <param name="updateResource">The update resource</param>
     [HttpPut("{offeringTriggerId}")]
     [Authorize(Roles = "administrator, developer")]
-    [ProducesResponseType(typeof(ResultResource<OfferingIntegrationTriggerResource>), 200)]
-    [ProducesResponseType(typeof(ErrorResource), 400)]
-    [ProducesResponseType(typeof(ErrorResource), 403)]
-    [ProducesResponseType(typeof(ErrorResource), 404)]
+    [ProducesResponseType(typeof(ResultResource<OfferingIntegrationTriggerResource>), StatusCodes.Status200OK)]
+    [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
+    [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status403Forbidden)]
+    [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status404NotFound)]
     public async Task<IActionResult> UpdateOfferingIntegrationTriggerAsync(int offeringTriggerId, [FromBody] UpdateOfferingIntegrationTriggerResource updateResource)
     {
         // The route ID and the body are passed separately to the service.
@@ -106,9 +106,9 @@ public class OfferingIntegrationTriggerController : PortalApiControllerBase
     /// <param name="offeringTriggerId">The trigger ID to delete</param>
     [HttpDelete("{offeringTriggerId}")]
     [Authorize(Roles = "administrator, developer")]
-    [ProducesResponseType(typeof(DeleteResultResource), 200)]
-    [ProducesResponseType(typeof(ErrorResource), 400)]
-    [ProducesResponseType(typeof(ErrorResource), 404)]
+    [ProducesResponseType(typeof(DeleteResultResource), StatusCodes.Status200OK)]
+    [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
+    [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status404NotFound)]
     public async Task<IActionResult> DeleteOfferingIntegrationTriggerAsync(int offeringTriggerId)
     {
         // Delete returns 200 with a result body rather than 204, so callers can read the delete

@@ -40,9 +40,9 @@ namespace Evmeto.AutomationPortal.Api.Controller
         /// </summary>
         [HttpGet]
         [Route("portal/requests")]
-        [ProducesResponseType(typeof(QueryResultResource<RequestReportResource>), 200)]
-        [ProducesResponseType(typeof(ErrorResource), 400)]
-        [ProducesResponseType(typeof(ErrorResource), 403)]
+        [ProducesResponseType(typeof(QueryResultResource<RequestReportResource>), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status403Forbidden)]
         public async Task<IActionResult> GetRequestsAsync([FromQuery] RequestQueryResource queryResource)
         {
             // Paging and filtering come from the query string; failures map through the shared
@@ -57,8 +57,8 @@ namespace Evmeto.AutomationPortal.Api.Controller
         [HttpGet]
         [Route("portal/requests/export")]
         [Produces("application/zip", "application/json")]
-        [ProducesResponseType(typeof(ErrorResource), 400)]
-        [ProducesResponseType(typeof(ErrorResource), 403)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status403Forbidden)]
         public async Task<IActionResult> ExportRequestsAsync([FromQuery] RequestQueryResource queryResource)
         {
             // The service writes the zipped CSV straight into the HTTP response stream, which is
@@ -77,9 +77,9 @@ namespace Evmeto.AutomationPortal.Api.Controller
         /// </summary>
         [HttpGet]
         [Route("portal/requests/byState")]
-        [ProducesResponseType(typeof(RequestStateStatsQueryResultResource), 200)]
-        [ProducesResponseType(typeof(ErrorResource), 400)]
-        [ProducesResponseType(typeof(ErrorResource), 403)]
+        [ProducesResponseType(typeof(RequestStateStatsQueryResultResource), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status403Forbidden)]
         public async Task<IActionResult> GetRequestStateStatsAsync([FromQuery] RequestStateStatsQueryResource queryResource)
         {
             var response = await _reportsSvc.GetRequestStateStatsAsync(queryResource);

@@ -48,8 +48,8 @@ namespace Evmeto.AutomationPortal.Api.Controller
         /// <param name="queryResource">The <see cref="RequestQueryResource"/>.</param>
         /// <returns>The <see cref="RequestResource"/>.</returns>
         [HttpGet]
-        [ProducesResponseType(typeof(QueryResultResource<RequestResource>), 200)]
-        [ProducesResponseType(typeof(ErrorResource), 400)]
+        [ProducesResponseType(typeof(QueryResultResource<RequestResource>), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
         public async Task<IActionResult> GetRequestsAsync([FromQuery]RequestQueryResource queryResource)
         {
             // CheckError comes from the base class; when it returns null the result is treated as
@@ -74,10 +74,10 @@ namespace Evmeto.AutomationPortal.Api.Controller
         /// The corresponding <see cref="RequestDetailsResource"/>.
         /// </returns>
         [HttpGet("{requestId}")]
-        [ProducesResponseType(typeof(ResultResource<RequestDetailsResource>), 200)]
-        [ProducesResponseType(typeof(ErrorResource), 400)]
-        [ProducesResponseType(typeof(ErrorResource), 403)]
-        [ProducesResponseType(typeof(ErrorResource), 404)]
+        [ProducesResponseType(typeof(ResultResource<RequestDetailsResource>), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status403Forbidden)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status404NotFound)]
         public async Task<IActionResult> GetRequestAsync(int requestId, [FromQuery]RequestDetailQueryResource queryResource)
         {
             // The owner-only rule in the remarks is not checked here; this action passes the ID
@@ -99,10 +99,10 @@ namespace Evmeto.AutomationPortal.Api.Controller
         /// <returns>The <see cref="RequestHistoryResource"/>.</returns>
         [Route("/v{version:apiVersion}/requests/{requestId}/history")]
         [HttpGet]
-        [ProducesResponseType(typeof(QueryResultResource<RequestHistoryResource>), 200)]
-        [ProducesResponseType(typeof(ErrorResource), 400)]
-        [ProducesResponseType(typeof(ErrorResource), 403)]
-        [ProducesResponseType(typeof(ErrorResource), 404)]
+        [ProducesResponseType(typeof(QueryResultResource<RequestHistoryResource>), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status403Forbidden)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status404NotFound)]
         public async Task<IActionResult> GetRequestHistoryAsync(int requestId, [FromQuery] RequestHistoryQueryResource queryResource)
         {
             // This route is absolute, so it ignores the controller prefix; it still resolves under
@@ -121,10 +121,10 @@ namespace Evmeto.AutomationPortal.Api.Controller
         /// <returns>The new <see cref="RequestHistoryResource"/>.</returns>
         [HttpPost]
         [Route("/v{version:apiVersion}/requests/history")]
-        [ProducesResponseType(typeof(ResultResource<RequestHistoryResource>), 201)]
-        [ProducesResponseType(typeof(ErrorResource), 400)]
-        [ProducesResponseType(typeof(ErrorResource), 403)]
-        [ProducesResponseType(typeof(ErrorResource), 404)]
+        [ProducesResponseType(typeof(ResultResource<RequestHistoryResource>), StatusCodes.Status201Created)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status403Forbidden)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status404NotFound)]
         public async Task<IActionResult> CreateRequestHistoryAsync([FromBody] NewRequestHistoryResource requestHistoryResource)
         {
             // The history route is a sibling of "{requestId}", so a GET-style ID binding never
@@ -142,10 +142,10 @@ namespace Evmeto.AutomationPortal.Api.Controller
         /// <param name="requestResource">The <see cref="NewRequestResource"/>.</param>
         /// <returns>The new <see cref="RequestDetailsResource"/>.</returns>
         [HttpPost]
-        [ProducesResponseType(typeof(ResultResource<RequestDetailsResource>), 201)]
-        [ProducesResponseType(typeof(ErrorResource), 400)]
-        [ProducesResponseType(typeof(ErrorResource), 403)]
-        [ProducesResponseType(typeof(ErrorResource), 404)]
+        [ProducesResponseType(typeof(ResultResource<RequestDetailsResource>), StatusCodes.Status201Created)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status403Forbidden)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status404NotFound)]
         public async Task<IActionResult> CreateRequestAsync([FromBody]NewRequestResource requestResource)
         {
             // On success the Created overload below builds the Location header from the new
@@ -193,10 +193,10 @@ namespace Evmeto.AutomationPortal.Api.Controller
         /// made, if any.
         /// </returns>
         [HttpPut("{requestId}")]
-        [ProducesResponseType(typeof(ResultResource<RequestResource>), 200)]
-        [ProducesResponseType(typeof(ErrorResource), 400)]
-        [ProducesResponseType(typeof(ErrorResource), 403)]
-        [ProducesResponseType(typeof(ErrorResource), 404)]
+        [ProducesResponseType(typeof(ResultResource<RequestResource>), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status403Forbidden)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status404NotFound)]
         public async Task<IActionResult> UpdateRequestAsync(int requestId, [FromBody]UpdateRequestResource requestResource)
         {
             // Per the parameter docs the update body carries a new status; validation of allowed
@@ -220,10 +220,10 @@ namespace Evmeto.AutomationPortal.Api.Controller
         /// </returns>
         [Authorize(Roles = "administrator, developer")]
         [HttpDelete("{requestId}")]
-        [ProducesResponseType(typeof(DeleteResultResource), 200)]
-        [ProducesResponseType(typeof(ErrorResource), 400)]
-        [ProducesResponseType(typeof(ErrorResource), 403)]
-        [ProducesResponseType(typeof(ErrorResource), 404)]
+        [ProducesResponseType(typeof(DeleteResultResource), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status403Forbidden)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status404NotFound)]
         public async Task<IActionResult> DeleteRequestAsync(int requestId, [FromBody] DeleteResource deleteResource)
         {
             // The action-level Authorize narrows the class-level roles, so operators reach the
@@ -246,10 +246,10 @@ namespace Evmeto.AutomationPortal.Api.Controller
         /// The corresponding collection of <see cref="RequestAttachmentResource"/>.
         /// </returns>
         [HttpGet]
-        [ProducesResponseType(typeof(RequestAttachmentQueryResultResource), 200)]
-        [ProducesResponseType(typeof(ErrorResource), 400)]
-        [ProducesResponseType(typeof(ErrorResource), 403)]
-        [ProducesResponseType(typeof(ErrorResource), 404)]
+        [ProducesResponseType(typeof(RequestAttachmentQueryResultResource), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status403Forbidden)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status404NotFound)]
         [Route("{requestId:int}/attachments")]
         public async Task<IActionResult> GetRequestAttachmentsAsync(int requestId, [FromQuery]RequestAttachmentQueryResource queryResource)
         {
@@ -272,10 +272,10 @@ namespace Evmeto.AutomationPortal.Api.Controller
         /// The corresponding <see cref="RequestAttachmentResource"/> containing the attachment contents.
         /// </returns>
         [HttpGet]
-        [ProducesResponseType(typeof(ResultResource<RequestAttachmentResource>), 200)]
-        [ProducesResponseType(typeof(ErrorResource), 400)]
-        [ProducesResponseType(typeof(ErrorResource), 403)]
-        [ProducesResponseType(typeof(ErrorResource), 404)]
+        [ProducesResponseType(typeof(ResultResource<RequestAttachmentResource>), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status403Forbidden)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status404NotFound)]
         [Route("attachments/{requestAttachmentId:int}")]
         public async Task<IActionResult> DownloadRequestAttachmentAsync(int requestAttachmentId)
         {
@@ -298,10 +298,10 @@ namespace Evmeto.AutomationPortal.Api.Controller
         /// The details of the delete operation.
         /// </returns>
         [HttpDelete]
-        [ProducesResponseType(typeof(ResultResource<RequestAttachmentResource>), 200)]
-        [ProducesResponseType(typeof(ErrorResource), 400)]
-        [ProducesResponseType(typeof(ErrorResource), 403)]
-        [ProducesResponseType(typeof(ErrorResource), 404)]
+        [ProducesResponseType(typeof(ResultResource<RequestAttachmentResource>), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status403Forbidden)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status404NotFound)]
         [Route("attachments/{requestAttachmentId:int}")]
         public async Task<IActionResult> DeleteRequestAttachmentAsync(int requestAttachmentId)
         {

@@ -44,9 +44,9 @@ namespace Evmeto.AutomationPortal.Api.Controller
         /// <param name="queryResource">The <see cref="RootIntegrationTriggerQueryResource"/>.</param>
         /// <returns>The <see cref="RootIntegrationTriggerResource"/>.</returns>
         [HttpGet]
-        [ProducesResponseType(typeof(RootIntegrationTriggerQueryResultResource), 200)]
-        [ProducesResponseType(typeof(ErrorResource), 400)]
-        [ProducesResponseType(typeof(ErrorResource), 403)]
+        [ProducesResponseType(typeof(RootIntegrationTriggerQueryResultResource), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status403Forbidden)]
         public async Task<IActionResult> GetRootIntegrationTriggersAsync([FromQuery] RootIntegrationTriggerQueryResource queryResource)
         {
             // Only administrators and developers reach any action here, because the class-level
@@ -66,10 +66,10 @@ namespace Evmeto.AutomationPortal.Api.Controller
         /// </param>
         /// <returns>The <see cref="RootIntegrationTriggerResource"/>.</returns>
         [HttpGet("{rootTriggerId}")]
-        [ProducesResponseType(typeof(ResultResource<RootIntegrationTriggerResource>), 200)]
-        [ProducesResponseType(typeof(ErrorResource), 400)]
-        [ProducesResponseType(typeof(ErrorResource), 403)]
-        [ProducesResponseType(typeof(ErrorResource), 404)]
+        [ProducesResponseType(typeof(ResultResource<RootIntegrationTriggerResource>), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status403Forbidden)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status404NotFound)]
         public async Task<IActionResult> GetRootIntegrationTriggerAsync(int rootTriggerId)
         {
             var result = await _triggerSvc.GetRootIntegrationTriggerAsync(rootTriggerId);
@@ -88,10 +88,10 @@ namespace Evmeto.AutomationPortal.Api.Controller
         /// <returns>The newly created <see cref="RootIntegrationTriggerResource"/> resource.</returns>
         [HttpPost]
         [Authorize(Roles = "administrator, developer")]
-        [ProducesResponseType(typeof(ResultResource<RootIntegrationTriggerResource>), 201)]
-        [ProducesResponseType(typeof(ErrorResource), 400)]
-        [ProducesResponseType(typeof(ErrorResource), 403)]
-        [ProducesResponseType(typeof(ErrorResource), 404)]
+        [ProducesResponseType(typeof(ResultResource<RootIntegrationTriggerResource>), StatusCodes.Status201Created)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status403Forbidden)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status404NotFound)]
         public async Task<IActionResult> CreateRootIntegrationTriggerAsync([FromBody] NewRootIntegrationTriggerResource newResource)
         {
             // The repeated action-level Authorize matches the class roles, so removing either one
@@ -117,10 +117,10 @@ namespace Evmeto.AutomationPortal.Api.Controller
         /// <returns>The updated <see cref="RootIntegrationTriggerResource"/> resource.</returns>
         [HttpPut("{rootTriggerId}")]
         [Authorize(Roles = "administrator, developer")]
-        [ProducesResponseType(typeof(ResultResource<RootIntegrationTriggerResource>), 200)]
-        [ProducesResponseType(typeof(ErrorResource), 400)]
-        [ProducesResponseType(typeof(ErrorResource), 403)]
-        [ProducesResponseType(typeof(ErrorResource), 404)]
+        [ProducesResponseType(typeof(ResultResource<RootIntegrationTriggerResource>), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status403Forbidden)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status404NotFound)]
         public async Task<IActionResult> UpdateRootIntegrationTriggerAsync(int rootTriggerId, [FromBody] UpdateRootIntegrationTriggerResource updateResource)
         {
             var result = await _triggerSvc.UpdateRootIntegrationTriggerAsync(rootTriggerId, updateResource);
@@ -141,9 +141,9 @@ namespace Evmeto.AutomationPortal.Api.Controller
         /// </returns>
         [HttpDelete("{rootTriggerId}")]
         [Authorize(Roles = "administrator, developer")]
-        [ProducesResponseType(typeof(DeleteResultResource), 200)]
-        [ProducesResponseType(typeof(ErrorResource), 400)]
-        [ProducesResponseType(typeof(ErrorResource), 404)]
+        [ProducesResponseType(typeof(DeleteResultResource), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status404NotFound)]
         public async Task<IActionResult> DeleteRootIntegrationTriggerAsync(int rootTriggerId)
         {
             // Unlike request deletion, this takes no body; the ID alone selects the trigger.

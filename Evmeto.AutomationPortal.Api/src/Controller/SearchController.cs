@@ -44,10 +44,10 @@ namespace Evmeto.AutomationPortal.Api.Controller
         /// <param name="queryResource">The <see cref="SearchQueryResource"/> representing the search.</param>
         /// <returns>The corresponding <see cref="SearchResultResource"/>.</returns>
         [HttpGet]
-        [ProducesResponseType(typeof(SearchResultResource), 200)]
-        [ProducesResponseType(typeof(ErrorResource), 400)]
-        [ProducesResponseType(typeof(ErrorResource), 403)]
-        [ProducesResponseType(typeof(ErrorResource), 404)]
+        [ProducesResponseType(typeof(SearchResultResource), StatusCodes.Status200OK)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status400BadRequest)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status403Forbidden)]
+        [ProducesResponseType(typeof(ErrorResource), StatusCodes.Status404NotFound)]
         public async Task<IActionResult> SearchAsync([FromQuery] SearchQueryResource queryResource)
         {
             // The query binds from the query string, so an absent or empty query still reaches the

@@ -651,7 +651,7 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Context
         }
         #endregion
 
-        #region Webooks
+        #region Webhooks
         public static async Task ImportWebhooks(this AppDbContext context, WebhookIntegrationImportExport import, CollisionOptions collisionOptions, string owner)
         {
             var webhookMap = await context.DoImportWebhooks(import, collisionOptions, owner);; 
@@ -783,7 +783,7 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Context
 
         #endregion
 
-        #region Webook Headers
+        #region Webhook Headers
 
         private static async Task ImportWebhookHeaders(this AppDbContext context, WebhookIntegrationImportExport import, CollisionOptions collisionOptions, Dictionary<int, int> webhookMap)
         {

@@ -174,9 +174,9 @@ public static partial class AppDbContextExtensions
         {
             foreach (var queryOutput in import.QueryOutputs)
             {
-                var oldQueryOuputId = queryOutput.Id;
+                var oldQueryOutputId = queryOutput.Id;
                 var entity = await ImportQueryOutput(context, queryOutput, collisionOptions, queryMap);
-                queryOutputMap.Add(oldQueryOuputId, entity.Id);
+                queryOutputMap.Add(oldQueryOutputId, entity.Id);
             }
         }
 

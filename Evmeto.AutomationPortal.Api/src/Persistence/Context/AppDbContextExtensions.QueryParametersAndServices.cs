@@ -1,5 +1,5 @@
 using AutoMapper;
-using Ensure.That;
+using EnsureThat;
 using Flurl.Http;
 using Evmeto.AutomationPortal.Api.Domain.ExtensionMethods;
 using Evmeto.AutomationPortal.Api.Domain.ImportExport;

@@ -237,17 +237,17 @@ public static partial class AppDbContextExtensions
          var existingOfferings = await context.Offerings.IgnoreQueryFilters().Where(e => e.UniqueId == parentUniqueId).ToListAsync();
          if (existingOfferings.Count == 1)
          {
-            var existingOfferings2 = await context.Offerings.IgnoreQueryFilters()
+            var sameTitleOfferings = await context.Offerings.IgnoreQueryFilters()
                .Where(e => e.ParentServiceId == existingOfferings[0].ParentServiceId && e.ParentOfferingId == existingOfferings[0].OfferingId)
                .Where(onlyExistingTitleFilter(offering, context.Database.ProviderName!))
                .ToListAsync();
 
-            switch (existingOfferings2.Count)
+            switch (sameTitleOfferings.Count)
             {
                case 1 when collisionOptions.ActionOnCollision == ActionOnCollision.RenameOnCollision:
                   break;
                case 1:
-                  existingOffering = existingOfferings2[0];
+                  existingOffering = sameTitleOfferings[0];
                   break;
             }
          }
@@ -449,15 +449,15 @@ public static partial class AppDbContextExtensions
             var existingFields = await context.Fields.IgnoreQueryFilters().Where(e => e.UniqueId == parentUniqueId).ToListAsync();
             if (existingFields.Count == 1)
             {
-               var existingFields2 = await context.Fields.IgnoreQueryFilters().Where(e => e.ParentOfferingId == existingFields[0].ParentOfferingId)
+               var sameTitleFields = await context.Fields.IgnoreQueryFilters().Where(e => e.ParentOfferingId == existingFields[0].ParentOfferingId)
                   .Where(onlyExistingTitleFilter(field, context.Database.ProviderName!))
                   .ToListAsync();
-               switch (existingFields2.Count)
+               switch (sameTitleFields.Count)
                {
                   case 1 when collisionOptions.ActionOnCollision == ActionOnCollision.RenameOnCollision:
                      break;
                   case 1:
-                     existingField = existingFields2[0];
+                     existingField = sameTitleFields[0];
                      break;
                }
             }
@@ -1233,16 +1233,16 @@ public static partial class AppDbContextExtensions
             var existingWikiItems = await context.WikiItems.IgnoreQueryFilters().Where(e => e.UniqueId == parentUniqueId).ToListAsync();
             if (existingWikiItems.Count == 1)
             {
-               var existingWikiItems2 = await context.WikiItems.IgnoreQueryFilters().Where(e => e.ParentId == existingWikiItems[0].WikiItemId)
+               var sameTitleWikiItems = await context.WikiItems.IgnoreQueryFilters().Where(e => e.ParentId == existingWikiItems[0].WikiItemId)
                   .Where(onlyExistingTitleFilter(wikiItem, context.Database.ProviderName!))
                   .ToListAsync();
 
-               switch (existingWikiItems2.Count)
+               switch (sameTitleWikiItems.Count)
                {
                   case 1 when collisionOptions.ActionOnCollision == ActionOnCollision.RenameOnCollision:
                      break;
                   case 1:
-                     existingWikiItem = existingWikiItems2[0];
+                     existingWikiItem = sameTitleWikiItems[0];
                      break;
                }
             }

@@ -708,9 +708,9 @@ public class ListSvc : IListSvc
             await _listRepository.ReloadAsync(newList.Resource);
             return newList;
         }
-        catch (DbUpdateException tex)
+        catch (DbUpdateException ex)
         {
-            string message = $"{nameof(AddListAsync)} error. {tex.Message} {tex.InnerException?.Message}";
+            string message = $"{nameof(AddListAsync)} error. {ex.Message} {ex.InnerException?.Message}";
             throw new PortalApiException(message);
         }
     }
@@ -727,9 +727,9 @@ public class ListSvc : IListSvc
             await _listRepository.ReloadAsync(newListValue.Resource);
             return newListValue;
         }
-        catch (DbUpdateException tex)
+        catch (DbUpdateException ex)
         {
-            string message = $"{nameof(AddListValueAsync)} error. {tex.Message} {tex.InnerException?.Message}";
+            string message = $"{nameof(AddListValueAsync)} error. {ex.Message} {ex.InnerException?.Message}";
             throw new PortalApiException(message);
         }
     }
@@ -748,9 +748,9 @@ public class ListSvc : IListSvc
             await _listRepository.ReloadAsync(updatedList);
             return updatedList;
         }
-        catch (DbUpdateException tex)
+        catch (DbUpdateException ex)
         {
-            string message = $"{nameof(UpdateListAsync)} error. {tex.Message} {tex.InnerException?.Message}";
+            string message = $"{nameof(UpdateListAsync)} error. {ex.Message} {ex.InnerException?.Message}";
             throw new PortalApiException(message);
         }
     }
@@ -767,9 +767,9 @@ public class ListSvc : IListSvc
             await _listRepository.ReloadAsync(updatedListValue);
             return updatedListValue;
         }
-        catch (DbUpdateException tex)
+        catch (DbUpdateException ex)
         {
-            string message = $"{nameof(UpdateListValueAsync)} error. {tex.Message} {tex.InnerException?.Message}";
+            string message = $"{nameof(UpdateListValueAsync)} error. {ex.Message} {ex.InnerException?.Message}";
             throw new PortalApiException(message);
         }
     }
@@ -784,9 +784,9 @@ public class ListSvc : IListSvc
             _listRepository.Remove(list);
             await _unitOfWork.CompleteAsync();
         }
-        catch (DbUpdateException tex)
+        catch (DbUpdateException ex)
         {
-            string message = $"{nameof(PurgeListAsync)} error. {tex.Message} {tex.InnerException?.Message}";
+            string message = $"{nameof(PurgeListAsync)} error. {ex.Message} {ex.InnerException?.Message}";
             throw new PortalApiException(message);
         }
     }
@@ -801,9 +801,9 @@ public class ListSvc : IListSvc
             _listRepository.Remove(listValue);
             await _unitOfWork.CompleteAsync();
         }
-        catch (DbUpdateException tex)
+        catch (DbUpdateException ex)
         {
-            string message = $"{nameof(RemoveListValueAsync)} error. {tex.Message} {tex.InnerException?.Message}";
+            string message = $"{nameof(RemoveListValueAsync)} error. {ex.Message} {ex.InnerException?.Message}";
             throw new PortalApiException(message);
         }
     }

@@ -7,7 +7,7 @@ using Microsoft.EntityFrameworkCore;
 namespace Evmeto.AutomationPortal.Tests.Api;
 
 /// <summary>
-/// Jobs 4-6 (browse the catalogue; manage services and folders; manage offerings, markdown and permissions), run behind
+/// Browsing the catalogue, managing services and folders, managing offerings, markdown and permissions, run behind
 /// the licence through the controllers the routes reach, one scope per request as MVC makes them.
 /// The seeded catalogue: services 1 Payroll and 2 Facilities; folders 1 Payslips (service 1) and 2 Badges (service 2);
 /// offerings 3 Run payroll (service 1, group "Payroll Team"), 4 Reissue payslip (folder 1, "Payroll Team"),

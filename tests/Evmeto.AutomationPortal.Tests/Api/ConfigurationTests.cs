@@ -66,7 +66,7 @@ public abstract class ApiJobTestBase : IDisposable
             { Name = name, OfferingId = offeringId, Type = (int)type, ListId = listId, QueryId = queryId, HelpText = "d" }));
 }
 
-/// <summary>Jobs 7-11 and 22: form fields, query-field lookup, lists, database connections and queries, triggers.</summary>
+/// <summary>Form fields, query-field lookup, lists, database connections and queries, triggers.</summary>
 public class ConfigurationTests : ApiJobTestBase
 {
     /// <summary>Stands where SQL Server would: accepts on 127.0.0.1 and closes at once, counting the connections.</summary>

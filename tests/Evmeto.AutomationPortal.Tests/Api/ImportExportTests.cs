@@ -13,7 +13,7 @@ using Queries = Evmeto.AutomationPortal.Api.Controller.DbQueryController;
 namespace Evmeto.AutomationPortal.Tests.Api;
 
 /// <summary>
-/// Job 24: services, offerings, fields, lists, database connections and queries exported and imported into another portal, behind
+/// Services, offerings, fields, lists, database connections and queries exported and imported into another portal, behind
 /// the licence check, with each collision option, and imports the code refuses.
 /// </summary>
 public class ImportExportTests : ApiJobTestBase

@@ -10,7 +10,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace Evmeto.AutomationPortal.Tests.Api;
 
-// Jobs 15-17 (request statistics, reports and the zipped CSV export, search) behind the licence check, and their rules.
+// Request statistics, reports and the zipped CSV export, search, behind the licence check, and their rules.
 public class ReportingTests
 {
     // oscar's "Add employee" (Complete) and "Pay bonus" (Pending Approval), alice's "Reset server" (Closed, a comma in its message).

@@ -10,7 +10,7 @@ using Microsoft.EntityFrameworkCore;
 
 namespace Evmeto.AutomationPortal.Tests.Api;
 
-// Jobs 12-14 (submit, track, approve/progress/close/delete a request) behind the licence check, and their rules.
+// Submitting, tracking, approving, progressing, closing and deleting a request, behind the licence check, and their rules.
 public class RequestTests
 {
     private static readonly object Contract = Route.File("contract.txt", "signed"u8.ToArray());

@@ -51,9 +51,7 @@ public class LongStringFilter : IFilterableType
             // OR-ed back in; rows with no text count as not containing the term.
             var notContains = new AutoFilterer.Types.StringFilter { NotContains = NotContains }.BuildExpression(context)
                 .Combine(OperatorComparisonAttribute.IsNull.BuildExpression(context), CombineType.Or);
-            expression = Contains is null && StartsWith is null && EndsWith is null
-                ? notContains
-                : expression.Combine(notContains, CombineType.And);
+            expression = expression is null ? notContains : expression.Combine(notContains, CombineWith);
         }
 
         return expression;

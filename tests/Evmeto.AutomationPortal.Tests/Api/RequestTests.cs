@@ -40,6 +40,8 @@ public class RequestTests
         await job.Get<AppDbContext>().ConfigSettings.ExecuteUpdateAsync(s => s.SetProperty(c => c.MaxRequestAttachmentMb, 2048));
         await using var later = await host.SignInAsync("oscar");
         await later.SubmitAsync(ids.AddEmployee, ("Employee", "Ann"), ("Contract", Contract));
+        // An optional attachment answered with an empty string is taken without one.
+        await later.SubmitAsync(ids.AddEmployee, ("Employee", "Bo"), ("Contract", ""));
 
         // An optional secure answer sent as null is taken.
         later.Get<AppDbContext>().Fields.Add(new Field { OfferingId = ids.PayBonus, Name = "Pin", Type = (int)FieldType.SecureTextBox, Order = 1 });

@@ -47,8 +47,9 @@ namespace Evmeto.AutomationPortal.Api.Service.Request
                 var field = GetField(newValue);
                 var fieldType = (FieldType)field.Type;
 
-                // Answers for non-attachment fields and null answers are skipped.
-                if (fieldType == FieldType.FileAttachment && newValue.Value != null)
+                // Answers for non-attachment fields and null or empty answers are skipped, as
+                // RequestInputDataBuilder skips them.
+                if (fieldType == FieldType.FileAttachment && !string.IsNullOrWhiteSpace(newValue.Value?.ToString()))
                 {
                     var file = GetFileAttachmentValue(newValue.Value.ToString(), field);
                     // An attachment with no content gives null and produces no record rather than

@@ -143,6 +143,9 @@ public class AdministrationTests
             var export = Resource<ExportResource>(await webhooks.ExportAsync(new ExportWebhookIntegrationQueryResource { WebhookIds = $"{slack}" }));
             Assert.DoesNotContain("Teams", Unzip(export));
             Assert.True(Value<ImportResultResource>(await webhooks.ImportAsync(new WebhookIntegrationImportResource { Content = export.Content, ContentType = export.ContentType, CollisionOptions = CollisionOptions.Duplicate })).Success);
+            // A copy exported as deleted is imported deleted, and so is not listed below.
+            var deletedCopy = System.Text.Encoding.UTF8.GetBytes(Unzip(export).Replace("\"Deleted\": false", "\"Deleted\": true"));
+            Assert.True(Value<ImportResultResource>(await webhooks.ImportAsync(new WebhookIntegrationImportResource { Content = deletedCopy, CollisionOptions = CollisionOptions.Duplicate })).Success);
             Assert.Equal(400, Status(await webhooks.ImportAsync(new WebhookIntegrationImportResource { Content = [1, 2], ContentType = export.ContentType })));
         }
 

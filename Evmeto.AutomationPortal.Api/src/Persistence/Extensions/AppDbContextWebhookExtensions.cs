@@ -109,6 +109,7 @@ public static class AppDbContextWebhookExtensions
             UniqueId = existing == null ? webhook.UniqueId : Guid.NewGuid(),
             Endpoint = webhook.Endpoint,
             Owner = owner,
+            Deleted = webhook.Deleted,
             IncludeRequestData = webhook.IncludeRequestData
         };
 

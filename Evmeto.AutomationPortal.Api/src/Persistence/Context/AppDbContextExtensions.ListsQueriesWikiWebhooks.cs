@@ -143,7 +143,7 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Context
         #endregion
 
         #region Query Imports
-        public static async Task ImportDatabaseConnections(this AppDbContext context, QueryImportExport import, CollisionOptions collisionOptions)
+        public static async Task<Dictionary<int, int>> ImportDatabaseConnections(this AppDbContext context, QueryImportExport import, CollisionOptions collisionOptions)
         {
             Ensure.That(import, nameof(import)).IsNotNull();
 
@@ -155,28 +155,36 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Context
                 var databaseConnection = await context.ImportDatabaseConnection(dbConn, collisionOptions);
                 connectionMap.Add(oldId, databaseConnection.Id);
             }        
+
+            return connectionMap;
         }
 
-        public static async Task ImportQueries(this AppDbContext context, QueryImportExport import, CollisionOptions collisionOptions, string owner)
+        public static async Task<Dictionary<int, int>> ImportQueries(this AppDbContext context, QueryImportExport import, CollisionOptions collisionOptions, string owner, Dictionary<int, int> connectionMap)
         {
+            var queryMap = new Dictionary<int, int>();
+
             foreach(var q in import.Queries ?? [])
             {
-                await context.ImportQueryIfNotExists(q, collisionOptions, owner);
+                var oldId = q.Id;
+                var query = await context.ImportQuery(q, collisionOptions, owner, connectionMap);
+                queryMap.Add(oldId, query.Id);
             } 
+
+            return queryMap;
         }
-        public static async Task ImportQueryOutputs(this AppDbContext context, QueryImportExport import, CollisionOptions collisionOptions)
+        public static async Task ImportQueryOutputs(this AppDbContext context, QueryImportExport import, CollisionOptions collisionOptions, Dictionary<int, int> queryMap)
         {
             foreach(var qo in import.QueryOutputs ?? [])
             {
-                await context.ImportQueryOutput(qo, collisionOptions);
+                await context.ImportQueryOutput(qo, collisionOptions, queryMap);
             }
         }
 
-        public static async Task ImportQueryParameters(this AppDbContext context, QueryImportExport import, CollisionOptions collisionOptions)
+        public static async Task ImportQueryParameters(this AppDbContext context, QueryImportExport import, CollisionOptions collisionOptions, Dictionary<int, int> queryMap)
         {
             foreach(var qp in import.QueryParameters ?? [])
             {
-                await context.ImportQueryParameter(qp, collisionOptions);
+                await context.ImportQueryParameter(qp, collisionOptions, queryMap);
             }
         }
         public static async Task<DatabaseConnection> ImportDatabaseConnection(this AppDbContext context, DatabaseConnection databaseConnection, CollisionOptions collisionOptions)
@@ -236,7 +244,7 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Context
             await context.SaveChangesAsync();
             return newDatabaseConnection;
         }
-        public static async Task<Query> ImportQuery(this AppDbContext context, Query query, CollisionOptions collisionOptions, string owner)
+        public static async Task<Query> ImportQuery(this AppDbContext context, Query query, CollisionOptions collisionOptions, string owner, Dictionary<int, int> connectionMap)
         {
             Ensure.That(context, nameof(context)).IsNotNull();
             Ensure.That(query, nameof(query)).IsNotNull();
@@ -257,7 +265,10 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Context
                 existingQuery.BackingDatabase = query.BackingDatabase;
                 existingQuery.Deleted = query.Deleted;
                 existingQuery.EntityType = query.EntityType;
-                existingQuery.DatabaseConnectionId = query.DatabaseConnectionId;
+
+                if (query.DatabaseConnectionId != null && connectionMap.TryGetValue((int)query.DatabaseConnectionId, out var existingQueryConnectionId))
+                    existingQuery.DatabaseConnectionId = existingQueryConnectionId;
+
                 existingQuery.UniqueId = query.UniqueId;
                 existingQuery.Created = query.Created;
                 existingQuery.Updated = ctx;
@@ -278,7 +289,6 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Context
                 BackingDatabase = query.BackingDatabase,
                 Deleted = query.Deleted,
                 EntityType = query.EntityType,
-                DatabaseConnectionId = query.DatabaseConnectionId,
                 UniqueId = query.UniqueId,
                 Created = query.Created,
                 Updated = ctx,
@@ -288,13 +298,16 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Context
                 Query = query.Query,
             };
 
+            if (query.DatabaseConnectionId != null && connectionMap.TryGetValue((int)query.DatabaseConnectionId, out var connectionId))
+                newQuery.DatabaseConnectionId = connectionId;
+
             context.Queries.Add(newQuery);
 
             await context.SaveChangesAsync();
             return newQuery;
         }
 
-        public static async Task<QueryOutput> ImportQueryOutput(this AppDbContext context, QueryOutput queryOutput, CollisionOptions collisionOptions)
+        public static async Task<QueryOutput> ImportQueryOutput(this AppDbContext context, QueryOutput queryOutput, CollisionOptions collisionOptions, Dictionary<int, int> queryMap)
         {
             Ensure.That(context, nameof(context)).IsNotNull();
             Ensure.That(queryOutput, nameof(queryOutput)).IsNotNull();
@@ -313,7 +326,10 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Context
                 existingQueryOutput.Name = queryOutput.Name;
                 existingQueryOutput.Deleted = queryOutput.Deleted;
                 existingQueryOutput.DataType = queryOutput.DataType;
-                existingQueryOutput.QueryId = queryOutput.QueryId;
+
+                if (queryMap.TryGetValue(queryOutput.QueryId, out var existingQueryOutputQueryId))
+                    existingQueryOutput.QueryId = existingQueryOutputQueryId;
+
                 existingQueryOutput.UniqueId = queryOutput.UniqueId;
                 existingQueryOutput.Created = queryOutput.Created;
                 existingQueryOutput.Updated = ctx;
@@ -332,7 +348,6 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Context
                 Name = queryOutput.Name,
                 Deleted = queryOutput.Deleted,
                 DataType = queryOutput.DataType,
-                QueryId = queryOutput.QueryId,
                 UniqueId = queryOutput.UniqueId,
                 Created = queryOutput.Created,
                 Updated = ctx,
@@ -342,13 +357,16 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Context
                 ListId = queryOutput.ListId,
             };
 
+            if (queryMap.TryGetValue(queryOutput.QueryId, out var queryOutputQueryId))
+                newQueryOutput.QueryId = queryOutputQueryId;
+
             context.QueryOutputs.Add(newQueryOutput);
 
             await context.SaveChangesAsync();
             return newQueryOutput;
         }
 
-        public static async Task<QueryParameter> ImportQueryParameter(this AppDbContext context, QueryParameter queryParameter, CollisionOptions collisionOptions)
+        public static async Task<QueryParameter> ImportQueryParameter(this AppDbContext context, QueryParameter queryParameter, CollisionOptions collisionOptions, Dictionary<int, int> queryMap)
         {
             Ensure.That(context, nameof(context)).IsNotNull();
             Ensure.That(queryParameter, nameof(queryParameter)).IsNotNull();
@@ -368,7 +386,10 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Context
                 existingQueryParameter.Masked = queryParameter.Masked;
                 existingQueryParameter.DataType = queryParameter.DataType;
                 existingQueryParameter.Required = queryParameter.Required;
-                existingQueryParameter.QueryId = queryParameter.QueryId;
+
+                if (queryMap.TryGetValue(queryParameter.QueryId, out var existingQueryParameterQueryId))
+                    existingQueryParameter.QueryId = existingQueryParameterQueryId;
+
                 existingQueryParameter.RegEx = queryParameter.RegEx;
                 existingQueryParameter.ReadOnly = queryParameter.ReadOnly;
                 existingQueryParameter.UniqueId = queryParameter.UniqueId;
@@ -392,7 +413,6 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Context
                 Masked = queryParameter.Masked,
                 DataType = queryParameter.DataType,
                 Required = queryParameter.Required,
-                QueryId = queryParameter.QueryId,
                 RegEx = queryParameter.RegEx,
                 ReadOnly = queryParameter.ReadOnly,
                 UniqueId = queryParameter.UniqueId,
@@ -405,6 +425,9 @@ namespace Evmeto.AutomationPortal.Api.Persistence.Context
                 OrderIndex = queryParameter.OrderIndex,
                 LimitListToValues = queryParameter.LimitListToValues,
             };
+
+            if (queryMap.TryGetValue(queryParameter.QueryId, out var queryParameterQueryId))
+                newQueryParameter.QueryId = queryParameterQueryId;
 
             context.QueryParameters.Add(newQueryParameter);
 

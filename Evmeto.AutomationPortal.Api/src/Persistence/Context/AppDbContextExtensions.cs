@@ -183,7 +183,7 @@ public static partial class AppDbContextExtensions
 
       if (offering.OfferingMarkdown != null)
       {
-         await ImportOfferingMarkdown(context, parentService, importedOffering.OfferingMarkdown, collisionOptions, parentUniqueId);
+         await ImportOfferingMarkdown(context, parentService, importedOffering, importedOffering.OfferingMarkdown, collisionOptions, parentUniqueId);
       }
 
       if (offering.WikiItems != null)
@@ -333,7 +333,7 @@ public static partial class AppDbContextExtensions
       return newOffering.Entity;
    }
 
-   private static async Task ImportOfferingMarkdown(AppDbContext context, Service? parentService, OfferingMarkdown? offeringMarkdown, CollisionOptions collisionOptions, Guid? parentUniqueId = null)
+   private static async Task ImportOfferingMarkdown(AppDbContext context, Service? parentService, Offering importedOffering, OfferingMarkdown? offeringMarkdown, CollisionOptions collisionOptions, Guid? parentUniqueId = null)
    {
 
       var offeringMockList = new List<Offering>();
@@ -365,10 +365,10 @@ public static partial class AppDbContextExtensions
          }
       }
 
-      var existingOfferingMarkdownList = await context.OfferingMarkdown.IgnoreQueryFilters().Where(e => e.OfferingId == parentService.ServiceId).ToListAsync();
+      var existingOfferingMarkdownList = await context.OfferingMarkdown.IgnoreQueryFilters().Where(e => e.OfferingId == importedOffering.OfferingId).ToListAsync();
       if (existingOfferingMarkdownList.Count > 1)
       {
-         throw new ManyResultsReturnedException($"More than one OfferingMarkdown was found with Offering Id {parentService.ServiceId}", "OfferingId", "Many");
+         throw new ManyResultsReturnedException($"More than one OfferingMarkdown was found with Offering Id {importedOffering.OfferingId}", "OfferingId", "Many");
       }
 
       var existingOfferingMarkdown = existingOfferingMarkdownList.FirstOrDefault();
@@ -378,11 +378,13 @@ public static partial class AppDbContextExtensions
             break;
 
          case ActionOnCollision.ReplaceIfExists when existingOfferingMarkdown != null:
+            existingOfferingMarkdown.Title = offeringMarkdown!.Title;
+            existingOfferingMarkdown.Text = offeringMarkdown.Text;
             context.OfferingMarkdown.Update(existingOfferingMarkdown);
             break;
          case ActionOnCollision.ReplaceIfExists:
          case ActionOnCollision.RenameOnCollision:
-            context.OfferingMarkdown.Add(new OfferingMarkdown { OfferingId = parentService.ServiceId });
+            context.OfferingMarkdown.Add(new OfferingMarkdown { OfferingId = importedOffering.OfferingId });
             break;
 
          default:
